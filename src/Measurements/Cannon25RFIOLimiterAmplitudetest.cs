@@ -1,0 +1,55 @@
+using System.ComponentModel;
+using Agilent.TMDeveloper.ComponentModel;
+using Agilent.TMFramework.ComponentModel;
+using Agilent.Etms.Drivers.Interfaces;
+using Agilent.Etms.MeasurementDrivers.Interfaces;
+using Agilent.TMFramework.ModuleFramework;
+
+using Agilent.CalTest.ModuleCommon;
+
+using Agilent.SAFaultDetectives.TestLib;
+using Agilent.Apa.MfgTools.MfgUtils; // To access configuration tags
+
+namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
+{
+    [DesignerCategory("Code")]
+    [CalTestAlgorithmAttribute(840, "Cannon25RFIOLimiterAmplitudetest", OperationTypeEnum.Unknown)]
+    internal class Cannon25RFIOLimiterAmplitudetest : RFIOPretestBaseCannon25
+    {
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public Cannon25RFIOLimiterAmplitudetest(System.ComponentModel.IContainer container)
+            : base(container) { }
+        public Cannon25RFIOLimiterAmplitudetest()
+        { }
+
+        protected override void UserAssemble()
+        {
+            //Get resources being AUTOMATICALLY loaded by CalTest into the Arbitrator
+            base.UserAssemble();
+        }
+
+        protected override void UserSetup()
+        {           
+            base.UserSetup();
+
+            mDrivingData = new CSVDrivingData(ConfigurationService.WorkingDirectory + @"\csv\Cannon25\RFIOLimiterAmplitudetestCannon25.csv");
+            // One subtest per row key in the CSV file.
+            mSubTests = mDrivingData.GetKeyDataList();
+
+            //User defined section 1.
+            DrivingDataFields.Add("Limiting Amp Path");
+            DrivingDataFields.Add("S-Parameter");
+            DrivingDataFields.Add("Use LO Channel");
+            //User defined section 2.
+            PrintDrivingDataFields();
+        }
+
+        protected override void UserCleanup()
+        {
+            base.UserCleanup();
+        }  
+
+    }
+}
