@@ -1,0 +1,57 @@
+// Runs operations the way the example does: the example's Main is executed once (so it is the
+// entry assembly, as when started from the command line), then each run calls its Run method.
+using System;
+using System.IO;
+using System.Linq;
+using Host;
+using StandIn;
+
+namespace Tests
+{
+    public static class Station
+    {
+        static bool sStarted;
+
+        public static string Folder { get { return AppDomain.CurrentDomain.BaseDirectory; } }
+        public static string LimitsFile { get { return Path.Combine(Folder, "M9430xPretestLimits.xml"); } }
+
+        public static RunResult Run(params string[] args)
+        {
+            if (!sStarted)
+            {
+                AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(Folder, "Host.exe"), new string[0]);
+                sStarted = true;
+            }
+            Bench.Reset();
+            return Program.Run(args, new StringWriter());
+        }
+
+        /// <summary>Runs with the limits file replaced by the given text, then puts it back.</summary>
+        public static RunResult RunWithLimits(string limitsXml, params string[] args)
+        {
+            string saved = File.ReadAllText(LimitsFile);
+            try
+            {
+                File.WriteAllText(LimitsFile, limitsXml);
+                return Run(args);
+            }
+            finally
+            {
+                File.WriteAllText(LimitsFile, saved);
+            }
+        }
+
+        /// <summary>A working directory holding a copy of the shipped csv folder.</summary>
+        public static string CopyOfWorkingDirectory()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "station-" + Guid.NewGuid().ToString("N"));
+            foreach (string f in Directory.GetFiles(Path.Combine(Folder, "csv"), "*", SearchOption.AllDirectories))
+            {
+                string to = Path.Combine(dir, "csv", f.Substring(Path.Combine(Folder, "csv").Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(f, to);
+            }
+            return dir;
+        }
+    }
+}
