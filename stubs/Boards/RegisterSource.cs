@@ -1,22 +1,9 @@
-// Stand-in for the board register drivers over the FTDI link (source/modulator, downconverter
-// and debug boards). Each board is a bench device (MSO, DNC, DEBUG): the registers keep what the
-// code writes, and what the board reads back (ABUS voltages, status) comes from bench.txt.
+// Stand-in for the source (modulator/MSO) board's register driver over the FTDI link. The board is
+// the bench device MSO: registers keep what the code writes; ABUS voltages come from bench.txt.
 using System;
 using System.Globalization;
 using Agilent.NPITestbase.FTDIoperation;
 using StandIn;
-
-namespace Agilent.NPITestbase.FTDIoperation
-{
-    /// <summary>An open FTDI link to a board.</summary>
-    public class FTDI
-    {
-        internal FTDI(string board) { Board = board; IsOpen = true; }
-        public string Board { get; private set; }
-        public bool IsOpen { get; private set; }
-        public void FDTI_close() { IsOpen = false; }
-    }
-}
 
 namespace Agilent.NPIM943X.Modulator_and_Source
 {
@@ -64,56 +51,5 @@ namespace Agilent.NPIM943X.Modulator_and_Source
         public double AT34_Atten { set { sBoard.Keep("AT34", value); } }
         public double AT38_Atten { set { sBoard.Keep("AT38", value); } }
         public void RfAtten_Write() { sBoard.Keep("RfAtten", "written"); }
-    }
-}
-
-namespace Agilent.NPIM943X.Downconverter
-{
-    /// <summary>The downconverter board's registers.</summary>
-    public class Register_Analyzer
-    {
-        public enum BoardVersion
-        {
-            Version20, Version21, Version22, Beagle_Bone, Beagle_Bone_2p2, beagle12, beagle22, Beagle22, cannon20, Cannon20,
-            Cannon20EVT, Cannon20Production, Cannon60, DNC128, EVBoard, Fifth, Standalone,
-        }
-
-        static readonly BenchDevice sBoard = BenchDevice.Named("DNC");
-
-        public static FTDI myFTDI { get; private set; }
-
-        public void Ininitial_Analyzer() { Ininitial_Analyzer(false); }
-
-        /// <summary>Opens the link; 1 when the board answers.</summary>
-        public int Ininitial_Analyzer(bool quiet)
-        {
-            myFTDI = new FTDI("DNC");
-            return (int)sBoard.AnswerDouble("Ininitial_Analyzer");
-        }
-
-        public void Close_Analyzer() { Close_Analyzer(false); }
-        public void Close_Analyzer(bool quiet) { if (myFTDI != null) myFTDI.FDTI_close(); }
-    }
-}
-
-namespace Agilent.NPIM943X.Debug
-{
-    /// <summary>The debug board's registers (which also carry the RFIO board's control words).</summary>
-    public class Register_Debug
-    {
-        static readonly BenchDevice sBoard = BenchDevice.Named("DEBUG");
-
-        public static FTDI myFTDI { get; private set; }
-
-        public void Ininitial_Debug() { Ininitial_Debug(false); }
-
-        /// <summary>Opens the link; 1 when the board answers.</summary>
-        public int Ininitial_Debug(bool quiet)
-        {
-            myFTDI = new FTDI("DEBUG");
-            return (int)sBoard.AnswerDouble("Ininitial_Debug");
-        }
-
-        public void Close_Debug() { if (myFTDI != null) myFTDI.FDTI_close(); }
     }
 }
