@@ -37,9 +37,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.WrapperServices
             {
                 try
                 {
-                    // A request for the DUT type prefers a DUT driver component already in the
-                    // container. Only if none is found is a new one built over direct IO.
-                    if (type.IsAssignableFrom(typeof(IM9430xDutDriver)))
+                    // A request for the DUT driver type (its interface or its class) prefers a DUT
+                    // driver component already in the container. Only if none is found is a new one
+                    // built over direct IO.
+                    if (type.IsAssignableFrom(typeof(M9430xDutDriver)))
                     {
                         if (Container != null)
                         {
