@@ -24,6 +24,17 @@ namespace StandIn
             }
         }
 
+        /// <summary>What another device keeps, named "DEVICE.SETTING" in a bench condition.</summary>
+        internal static bool TryGetSetting(string deviceAndSetting, out string value)
+        {
+            value = null;
+            int dot = deviceAndSetting.IndexOf('.');
+            BenchDevice d;
+            lock (sDevices)
+                if (dot <= 0 || !sDevices.TryGetValue(deviceAndSetting.Substring(0, dot), out d)) return false;
+            lock (d) return d.State.TryGetValue(deviceAndSetting.Substring(dot + 1), out value);
+        }
+
         readonly Queue<string> mAnswers = new Queue<string>();
 
         BenchDevice(string name) { Name = name; }
