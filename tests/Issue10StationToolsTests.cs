@@ -10,13 +10,11 @@ namespace Tests
 {
     public class Issue10StationToolsTests
     {
-        /// <summary>Runs with one bench value of the test's own (Station.Run starts from the shipped bench).</summary>
+        /// <summary>Runs with one bench value of the test's own.</summary>
         static RunResult RunWithBench(string key, string value, params string[] args)
         {
-            Station.Run();
             Bench.Set(key, value);
-            try { return Program.Run(args, new StringWriter()); }
-            finally { Bench.Reset(); }
+            return Station.Run(args);
         }
 
         /// <summary>

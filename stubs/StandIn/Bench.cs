@@ -90,7 +90,7 @@ namespace StandIn
             }
         }
 
-        /// <summary>Drops the values set by Set and reads the file again.</summary>
+        /// <summary>Drops the values set by Set, reads the file again and clears what the devices keep.</summary>
         public static void Reset()
         {
             lock (sLock)
@@ -98,6 +98,7 @@ namespace StandIn
                 sOverrides.Clear();
                 sEntries = null;
             }
+            BenchDevice.ClearAll();
         }
 
         static bool SameConditions(Entry a, Entry b)

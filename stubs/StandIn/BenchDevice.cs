@@ -47,6 +47,22 @@ namespace StandIn
         /// <summary>Everything written to the device, in order.</summary>
         public List<string> Written { get; } = new List<string>();
 
+        /// <summary>Bytes kept by address (a flash's programmed pages).</summary>
+        public Dictionary<long, byte> Memory { get; } = new Dictionary<long, byte>();
+
+        /// <summary>Puts every device back as delivered: no setting kept, nothing programmed (the record of writes stays).</summary>
+        public static void ClearAll()
+        {
+            lock (sDevices)
+                foreach (BenchDevice d in sDevices.Values)
+                    lock (d)
+                    {
+                        d.State.Clear();
+                        d.Memory.Clear();
+                        d.mAnswers.Clear();
+                    }
+        }
+
         public void WriteDevice(string command)
         {
             lock (this)
