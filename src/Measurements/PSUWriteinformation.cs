@@ -13,6 +13,7 @@ using Agilent.Etms.Drivers.Standalone;
 using Agilent.NPITestbase.CSVreadwrite;
 using Agilent.TMFramework.ComponentModel;
 using Agilent.Apa.Padb;
+using Agilent.Apa.MfgTools.MfgUtils;
 
 #endregion
 

@@ -30,7 +30,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
     /// </summary>
     [System.ComponentModel.DesignerCategory("Code")]
     [CalTestAlgorithmAttribute(407, "WDIFDCoffset", OperationTypeEnum.IQ)]
-    internal class WDIFDCoffset : Agilent.CalTest.Modules.M9430xPretest.M9430xPretestBase
+    internal class WDIFDCoffset : Agilent.CalTest.Modules.M9430xPretest.Measurements.M9430xPretestBase
     {
         public WDIFDCoffset(System.ComponentModel.IContainer container)
             : base(container)

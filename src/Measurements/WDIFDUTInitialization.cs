@@ -17,7 +17,6 @@ using Agilent.ObtPhysics.ModuleDriver.Core;
 using Agilent.ObtPhysics.ModuleDriver.Interfaces;
 using Agilent.ObtPhysics.ModuleDriver.TRxModule;
 using Agilent.ModularInstruments.Common.IO;
-using Agilent.CalTest.Modules.M9430xPretest.Interface;
 using Agilent.NPITestbase.FTDIoperation;
 namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 {

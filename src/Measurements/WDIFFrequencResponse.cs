@@ -12,7 +12,6 @@ using Agilent.TMFramework.ComponentModel;
 using Agilent.SAFaultDetectives.TestLib;
 using Agilent.CalTest.ModuleCommon;
 using Agilent.CalTest.Instruments;
-using Agilent.CalTest.Modules.M9430xPretest.Interface;
 using Agilent.Etms.Drivers.Interfaces;
 using Agilent.Etms.MeasurementDrivers.Interfaces;
 using Agilent.ModularInstruments.Common.IO;

@@ -14,6 +14,8 @@ using Agilent.ModularInstruments.Core.Register;
 using Agilent.ModularInstruments.Core.Settings;
 using Agilent.ModularInstruments.Core.Utility;
 using Agilent.ModularInstruments.Common.IO;
+using static Agilent.ModularInstruments.Common.IO.visaStatusCode;
+using static Agilent.ModularInstruments.Common.IO.visaConstants;
 using Agilent.ObtPhysics.ModuleDriver.TRxModule.Boards.Digitizer;
 using Agilent.ObtPhysics.ModuleDriver.TRxModule.Receiver;
 using Agilent.TMFramework.ComponentModel;

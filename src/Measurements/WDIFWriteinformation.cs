@@ -27,7 +27,6 @@ using Agilent.Apa.Padb;
 using System.Windows.Forms;
 using System.Data;
 using System.Security.Cryptography;
-using Agilent.CalTest.Modules.M9430xPretest.MeasurementUtil;
 using System.Text;
 using Agilent.ObtPhysics.ModuleDriver.TRxModule.TRxCondition;
 using Agilent.ModularInstruments.Common.IO;
