@@ -2,7 +2,8 @@
 // Every answer comes from bench.txt (one "DEVICE.KEY = value" line each, next to the running
 // executable); the devices keep what the code writes and read it back. A key may carry
 // conditions on the device's kept state after " @ " ("SA.:CALC:MARK1:Y? @ :FREQ:CENT=2000 = -60"):
-// the first entry whose conditions all hold wins, then the entry without conditions.
+// the first entry whose conditions all hold wins, then the entry without conditions. A condition
+// "DEVICE.SETTING=VALUE" is checked on another device's kept state ("SG.:SOURce:FREQuency:CW=300 MHz").
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -156,7 +157,7 @@ namespace StandIn
         static bool Holds(IDictionary<string, string> state, string name, string wanted)
         {
             string have;
-            if (!state.TryGetValue(name, out have)) return false;
+            if (!state.TryGetValue(name, out have) && !OtherDevice(name, out have)) return false;
             have = have.Trim().Trim('"');
             wanted = wanted.Trim().Trim('"');
             if (string.Equals(have, wanted, StringComparison.OrdinalIgnoreCase)) return true;
@@ -164,6 +165,14 @@ namespace StandIn
             return double.TryParse(have, NumberStyles.Float, CultureInfo.InvariantCulture, out a)
                 && double.TryParse(wanted, NumberStyles.Float, CultureInfo.InvariantCulture, out b)
                 && Math.Abs(a - b) <= 1e-9 * Math.Max(1.0, Math.Abs(a));
+        }
+
+        /// <summary>A condition "DEVICE.SETTING" names what another device keeps (the source or attenuator a reading depends on).</summary>
+        static bool OtherDevice(string name, out string have)
+        {
+            have = null;
+            int dot = name.IndexOf('.');
+            return dot > 0 && BenchDevice.Named(name.Substring(0, dot)).State.TryGetValue(name.Substring(dot + 1), out have);
         }
     }
 }
