@@ -341,7 +341,7 @@ namespace Agilent.ObtPhysics.ModuleDriver.TRxModule.Receiver
     /// capture (Start) takes the bench's "Capture" samples for the kept settings (conditions may
     /// name the settings of the source "SG." and attenuator "ATT." that feed the input). The
     /// bench holds one period of the captured block, interleaved I and Q (a file name ending in
-    /// .txt names a file beside bench.txt); a longer block repeats it.
+    /// .txt names a file beside bench.txt, '#' lines are comments); a longer block repeats it.
     /// </summary>
     public class Digitizer : AbstractCommonCarrier
     {
@@ -399,7 +399,7 @@ namespace Agilent.ObtPhysics.ModuleDriver.TRxModule.Receiver
             string text;
             if (!Bench.TryGet(key, state, out text)) throw new BenchKeyMissingException(key);
             if (text.EndsWith(".txt", StringComparison.OrdinalIgnoreCase))
-                text = File.ReadAllText(Path.Combine(Path.GetDirectoryName(Bench.FilePath), text));
+                text = string.Join("\n", File.ReadAllLines(Path.Combine(Path.GetDirectoryName(Bench.FilePath), text)).Where(l => !l.StartsWith("#")));
             mCapture = text.Split(new[] { ',', ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(s => Bench.ParseDouble(s, key)).ToArray();
             if (mCapture.Length == 0 || mCapture.Length % 2 != 0) throw new FormatException(key + ": a capture is I,Q pairs");
