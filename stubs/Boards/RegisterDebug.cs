@@ -14,6 +14,10 @@ namespace Agilent.NPIM943X.Debug
 
         public static FTDI myFTDI { get; private set; }
 
+        /// <summary>Register addresses of the RFIO board's source (modulator) and receiver (downconverter) control words.</summary>
+        public int RFIOControlModulator_address { get { return 0x20; } }
+        public int RFIOControlDownconverter_address { get { return 0x21; } }
+
         public void Ininitial_Debug() { Ininitial_Debug(false); }
 
         /// <summary>Opens the link; 1 when the board answers.</summary>
@@ -24,5 +28,19 @@ namespace Agilent.NPIM943X.Debug
         }
 
         public void Close_Debug() { if (myFTDI != null) myFTDI.FDTI_close(); }
+
+        /// <summary>Writes a register: the value is hex text, kept under the register's name (0x20 ...).</summary>
+        public void Write_Data(string hexValue, int regAddress)
+        {
+            sBoard.Keep(RegisterName(regAddress), hexValue);
+        }
+
+        /// <summary>Reads a register back (hex text), as the bench answers it or else as it was written.</summary>
+        public string Read_Data(int regAddress)
+        {
+            return sBoard.Answer(RegisterName(regAddress) + "?");
+        }
+
+        static string RegisterName(int regAddress) { return "0x" + regAddress.ToString("x2", CultureInfo.InvariantCulture); }
     }
 }
