@@ -16,7 +16,9 @@ using Agilent.TMDeveloper.ComponentModel;
 using Agilent.Apa.MfgTools.MtGeneric;
 using Agilent.Apa.MfgTools.PersistLimitsUtil;
 using System.Diagnostics;
+using System.Globalization;
 using System.Threading;
+using Agilent.TMFramework.ComponentModel;
 using Agilent.Apa.MfgTools.MfgUtils;
 using Agilent.CalTest.Modules.M9430xPretest.Utilities;
 
@@ -347,6 +349,101 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         }
 
         /// <summary>
+        /// Measures each driving-data row: sets the row's board path, picks the cal set and
+        /// S-parameter for the row's two ports, reads the analyzer's trace in that cal set,
+        /// interpolates it to the row's frequencies and judges each point against the row's
+        /// limits. The outcome is Fail when any point fails.
+        /// </summary>
+        public override PrimaryOutcome UserRun(object[] passParameters)
+        {
+            SetProgressBarTotalSteps(mSubTests.Count);
+            foreach (object row in mSubTests)
+            {
+                string subTest = row.ToString();
+                SetBoardPath(subTest);
+
+                string outPort, inPort;
+                RFIOPortMeasurement.GetPorts(mDrivingData, subTest, out outPort, out inPort);
+                string calSet = FindCalSetName(outPort, inPort);
+                NetworkAnalyzer.WriteDevice("MMEM:LOAD \"D:\\B2RFIO_" + calSet + ".sta\"");
+                SetupTestSetPorts(calSet);
+                string sParam = GetNASParam(outPort, inPort, calSet);
+
+                List<double> measFreqs, measData;
+                RFIOPortMeasurement.MeasureTrace(NetworkAnalyzer, sParam, out measFreqs, out measData);
+                List<double> freqs = RFIOPortMeasurement.GetFrequencies(mDrivingData, subTest);
+                List<double> data = InterpDataList(measFreqs, measData, freqs);
+
+                string units;
+                double lower, upper;
+                mDrivingData.GetData(subTest, "Units", out units);
+                mDrivingData.GetData(subTest, "LL", out lower);
+                mDrivingData.GetData(subTest, "UL", out upper);
+                for (int i = 0; i < freqs.Count; i++)
+                {
+                    UpdateStatus(compareDatumToLimits(data[i], lower, upper));
+                    UpdateTestResult(RFIOPortMeasurement.Condition(mDrivingData, subTest, DrivingDataFields, sParam, freqs[i]), data[i], units, upper, lower);
+                }
+                IncrementProgress();
+            }
+            return Status;
+        }
+
+        /// <summary>
+        /// Sets the row's board path from the default setting: the path named in "Board Path",
+        /// then the settings that the operation's fields name (high power path, limiting amp,
+        /// uplink preamp and attenuation, source attenuator 610 or 640).
+        /// </summary>
+        protected void SetBoardPath(string subTest)
+        {
+            string path;
+            bool hiPwr = false, on;
+            int dB;
+            mDrivingData.GetData(subTest, "Board Path", out path);
+            if (DrivingDataFields.Contains("High power path")) mDrivingData.GetData(subTest, "High power path", out hiPwr);
+            RFIODriver.RFIODefaultSetting();
+            switch (path)
+            {
+                case "Full Dnlink 1": RFIODriver.Set_Full_Dnlink_1(); break;
+                case "Full Dnlink 2": RFIODriver.Set_Full_DnLink_2(); break;
+                case "Half Dnlink 1": RFIODriver.Set_Half_DnLink_1(hiPwr); break;
+                case "Half Dnlink 2": RFIODriver.Set_Half_DnLink_2(hiPwr); break;
+                case "Full Uplink 1": RFIODriver.Set_Full_UpLink_1(); break;
+                case "Full Uplink 2": RFIODriver.Set_Full_UpLink_2(); break;
+                case "Half Uplink 1": RFIODriver.Set_Half_UpLink_1(); break;
+                case "Half Uplink 2": RFIODriver.Set_Half_UpLink_2(); break;
+                case "Full Duplex 1": RFIODriver.Set_Full_Dnlink_1(); RFIODriver.Set_Full_UpLink_1(); break;
+                case "Full Duplex 2": RFIODriver.Set_Full_DnLink_2(); RFIODriver.Set_Full_UpLink_2(); break;
+                case "Source Loopback": RFIODriver.Source_LPB(); break;
+                default: throw new Exception("Invalid RFIO board path: " + path);
+            }
+            if (DrivingDataFields.Contains("Limiting Amp Path"))
+            {
+                mDrivingData.GetData(subTest, "Limiting Amp Path", out on);
+                RFIODriver.Limiting_Amp_OnOff(on);
+            }
+            if (DrivingDataFields.Contains("Preamp"))
+            {
+                mDrivingData.GetData(subTest, "Preamp", out on);
+                RFIODriver.Set_UpLink_PA_On_Off(on);
+            }
+            if (DrivingDataFields.Contains("Attenuation"))
+            {
+                mDrivingData.GetData(subTest, "Attenuation", out dB);
+                RFIODriver.Set_Rec_Attn(dB);
+            }
+            if (DrivingDataFields.Contains("Attenuator"))
+            {
+                string attenuator;
+                mDrivingData.GetData(subTest, "Attenuator", out attenuator);
+                mDrivingData.GetData(subTest, "Attenuator Setting(dB)", out dB);
+                if (attenuator == "610") RFIODriver.Set_First_Src_Attn(dB);
+                else if (attenuator == "640") RFIODriver.Set_Second_Src_Attn(dB);
+                else throw new Exception("Invalid source attenuator: " + attenuator);
+            }
+        }
+
+        /// <summary>
         /// Turn off the power supplies.
         /// </summary>
         protected override void UserCleanup()
@@ -616,5 +713,67 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         protected static Dictionary<string, string> LoopbackConfNAPortDecoder = new Dictionary<string, string>() { { "RCVR", "1" }, { "SRC", "2" }, { "RFIO4", "3" }, { "RFIO1", "4" } };
         protected static Dictionary<string, string> SourceConfNAPortDecoder = new Dictionary<string, string>() { { "RFIO1", "1" }, { "SRC", "2" }, { "RFIO2", "3" }, { "RFIO3", "4" } };
         #endregion
+    }
+
+    /// <summary>
+    /// The steps of an RFIO port measurement that every RFIO board family does alike: a driving-data
+    /// row's ports and frequencies, the S-parameter trace read from the network analyzer, and each
+    /// point's condition named from the operation's fields.
+    /// </summary>
+    internal static class RFIOPortMeasurement
+    {
+        /// <summary>The row's "Out Port" and "In Port": the S-parameter measures the first from the second.</summary>
+        public static void GetPorts(CSVDrivingData drivingData, string subTest, out string outPort, out string inPort)
+        {
+            drivingData.GetData(subTest, "Out Port", out outPort);
+            drivingData.GetData(subTest, "In Port", out inPort);
+        }
+
+        /// <summary>The row's "Frequency(MHz)": ascending frequencies in MHz, separated by spaces.</summary>
+        public static List<double> GetFrequencies(CSVDrivingData drivingData, string subTest)
+        {
+            string text;
+            drivingData.GetData(subTest, "Frequency(MHz)", out text);
+            List<double> freqs = new List<double>();
+            foreach (string f in text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                freqs.Add(Convert.ToDouble(f, CultureInfo.InvariantCulture));
+            return freqs;
+        }
+
+        /// <summary>
+        /// Measures the S-parameter in one sweep and reads the trace: its frequencies in MHz and the
+        /// formatted data (the analyzer sends two values per point, the first is the reading).
+        /// </summary>
+        public static void MeasureTrace(InstrumentBase networkAnalyzer, string sParam, out List<double> freqsMHz, out List<double> data)
+        {
+            networkAnalyzer.WriteDevice("CALC1:PAR1:DEF " + sParam);
+            networkAnalyzer.WriteDevice("TRIG:SING");
+            networkAnalyzer.OperationComplete();
+            freqsMHz = new List<double>();
+            foreach (string f in networkAnalyzer.QueryDevice("SENS1:FREQ:DATA?").Split(','))
+                freqsMHz.Add(Convert.ToDouble(f, CultureInfo.InvariantCulture) / 1e6);
+            data = new List<double>();
+            string[] values = networkAnalyzer.QueryDevice("CALC1:DATA:FDAT?").Split(',');
+            for (int i = 0; i < values.Length; i += 2)
+                data.Add(Convert.ToDouble(values[i], CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>
+        /// The point's condition for UpdateTestResult: one part per field, "S-Parameter" and
+        /// "Frequency(MHz)" as measured, every other field from the row's column of that name.
+        /// </summary>
+        public static string Condition(CSVDrivingData drivingData, string subTest, List<string> fields, string sParam, double freqMHz)
+        {
+            List<string> parts = new List<string>();
+            foreach (string field in fields)
+            {
+                string value;
+                if (field == "S-Parameter") value = sParam;
+                else if (field == "Frequency(MHz)") value = freqMHz.ToString(CultureInfo.InvariantCulture);
+                else drivingData.GetData(subTest, field, out value);
+                parts.Add(value);
+            }
+            return string.Join(";", parts.ToArray());
+        }
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in bench: what the devices of a real test station would measure or answer.
 // Every answer comes from bench.txt (one "DEVICE.KEY = value" line each, next to the running
 // executable); the devices keep what the code writes and read it back. A key may carry
-// conditions on the device's kept state after " @ " ("SA.:CALC:MARK1:Y? @ :FREQ:CENT=2000 = -60"):
+// conditions on the device's kept state after " @ " ("SA.:CALC:MARK1:Y? @ :FREQ:CENT=2000 = -60"),
+// or on another device's as "DEVICE.SETTING=value":
 // the first entry whose conditions all hold wins, then the entry without conditions.
 using System;
 using System.Collections.Generic;
@@ -156,7 +157,12 @@ namespace StandIn
         static bool Holds(IDictionary<string, string> state, string name, string wanted)
         {
             string have;
-            if (!state.TryGetValue(name, out have)) return false;
+            if (!state.TryGetValue(name, out have))
+            {
+                // "DEVICE.SETTING" names what another device keeps (a board the signal passes through).
+                int dot = name.IndexOf('.');
+                if (dot <= 0 || !BenchDevice.Named(name.Substring(0, dot)).State.TryGetValue(name.Substring(dot + 1), out have)) return false;
+            }
             have = have.Trim().Trim('"');
             wanted = wanted.Trim().Trim('"');
             if (string.Equals(have, wanted, StringComparison.OrdinalIgnoreCase)) return true;
