@@ -240,7 +240,11 @@ namespace Agilent.CalTest.ModuleCommon
             Type t;
             if (!Operations.TryGetValue(operationID, out t))
                 throw new ArgumentException("The module has no operation " + operationID);
-            var measurement = (TmrMeasurementModule)Activator.CreateInstance(t, new object[] { mContainer });
+            // An operation without a container constructor is created bare and then added to the container.
+            var measurement = t.GetConstructor(new[] { typeof(IContainer) }) != null
+                ? (TmrMeasurementModule)Activator.CreateInstance(t, new object[] { mContainer })
+                : (TmrMeasurementModule)Activator.CreateInstance(t);
+            if (measurement.Site == null) mContainer.Add(measurement);
             string logFile = Path.Combine(ConfigurationService.WorkingDirectory, string.Format("{0}{1:d4}Log.txt", GetType().Name, operationID));
             CalTestStatusEnum status;
             LoggingUtils.BeginLog(logFile);
