@@ -365,8 +365,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 string outPort, inPort;
                 RFIOPortMeasurement.GetPorts(mDrivingData, subTest, out outPort, out inPort);
                 string calSet = FindCalSetName(outPort, inPort);
-                NetworkAnalyzer.WriteDevice("MMEM:LOAD \"D:\\B2RFIO_" + calSet + ".sta\"");
                 SetupTestSetPorts(calSet);
+                NetworkAnalyzer.WriteDevice("MMEM:LOAD \"D:\\B2RFIO_" + calSet + ".sta\"");
                 string sParam = GetNASParam(outPort, inPort, calSet);
 
                 List<double> measFreqs, measData;
@@ -376,9 +376,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                 string units;
                 double lower, upper;
-                mDrivingData.GetData(subTest, "Units", out units);
-                mDrivingData.GetData(subTest, "LL", out lower);
-                mDrivingData.GetData(subTest, "UL", out upper);
+                RFIOPortMeasurement.GetLimits(mDrivingData, subTest, out units, out lower, out upper);
                 for (int i = 0; i < freqs.Count; i++)
                 {
                     UpdateStatus(compareDatumToLimits(data[i], lower, upper));
@@ -727,6 +725,14 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         {
             drivingData.GetData(subTest, "Out Port", out outPort);
             drivingData.GetData(subTest, "In Port", out inPort);
+        }
+
+        /// <summary>The row's limits ("LL", "UL", inclusive) and the units of its readings ("Units").</summary>
+        public static void GetLimits(CSVDrivingData drivingData, string subTest, out string units, out double lower, out double upper)
+        {
+            drivingData.GetData(subTest, "Units", out units);
+            drivingData.GetData(subTest, "LL", out lower);
+            drivingData.GetData(subTest, "UL", out upper);
         }
 
         /// <summary>The row's "Frequency(MHz)": ascending frequencies in MHz, separated by spaces.</summary>
