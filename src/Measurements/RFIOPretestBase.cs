@@ -411,7 +411,6 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 case "Half Uplink 1": RFIODriver.Set_Half_UpLink_1(); break;
                 case "Half Uplink 2": RFIODriver.Set_Half_UpLink_2(); break;
                 case "Full Duplex 1": RFIODriver.Set_Full_Dnlink_1(); RFIODriver.Set_Full_UpLink_1(); break;
-                case "Full Duplex 2": RFIODriver.Set_Full_DnLink_2(); RFIODriver.Set_Full_UpLink_2(); break;
                 case "Source Loopback": RFIODriver.Source_LPB(); break;
                 default: throw new Exception("Invalid RFIO board path: " + path);
             }
