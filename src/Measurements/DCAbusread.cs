@@ -6,7 +6,6 @@ using Agilent.CalTest.ModuleCommon;
 using System.Windows.Forms;
 using Agilent.NPITestbase.FTDIoperation;
 using Agilent.NPIM943X.Downconverter;
-using Agilent.CalTest.Modules.Agilent.M9430xPretest.UserInterface;
 using Agilent.SAFaultDetectives.TestLib;
 namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 {

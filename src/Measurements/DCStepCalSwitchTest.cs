@@ -45,6 +45,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
       mPSA = (M9430xDutDriver)SubmoduleService.GetSubmodule(this, "PSA", typeof(M9430xDutDriver), true);
       mDCboard = new Register_Analyzer();
+      mSerialNumberofBoard = GetSNFromBoards();
 
       // Each row of this CSV is one subtest; UserRun reads its "Meas", "LL(dBm)" and "UL(dBm)"
       // columns.

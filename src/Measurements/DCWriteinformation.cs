@@ -6,7 +6,6 @@ using Agilent.CalTest.ModuleCommon;
 using System.Windows.Forms;
 using Agilent.NPITestbase.FTDIoperation;
 using Agilent.NPIM943X.Downconverter;
-using Agilent.CalTest.Modules.Agilent.M9430xPretest.UserInterface;
 using Agilent.Etms.MeasurementDrivers.Interfaces;
 using Agilent.SAFaultDetectives.TestLib;
 using Agilent.NPIM943X.Flash;

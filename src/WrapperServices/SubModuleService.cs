@@ -114,7 +114,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.WrapperServices
                         }
                         else if (type.IsAssignableFrom(typeof(InstrumentBase)))
                         {
-                            driver = new InstrumentBase(ioDriver);
+                            driver = new StandAloneVisaInstrumentBase(ioDriver);
                         }
                     }
                     if (driver != null)

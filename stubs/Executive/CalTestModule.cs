@@ -247,10 +247,17 @@ namespace Agilent.CalTest.ModuleCommon
             try
             {
                 WriteLogfileHeader(measurement);
+                var judged = GetService(typeof(IStatusService)) as StatusService;
+                int before = judged == null ? 0 : judged.Conditions.Count;
                 try
                 {
                     measurement.FillResources();
-                    status = ToStatus(measurement.RunSteps(vars ?? new object[0]));
+                    PrimaryOutcome outcome = measurement.RunSteps(vars ?? new object[0]);
+                    // No outcome of its own (None, Undefined): the operation is judged by its conditions.
+                    if ((outcome == PrimaryOutcome.None || outcome == PrimaryOutcome.Undefined) && judged != null)
+                        status = judged.Conditions.Skip(before).Any(c => CalTestStatus.Meaning(c.Status) != CalTestStatusEnum.Pass)
+                            ? CalTestStatusEnum.Fail : CalTestStatusEnum.Pass;
+                    else status = ToStatus(outcome);
                 }
                 catch (Exception ex)
                 {

@@ -35,7 +35,7 @@ namespace Agilent.TMDeveloper.ComponentModel
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = true)]
     public class ResourceAttribute : Attribute
     {
-        public ResourceAttribute(ResourceKind kind, string name) { Kind = kind; Name = name; }
+        public ResourceAttribute(ResourceKind kind, string SubmodName) { Kind = kind; Name = SubmodName; }
         public ResourceKind Kind { get; private set; }
         public string Name { get; private set; }
     }

@@ -72,11 +72,11 @@ namespace Agilent.SAFaultDetectives.TestLib
                 return mTestPoints.Count > 0;
             }
 
-            /// <summary>Takes the result lines between "PADB START" and "PADB STOP".</summary>
+            /// <summary>Takes the result lines between "PADB START" (or the first line, when there is none) and "PADB STOP".</summary>
             public bool GetTestRecord(string[] lines, bool useConfig)
             {
                 mRecords.Clear();
-                bool inside = false;
+                bool inside = Array.IndexOf(lines, "PADB START") < 0;
                 foreach (string line in lines)
                 {
                     if (line == null) continue;

@@ -46,9 +46,11 @@ namespace StandIn
                 {
                     int q = part.IndexOf('?');
                     if (q >= 0) answers.Add(Answer(part));
+                    else if (IsReset(part)) State.Clear();
                     else Keep(part);
                 }
-                if (answers.Count > 0) mAnswers.Enqueue(string.Join(";", answers));
+                // A new query discards a reply that was never read (IEEE 488.2 query interrupted).
+                if (answers.Count > 0) { mAnswers.Clear(); mAnswers.Enqueue(string.Join(";", answers)); }
             }
         }
 
@@ -73,6 +75,13 @@ namespace StandIn
             return Read();
         }
 
+        /// <summary>*RST and a preset put the device back to its defaults: the kept settings go.</summary>
+        static bool IsReset(string command)
+        {
+            string c = command.Trim().TrimStart(':').ToUpperInvariant();
+            return c == "*RST" || c == "SYST:PRES" || c == "SYSTEM:PRESET";
+        }
+
         /// <summary>Keeps a setting: "HEADER value" (or a bare "HEADER").</summary>
         public void Keep(string setting)
         {
@@ -94,8 +103,9 @@ namespace StandIn
 
         /// <summary>
         /// The answer to a query or a reading: the bench entry "NAME.query" (conditions checked on
-        /// the kept state), then "*.query" for every device, then the value kept under the
-        /// queried header.
+        /// the kept state; "OTHER.SETTING" in a condition names another device's kept setting, as
+        /// a reading depends on what the source and the board in the signal path are set to), then
+        /// "*.query" for every device, then the value kept under the queried header.
         /// </summary>
         public string Answer(string query)
         {
@@ -103,8 +113,12 @@ namespace StandIn
             string v;
             lock (this)
             {
-                if (Bench.TryGet(Name + "." + key, State, out v)) return v;
-                if (Bench.TryGet("*." + key, State, out v)) return v;
+                var state = new Dictionary<string, string>(State, StringComparer.OrdinalIgnoreCase);
+                lock (sDevices)
+                    foreach (BenchDevice d in sDevices.Values)
+                        if (d != this) foreach (var kept in d.State) state[d.Name + "." + kept.Key] = kept.Value;
+                if (Bench.TryGet(Name + "." + key, state, out v)) return v;
+                if (Bench.TryGet("*." + key, state, out v)) return v;
                 if (key.EndsWith("?") && State.TryGetValue(key.Substring(0, key.Length - 1), out v)) return v;
             }
             throw new BenchKeyMissingException(Name + "." + key);
