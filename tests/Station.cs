@@ -1,5 +1,7 @@
 // Runs operations the way the example does: the example's Main is executed once (so it is the
 // entry assembly, as when started from the command line), then each run calls its Run method.
+// After each run the bench is put back as shipped (values set by a test's Bench.Set, what the
+// devices kept), so a test may set bench values just before its run.
 using System;
 using System.IO;
 using System.Linq;
@@ -22,8 +24,14 @@ namespace Tests
                 AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(Folder, "Host.exe"), new string[0]);
                 sStarted = true;
             }
-            Bench.Reset();
-            return Program.Run(args, new StringWriter());
+            try
+            {
+                return Program.Run(args, new StringWriter());
+            }
+            finally
+            {
+                Bench.Reset();
+            }
         }
 
         /// <summary>Runs with the limits file replaced by the given text, then puts it back.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for the boards' serial flash drivers (header pages of the downconverter, modulator,
-// debug and RFIO boards) and the header coding. The flash keeps what is programmed for the
-// process; unprogrammed pages hold what bench.txt gives as "<FLASH>.0x<address> = text" (the
+// debug and RFIO boards) and the header coding. The flash (a bench device) keeps what is
+// programmed; unprogrammed pages hold what bench.txt gives as "<FLASH>.0x<address> = text" (the
 // board as delivered), else 0xFF. The device ID bytes come from "<FLASH>.DeviceID = 1F 89 ...".
 using System;
 using System.Collections.Generic;
@@ -15,8 +15,6 @@ namespace Agilent.NPIM943X.Flash
     {
         public enum FlashType { PBF, S25FL127S, SPANSION, SST, W25Q128FV, GD25, M25P16 }
         public enum Flash_Select { Flash0, Flash1, DualFlash }
-
-        static readonly Dictionary<string, Dictionary<long, byte>> sMemory = new Dictionary<string, Dictionary<long, byte>>();
 
         readonly string mName;
         object mLink;
@@ -40,18 +38,7 @@ namespace Agilent.NPIM943X.Flash
             if (mLink == null) throw new InvalidOperationException(mName + ": flash used before Ininitial");
         }
 
-        Dictionary<long, byte> Memory
-        {
-            get
-            {
-                lock (sMemory)
-                {
-                    Dictionary<long, byte> m;
-                    if (!sMemory.TryGetValue(mName, out m)) sMemory[mName] = m = new Dictionary<long, byte>();
-                    return m;
-                }
-            }
-        }
+        Dictionary<long, byte> Memory { get { return BenchDevice.Named(mName).Memory; } }
 
         public void Flash_DeviceID(long count, ref byte[] information)
         {

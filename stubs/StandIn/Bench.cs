@@ -2,7 +2,8 @@
 // Every answer comes from bench.txt (one "DEVICE.KEY = value" line each, next to the running
 // executable); the devices keep what the code writes and read it back. A key may carry
 // conditions on the device's kept state after " @ " ("SA.:CALC:MARK1:Y? @ :FREQ:CENT=2000 = -60"):
-// the first entry whose conditions all hold wins, then the entry without conditions.
+// the first entry whose conditions all hold wins, then the entry without conditions. A condition
+// "DEVICE.SETTING=VALUE" checks what another device keeps (what a source sends to an analyzer).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -89,7 +90,7 @@ namespace StandIn
             }
         }
 
-        /// <summary>Drops the values set by Set and reads the file again.</summary>
+        /// <summary>Drops the values set by Set, reads the file again and clears what the devices keep.</summary>
         public static void Reset()
         {
             lock (sLock)
@@ -97,6 +98,7 @@ namespace StandIn
                 sOverrides.Clear();
                 sEntries = null;
             }
+            BenchDevice.ClearAll();
         }
 
         static bool SameConditions(Entry a, Entry b)
@@ -156,7 +158,7 @@ namespace StandIn
         static bool Holds(IDictionary<string, string> state, string name, string wanted)
         {
             string have;
-            if (!state.TryGetValue(name, out have)) return false;
+            if (!state.TryGetValue(name, out have) && !BenchDevice.TryGetSetting(name, out have)) return false;
             have = have.Trim().Trim('"');
             wanted = wanted.Trim().Trim('"');
             if (string.Equals(have, wanted, StringComparison.OrdinalIgnoreCase)) return true;

@@ -24,6 +24,17 @@ namespace StandIn
             }
         }
 
+        /// <summary>What another device keeps, named "DEVICE.SETTING" in a bench condition.</summary>
+        internal static bool TryGetSetting(string deviceAndSetting, out string value)
+        {
+            value = null;
+            int dot = deviceAndSetting.IndexOf('.');
+            BenchDevice d;
+            lock (sDevices)
+                if (dot <= 0 || !sDevices.TryGetValue(deviceAndSetting.Substring(0, dot), out d)) return false;
+            lock (d) return d.State.TryGetValue(deviceAndSetting.Substring(dot + 1), out value);
+        }
+
         readonly Queue<string> mAnswers = new Queue<string>();
 
         BenchDevice(string name) { Name = name; }
@@ -35,6 +46,22 @@ namespace StandIn
 
         /// <summary>Everything written to the device, in order.</summary>
         public List<string> Written { get; } = new List<string>();
+
+        /// <summary>Bytes kept by address (a flash's programmed pages).</summary>
+        public Dictionary<long, byte> Memory { get; } = new Dictionary<long, byte>();
+
+        /// <summary>Puts every device back as delivered: no setting kept, nothing programmed (the record of writes stays).</summary>
+        public static void ClearAll()
+        {
+            lock (sDevices)
+                foreach (BenchDevice d in sDevices.Values)
+                    lock (d)
+                    {
+                        d.State.Clear();
+                        d.Memory.Clear();
+                        d.mAnswers.Clear();
+                    }
+        }
 
         public void WriteDevice(string command)
         {
@@ -103,9 +130,8 @@ namespace StandIn
 
         /// <summary>
         /// The answer to a query or a reading: the bench entry "NAME.query" (conditions checked on
-        /// the kept state; "OTHER.SETTING" in a condition names another device's kept setting, as
-        /// a reading depends on what the source and the board in the signal path are set to), then
-        /// "*.query" for every device, then the value kept under the queried header.
+        /// the kept state), then "*.query" for every device, then the value kept under the
+        /// queried header.
         /// </summary>
         public string Answer(string query)
         {
@@ -113,12 +139,8 @@ namespace StandIn
             string v;
             lock (this)
             {
-                var state = new Dictionary<string, string>(State, StringComparer.OrdinalIgnoreCase);
-                lock (sDevices)
-                    foreach (BenchDevice d in sDevices.Values)
-                        if (d != this) foreach (var kept in d.State) state[d.Name + "." + kept.Key] = kept.Value;
-                if (Bench.TryGet(Name + "." + key, state, out v)) return v;
-                if (Bench.TryGet("*." + key, state, out v)) return v;
+                if (Bench.TryGet(Name + "." + key, State, out v)) return v;
+                if (Bench.TryGet("*." + key, State, out v)) return v;
                 if (key.EndsWith("?") && State.TryGetValue(key.Substring(0, key.Length - 1), out v)) return v;
             }
             throw new BenchKeyMissingException(Name + "." + key);
