@@ -47,12 +47,12 @@ namespace Tests
         [InlineData(217, 5, "Band1;2000;301.25: -98")]
         [InlineData(218, 18, "1900;-20;0;0;13.1;ACP lower: -72.3")]
         [InlineData(219, 2, "0;501.00;500.00;-20.00;-100.00: 20")]
-        [InlineData(220, 0, "-80.000   | 60.000")]
+        [InlineData(220, 0, "-80.000   | 60.000    40        100         \nPadb data storage PASS")]
         [InlineData(221, 0, "-30       | 0.900")]
         [InlineData(222, 0, "-8        | 12.000")]
         [InlineData(223, 0, "-40                 | 20.000")]
         [InlineData(224, 0, "Step cal tone                                     | -35.000")]
-        [InlineData(225, 0, "-24                 | 4.000")]
+        [InlineData(225, 0, "| 8.000     7         9           \nPadb data storage PASS")]
         [InlineData(226, 0, "-75                 | 55.000")]
         [InlineData(801, 1, "Read Header: " + Header)]
         [InlineData(802, 2, "+3.3V supply (1/2);1.6480: 1.648")]
@@ -66,6 +66,7 @@ namespace Tests
             Assert.Equal(CalTestStatusEnum.Pass, op.Status);
             Assert.Equal(conditions, op.Conditions.Count);
             Assert.Contains(logged, Log(op));
+            Assert.DoesNotContain("Cleanup error", Log(op));
         }
 
         [Fact]

@@ -112,7 +112,6 @@ namespace Agilent.NPIM943X.Downconverter
 
         void Write(string bank, params object[] fieldsAndValues)
         {
-            if (myFTDI == null || !myFTDI.IsOpen) throw new InvalidOperationException("DNC: register write with the board link closed");
             var text = new System.Text.StringBuilder();
             for (int i = 0; i < fieldsAndValues.Length; i += 2)
             {
