@@ -44,8 +44,8 @@ namespace Tests
         {
             RunResult run = Station.Run("9003");
             OperationResult op = run[9003];
-            // The operation reports no outcome of its own unless a reading fails.
-            Assert.Equal(CalTestStatusEnum.Undefined, op.Status);
+            // The operation reports no outcome of its own unless a reading fails: its passing condition decides.
+            Assert.Equal(CalTestStatusEnum.Pass, op.Status);
             var c = Assert.Single(op.Conditions);
             Assert.Equal("Digital;50;0", c.Condition);
             Assert.Equal(-0.04, c.Datum);
@@ -114,8 +114,8 @@ namespace Tests
         {
             string dir = LogMoveDirectory();
             RunResult run = Station.Run("--flag", "WorkingDirectory=" + dir, "9001", "117", "9006");
-            // The operation reports no outcome of its own when it has moved the logs.
-            Assert.Equal(CalTestStatusEnum.Undefined, run[9006].Status);
+            // The operation reports no outcome of its own when it has moved the logs: it judged nothing that failed.
+            Assert.Equal(CalTestStatusEnum.Pass, run[9006].Status);
             string serial = Bench.Get("DNCFLASH.0x7C0000").Split(',')[3];
             Assert.Equal(new[] { "M9430xPretestModule0117", "M9430xPretestModule9001" },
                 Names(Path.Combine(dir, "Logs", serial)).Select(n => n.Split('_')[0]));

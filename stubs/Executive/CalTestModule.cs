@@ -251,10 +251,18 @@ namespace Agilent.CalTest.ModuleCommon
             try
             {
                 WriteLogfileHeader(measurement);
+                var judged = GetService(typeof(IStatusService)) as StatusService;
+                int before = judged == null ? 0 : judged.Conditions.Count;
                 try
                 {
                     measurement.FillResources();
-                    status = ToStatus(measurement.RunSteps(vars ?? new object[0]));
+                    PrimaryOutcome outcome = measurement.RunSteps(vars ?? new object[0]);
+                    // An outcome that gives no verdict (Undefined, None, ...) leaves the verdict to the
+                    // conditions the operation judged: Fail when one failed, else Pass.
+                    status = ToStatus(outcome);
+                    if (status == CalTestStatusEnum.Undefined)
+                        status = judged != null && judged.Conditions.Skip(before).Any(c => CalTestStatus.Meaning(c.Status) != CalTestStatusEnum.Pass)
+                            ? CalTestStatusEnum.Fail : CalTestStatusEnum.Pass;
                 }
                 catch (Exception ex)
                 {
@@ -280,7 +288,7 @@ namespace Agilent.CalTest.ModuleCommon
         /// <summary>The error that ended the last operation that ended in one.</summary>
         public Exception LastError { get; private set; }
 
-        /// <summary>The operation's status for what its run reports.</summary>
+        /// <summary>The operation's status for what its run reports; Undefined for an outcome that gives no verdict.</summary>
         public static CalTestStatusEnum ToStatus(PrimaryOutcome outcome)
         {
             switch (outcome)
@@ -291,7 +299,7 @@ namespace Agilent.CalTest.ModuleCommon
                     return CalTestStatusEnum.Fail;
                 case PrimaryOutcome.Marginal: case PrimaryOutcome.Warning: case PrimaryOutcome.Levelling:
                     return CalTestStatusEnum.Warning;
-                case PrimaryOutcome.Error: case PrimaryOutcome.ApplicationError: case PrimaryOutcome.Critical:
+                case PrimaryOutcome.Error: case PrimaryOutcome.ApplicationError:
                     return CalTestStatusEnum.Error;
                 case PrimaryOutcome.Abort: case PrimaryOutcome.Aborted: case PrimaryOutcome.AbortFramework: case PrimaryOutcome.Canceled:
                 case PrimaryOutcome.Cancelled: case PrimaryOutcome.Terminated: case PrimaryOutcome.Skip:
