@@ -7,7 +7,6 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
     using System.Threading;
     using Agilent.Apa.MfgTools.MfgUtils;
     using Agilent.CalTest.ModuleCommon;
-    using Agilent.CalTest.Modules.M9430xPretest.Submodules;
     using Agilent.Etms.Drivers.Interfaces;
     using Agilent.Etms.Drivers.Standalone;
     using Agilent.NPIM943X.Calibration;

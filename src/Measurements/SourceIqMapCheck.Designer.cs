@@ -15,6 +15,6 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements {
 
     [global::Agilent.CalTest.ModuleCommon.CalTestAlgorithmAttribute(104, "Source IqMap Check", OperationTypeEnum.Adjustment, OperationRecoverTypeEnum.DetectAndReturnToBeginning)]
     [DesignerCategory("Code")]
-    internal partial class SourceIqMapCheck : Agilent.CalTest.Modules.M9430xPretest.M9430xPretestBase {
+    internal partial class SourceIqMapCheck : Agilent.CalTest.Modules.M9430xPretest.Measurements.M9430xPretestBase {
     }
 }
