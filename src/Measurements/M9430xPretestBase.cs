@@ -1727,7 +1727,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             int iTemp = 15;
             List<double> tempList = new List<double>();
 
-            csvFilePath = ConfigurationService.WorkingDirectory + @"\csv\" + "StatusTable2_Att.CSV";
+            csvFilePath = ConfigurationService.WorkingDirectory + @"\csv\" + "StatusTable2_Att.csv";
 
             readdata = new CSVDrivingData(csvFilePath);
             keylistdata = readdata.GetKeyDataList();
@@ -1761,7 +1761,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
             mList_Status_Att = pList_Status_Att;
 
-            csvFilePath = ConfigurationService.WorkingDirectory + @"\csv\" + "StatusTable2_Amp.CSV";
+            csvFilePath = ConfigurationService.WorkingDirectory + @"\csv\" + "StatusTable2_Amp.csv";
 
             readdata = new CSVDrivingData(csvFilePath);
             keylistdata = readdata.GetKeyDataList();
@@ -1994,7 +1994,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             ArrayList iterationsData;
             string tempDriveData;
 
-            readdata = new CSVDrivingData(ConfigurationService.WorkingDirectory + @"\csv\" + "FinalCompensationOfPxaAndCable.CSV");
+            readdata = new CSVDrivingData(ConfigurationService.WorkingDirectory + @"\csv\" + "FinalCompensationOfPxaAndCable.csv");
             iterationsData = readdata.GetKeyDataList();
 
             for (int index = 0; index < iterationsData.Count; index++)
