@@ -1678,9 +1678,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 //暂存数据测试点数据拼装
                 string dt = DateTime.Now.ToString();
 
-                // Colons from the time of day are replaced because Windows file names cannot
-                // contain them.
-                dt = dt.Replace(':', ' ');
+                // Colons from the time of day and slashes from the date are replaced because file
+                // names cannot contain them.
+                dt = dt.Replace(':', ' ').Replace('/', '-');
                 Padbtest.filesavepath = Path.Combine(dbdifSaveFilePath, "pretest" + "_" + dt + " " + sStationName) + ".dbdif";
 
                 Padbtest.Init(sModel, sBoardSerial, sMode, sProcess, sTemperature, sStationName);

@@ -48,7 +48,8 @@ namespace StandIn
                     if (q >= 0) answers.Add(Answer(part));
                     else Keep(part);
                 }
-                if (answers.Count > 0) mAnswers.Enqueue(string.Join(";", answers));
+                // A new query interrupts an answer not read yet: the device drops it (IEEE 488.2).
+                if (answers.Count > 0) { mAnswers.Clear(); mAnswers.Enqueue(string.Join(";", answers)); }
             }
         }
 
