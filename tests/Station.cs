@@ -1,5 +1,6 @@
 // Runs operations the way the example does: the example's Main is executed once (so it is the
 // entry assembly, as when started from the command line), then each run calls its Run method.
+// A bench value a test sets (Bench.Set) holds for its next run only.
 using System;
 using System.IO;
 using System.Linq;
@@ -22,8 +23,8 @@ namespace Tests
                 AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(Folder, "Host.exe"), new string[0]);
                 sStarted = true;
             }
-            Bench.Reset();
-            return Program.Run(args, new StringWriter());
+            try { return Program.Run(args, new StringWriter()); }
+            finally { Bench.Reset(); }
         }
 
         /// <summary>Runs with the limits file replaced by the given text, then puts it back.</summary>
