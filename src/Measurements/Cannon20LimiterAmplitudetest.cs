@@ -19,8 +19,6 @@ using Agilent.NPITestbase.InstrumentErrorCheck;
 using Agilent.NPIM943X.Debug;
 using Agilent.CalTest.Common;
 using Agilent.CalTest.ModuleCommon;
-using Agilent.CalTest.Modules.M9430xPretest.Servers;
-using Agilent.CalTest.Modules.M9430xPretest.Algorithms;
 using Agilent.SA98.NPIImageIO;
 
 

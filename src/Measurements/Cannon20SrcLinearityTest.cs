@@ -3,8 +3,6 @@ using Agilent.NPIM943X.RFIO;
 using Agilent.Apa.MfgTools.MfgUtils;
 using Agilent.CalTest.Common;
 using Agilent.CalTest.ModuleCommon;
-using Agilent.CalTest.Modules.M9430xPretest.Servers;
-using Agilent.CalTest.Modules.M9430xPretest.Algorithms;
 
 using Agilent.SAFaultDetectives.TestLib;
 using Agilent.TMDeveloper.ComponentModel;

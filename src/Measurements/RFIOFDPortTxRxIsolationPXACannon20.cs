@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using Agilent.Etms.DutDrivers.MBO.Standalone;
 using Agilent.Etms.MeasurementDrivers.Interfaces;
 using Agilent.Etms.Drivers.Interfaces;
@@ -14,8 +16,6 @@ using Agilent.NPIM943X.Drivers;
 using Agilent.Etms.MeasurementDrivers.Standalone;
 using Agilent.CalTest.Common;
 using Agilent.CalTest.ModuleCommon;
-using Agilent.CalTest.Modules.M9430xPretest.Servers;
-using Agilent.CalTest.Modules.M9430xPretest.Algorithms;
 using Agilent.SAFaultDetectives.TestLib;
 using Agilent.NPIM943X.RFInputPorts;
 using Agilent.NPIM943X.RFProcessors;
@@ -120,6 +120,28 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             DrivingDataFields.Add("Frequency(MHz)");
 
             PrintDrivingDataFields();
+        }
+
+        /// <summary>
+        /// Measures the row's path with the source and analyzer set up above: at each frequency
+        /// the source's tone is read at the analyzer's peak, less the source's -15 dBm.
+        /// </summary>
+        protected override List<double> MeasurePath(string sParam, List<double> freqs)
+        {
+            List<double> data = new List<double>();
+            double peak = 0;
+            foreach (double freq in freqs)
+            {
+                mMSG.DirectIOCommands.WriteDevice(string.Format(CultureInfo.InvariantCulture, ":SOURce:FREQuency {0} MHz", freq));
+                mPSA.DirectIOCommands.WriteDevice(string.Format(CultureInfo.InvariantCulture, ":SENSe:FREQuency:CENTer {0} MHz", freq));
+                mPSA.DirectIOCommands.WriteDevice(":INITiate:IMMediate");
+                mPSA.DirectIOCommands.WriteDevice("*OPC?");
+                mPSA.DirectIOCommands.ReadDevice(ref readstring);
+                mPSA.DirectIOCommands.WriteDevice(":CALCulate:MARKer1:MAXimum");
+                mPSA.DirectIOCommands.ReadDevice(":CALCulate:MARKer1:Y?", ref peak);
+                data.Add(peak + 15);
+            }
+            return data;
         }
 
         protected override void UserCleanup()

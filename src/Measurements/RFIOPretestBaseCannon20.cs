@@ -16,13 +16,12 @@ using Agilent.Apa.MfgTools.MfgUtils;
 
 
 using Agilent.TMDeveloper.ComponentModel;
+using Agilent.TMFramework.ComponentModel;
 using System.Collections.Generic;
 
 using Agilent.CalTest.Common;
 using Agilent.CalTest.Common.BaseTypes;
 using Agilent.CalTest.ModuleCommon;
-using Agilent.CalTest.Modules.M9430xPretest.Servers;
-using Agilent.CalTest.Modules.M9430xPretest.Algorithms;
 using Agilent.Etms.MeasurementDrivers.Interfaces;
 using Agilent.Etms.DutDrivers.MBO.Standalone;
 using Agilent.Etms.Drivers;
@@ -292,6 +291,116 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements {
             NetworkAnalyzer.WriteDevice("*RST");
 			
 		}
+
+        /// <summary>
+        /// Measures each driving-data row as the RFIO base does: sets the row's board path, picks
+        /// the cal set and S-parameter for the row's two ports, loads that cal set (at the row's
+        /// "Power" where the operation has that field), measures the path at the row's frequencies
+        /// and judges each point against the row's limits. The outcome is Fail when any point fails.
+        /// </summary>
+        public override PrimaryOutcome UserRun(object[] passParameters)
+        {
+            SetProgressBarTotalSteps(mSubTests.Count);
+            foreach (object row in mSubTests)
+            {
+                string subTest = row.ToString();
+                SetBoardPath(subTest);
+
+                string outPort, inPort;
+                RFIOPortMeasurement.GetPorts(mDrivingData, subTest, out outPort, out inPort);
+                string calSet = FindCalSetName(outPort, inPort);
+                SetupTestSetPorts(calSet);
+                NetworkAnalyzer.WriteDevice(@"MMEM:LOAD ""D:\C2RFIO_" + calSet + @".sta""");
+                if (DrivingDataFields.Contains("Power"))
+                {
+                    string power;
+                    mDrivingData.GetData(subTest, "Power", out power);
+                    NetworkAnalyzer.WriteDevice("SOUR:POW " + power);
+                }
+                string sParam = GetNASParam(outPort, inPort, calSet);
+
+                List<double> freqs = RFIOPortMeasurement.GetFrequencies(mDrivingData, subTest);
+                List<double> data = MeasurePath(sParam, freqs);
+
+                string units;
+                double lower, upper;
+                RFIOPortMeasurement.GetLimits(mDrivingData, subTest, out units, out lower, out upper);
+                for (int i = 0; i < freqs.Count; i++)
+                {
+                    UpdateStatus(compareDatumToLimits(data[i], lower, upper));
+                    UpdateTestResult(RFIOPortMeasurement.Condition(mDrivingData, subTest, DrivingDataFields, sParam, freqs[i]), data[i], units, upper, lower);
+                }
+                IncrementProgress();
+            }
+            return Status;
+        }
+
+        /// <summary>
+        /// The row's path at its frequencies (MHz): the S-parameter's trace read from the network
+        /// analyzer, interpolated to the frequencies.
+        /// </summary>
+        protected virtual List<double> MeasurePath(string sParam, List<double> freqs)
+        {
+            List<double> measFreqs, measData;
+            RFIOPortMeasurement.MeasureTrace(NetworkAnalyzer, sParam, out measFreqs, out measData);
+            return InterpDataList(measFreqs, measData, freqs);
+        }
+
+        /// <summary>
+        /// Sets the row's board path from the default setting: the path named in "Board Path" (the
+        /// Tx port through the row's "Tx Path": HiPower, Thru or Att), then the settings that the
+        /// operation's fields name (limiting amp, receiver preamp, uplink attenuation, source
+        /// attenuator 610 or 640).
+        /// </summary>
+        protected void SetBoardPath(string subTest)
+        {
+            string path, txPath;
+            bool hiPwr = false, on;
+            int dB;
+            mDrivingData.GetData(subTest, "Board Path", out path);
+            if (DrivingDataFields.Contains("High power path")) mDrivingData.GetData(subTest, "High power path", out hiPwr);
+            RFIODriver.RFIODefaultSetting();
+            switch (path)
+            {
+                case "Tx":
+                    mDrivingData.GetData(subTest, "Tx Path", out txPath);
+                    RFIODriver.Set_TxCannon20((int)Enum.Parse(typeof(RFIODebugBoardDriverCannon20.Cannon20TxPath), txPath));
+                    break;
+                case "Rx": RFIODriver.Set_RxCannon20(); break;
+                case "Full Dnlink 1": RFIODriver.Set_Full_Dnlink_1(); break;
+                case "Half Dnlink 2": RFIODriver.Set_Half_DnLink_2(hiPwr); break;
+                case "Full Uplink 1": RFIODriver.Set_Full_UpLink_1(); break;
+                case "Half Uplink 2": RFIODriver.Set_Half_UpLink_2(); break;
+                case "Full Duplex 1": RFIODriver.Set_Full_Dnlink_1(); RFIODriver.Set_Full_UpLink_1(); break;
+                case "Source Loopback": RFIODriver.Source_LPB(); break;
+                default: throw new Exception("Invalid RFIO board path: " + path);
+            }
+            if (DrivingDataFields.Contains("Limiting Amp Path"))
+            {
+                mDrivingData.GetData(subTest, "Limiting Amp Path", out on);
+                RFIODriver.Limiting_Amp_OnOff(on);
+            }
+            foreach (string preamp in new string[] { "Preamp", "RCVR Amp" })
+            {
+                if (!DrivingDataFields.Contains(preamp)) continue;
+                mDrivingData.GetData(subTest, preamp, out on);
+                RFIODriver.Set_UpLink_PA_On_Off(on);
+            }
+            if (DrivingDataFields.Contains("Attenuation"))
+            {
+                mDrivingData.GetData(subTest, "Attenuation", out dB);
+                RFIODriver.Set_Rec_Attn(dB);
+            }
+            if (DrivingDataFields.Contains("Attenuator"))
+            {
+                string attenuator;
+                mDrivingData.GetData(subTest, "Attenuator", out attenuator);
+                mDrivingData.GetData(subTest, "Attenuator Setting(dB)", out dB);
+                if (attenuator == "610") RFIODriver.Set_First_Src_Attn(dB);
+                else if (attenuator == "640") RFIODriver.Set_Second_Src_Attn(dB);
+                else throw new Exception("Invalid source attenuator: " + attenuator);
+            }
+        }
 
         /// <summary>
         /// Looks for a datum in the range by comparing it to the upper and lower limits

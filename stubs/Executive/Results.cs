@@ -132,7 +132,7 @@ namespace Agilent.TMDeveloper.ComponentModel.Services.Runtime
             foreach (Attribute a in attributes ?? new Attribute[0])
             {
                 var kind = a as PropertyKindAttribute;
-                if (kind != null && (kind.Kind == PropertyKinds.Independent || kind.Kind == PropertyKinds.Condition))
+                if (kind != null && (kind.Kind == PropertyKinds.Independent || kind.Kind == PropertyKinds.Condition || kind.Kind == PropertyKinds.Measurand))
                     f.Parametric = Parametric.Yes;
                 var units = a as UnitsAttribute;
                 if (units != null) f.Units = units.Units ?? "";

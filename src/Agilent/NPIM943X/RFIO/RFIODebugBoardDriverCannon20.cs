@@ -67,7 +67,7 @@ namespace Agilent.NPIM943X.RFIO
             HalfDupPrt1 = 1, //changed in Rev B broadbnad - line 5
             HalfDupPrt2 = 3
         }
-        enum Cannon20TxPath
+        public enum Cannon20TxPath
         {
             HiPower = 0,
             Thru = 1,
