@@ -10,6 +10,7 @@ using Agilent.NPIM943X.Debug;
 using Agilent.NPIM943X.RFIO;
 using Agilent.SAFaultDetectives.TestLib;
 using Agilent.TMDeveloper.ComponentModel;
+using Agilent.TMFramework.ComponentModel;
 using System.Text.RegularExpressions;
 using Agilent.Apa.MfgTools.MfgUtils;
 using Agilent.Etms.Drivers;
@@ -252,6 +253,162 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             // Runs last, after the analyzer reset, so the board starts each test from its default
             // switch state.
             RFIODriver.RFIODefaultSetting();
+        }
+
+        /// <summary>
+        /// Measures each driving-data row with the steps the RFIO base shares (RFIOPortMeasurement):
+        /// sets the row's board path, picks the cal set and S-parameter of its ports, reads the
+        /// analyzer's trace and judges it against the row's limits at the row's frequencies. A row on
+        /// the NF channel is measured again for each NF path its frequencies pass through. A row that
+        /// names a spur sweep is judged once, on the highest point of its trace. The outcome is Fail
+        /// when any point fails.
+        /// </summary>
+        public override PrimaryOutcome UserRun(object[] passParameters)
+        {
+            SetProgressBarTotalSteps(mSubTests.Count);
+            foreach (object row in mSubTests)
+            {
+                string subTest = row.ToString();
+                SetBoardPath(subTest);
+
+                string outPort, inPort;
+                RFIOPortMeasurement.GetPorts(mDrivingData, subTest, out outPort, out inPort);
+                string calSet = FindCalSetName(outPort, inPort);
+                SetupTestSetPorts(calSet);
+                NetworkAnalyzer.WriteDevice("MMEM:LOAD \"D:\\C2RFIO_" + calSet + ".sta\"");
+                string sParam = GetNASParam(outPort, inPort, calSet);
+                if (DrivingDataFields.Contains("Power"))
+                {
+                    string power;
+                    mDrivingData.GetData(subTest, "Power", out power);
+                    NetworkAnalyzer.WriteDevice("SOUR:POW " + power);
+                }
+                SetFrequencyOffset(subTest, sParam);
+
+                string units;
+                double lower, upper;
+                if (DrivingDataFields.Contains("Upper Limits"))
+                {
+                    mDrivingData.GetData(subTest, "Units", out units);
+                    mDrivingData.GetData(subTest, "Lower Limits", out lower);
+                    mDrivingData.GetData(subTest, "Upper Limits", out upper);
+                }
+                else RFIOPortMeasurement.GetLimits(mDrivingData, subTest, out units, out lower, out upper);
+
+                List<double> measFreqs = null, measData = null;
+                if (DrivingDataFields.Contains("SwpStartFreq"))
+                {
+                    RFIOPortMeasurement.MeasureTrace(NetworkAnalyzer, sParam, out measFreqs, out measData);
+                    double worst = measData.Max();
+                    UpdateStatus(compareDatumToLimits(worst, lower, upper));
+                    UpdateTestResult(RFIOPortMeasurement.Condition(mDrivingData, subTest, DrivingDataFields, sParam, 0), worst, units, upper, lower);
+                    IncrementProgress();
+                    continue;
+                }
+
+                bool nfChannel = RowFlag(subTest, "NFChannel");
+                string measuredPath = null;
+                foreach (double freq in RFIOPortMeasurement.GetFrequencies(mDrivingData, subTest))
+                {
+                    string nfPath = nfChannel ? RFIODriver.GetNFPath(freq, true) : "";
+                    if (measuredPath != nfPath)
+                    {
+                        if (nfChannel) RFIODriver.NFChannelSel(nfPath);
+                        RFIOPortMeasurement.MeasureTrace(NetworkAnalyzer, sParam, out measFreqs, out measData);
+                        measuredPath = nfPath;
+                    }
+                    double datum = InterpDataList(measFreqs, measData, new List<double> { freq })[0];
+                    UpdateStatus(compareDatumToLimits(datum, lower, upper));
+                    UpdateTestResult(RFIOPortMeasurement.Condition(mDrivingData, subTest, DrivingDataFields, sParam, freq), datum, units, upper, lower);
+                }
+                IncrementProgress();
+            }
+            return Status;
+        }
+
+        /// <summary>
+        /// Sets the row's board path from the default setting: the path named in "Board Path" (the Tx
+        /// port on its "Tx Path", the half duplex downlink on or off its "High power path"), then the
+        /// settings that the operation's fields name: LO channel, limiting amp, uplink preamp
+        /// ("Preamp" or "RCVR Amp") and attenuation, source attenuator 610 or 640, NF channel or
+        /// through path.
+        /// </summary>
+        protected void SetBoardPath(string subTest)
+        {
+            string path;
+            mDrivingData.GetData(subTest, "Board Path", out path);
+            RFIODriver.RFIODefaultSetting();
+            switch (path)
+            {
+                case "Tx Port":
+                    string txPath;
+                    mDrivingData.GetData(subTest, "Tx Path", out txPath);
+                    RFIODriver.Set_TxPort((int)Enum.Parse(typeof(RFIODebugBoardDriverCannon25.SrcTxPath), txPath));
+                    break;
+                case "Half Dnlink 2":
+                    bool hiPwr;
+                    mDrivingData.GetData(subTest, "High power path", out hiPwr);
+                    RFIODriver.Set_Half_DnLink_2(hiPwr);
+                    break;
+                case "Rx Port": RFIODriver.SetRxPort(); break;
+                case "Half Uplink 2": RFIODriver.Set_Half_UpLink_2(); break;
+                case "Source Loopback": RFIODriver.Source_LPB(); break;
+                default: throw new Exception("Invalid RFIO board path: " + path);
+            }
+            if (RowFlag(subTest, "Use LO Channel")) RFIODriver.SetVCOChannel(true);
+            if (DrivingDataFields.Contains("Limiting Amp Path")) RFIODriver.Limiting_Amp_OnOff(RowFlag(subTest, "Limiting Amp Path"));
+            if (DrivingDataFields.Contains("Preamp")) RFIODriver.Set_UpLink_PA_On_Off(RowFlag(subTest, "Preamp"));
+            if (DrivingDataFields.Contains("RCVR Amp")) RFIODriver.Set_UpLink_PA_On_Off(RowFlag(subTest, "RCVR Amp"));
+            int dB;
+            if (DrivingDataFields.Contains("Attenuation"))
+            {
+                mDrivingData.GetData(subTest, "Attenuation", out dB);
+                RFIODriver.Set_Rec_Attn(dB);
+            }
+            if (DrivingDataFields.Contains("Attenuator"))
+            {
+                string attenuator;
+                mDrivingData.GetData(subTest, "Attenuator", out attenuator);
+                mDrivingData.GetData(subTest, "Attenuator Setting(dB)", out dB);
+                if (attenuator == "610") RFIODriver.Set_First_Src_Attn(dB);
+                else if (attenuator == "640") RFIODriver.Set_Second_Src_Attn(dB);
+                else throw new Exception("Invalid source attenuator: " + attenuator);
+            }
+            if (DrivingDataFields.Contains("NFChannel")) RFIODriver.SwitchNF_ThruPath(!RowFlag(subTest, "NFChannel"));
+        }
+
+        /// <summary>The row's TRUE/FALSE column of a field the operation names; false when it names none.</summary>
+        private bool RowFlag(string subTest, string field)
+        {
+            bool on = false;
+            if (DrivingDataFields.Contains(field)) mDrivingData.GetData(subTest, field, out on);
+            return on;
+        }
+
+        /// <summary>
+        /// The analyzer's frequency offset for the row, in the form SetNAToVCOMode writes it: a spur
+        /// sweep drives the input port over InputstartFreq-InputstopFreq and receives on the output
+        /// port over SwpStartFreq-SwpStopFreq (MHz); a row on the LO channel sets VCO mode; any
+        /// other row measures with the offset off.
+        /// </summary>
+        private void SetFrequencyOffset(string subTest, string sParam)
+        {
+            if (DrivingDataFields.Contains("SwpStartFreq"))
+            {
+                double inStart, inStop, swpStart, swpStop;
+                mDrivingData.GetData(subTest, "InputstartFreq", out inStart);
+                mDrivingData.GetData(subTest, "InputstopFreq", out inStop);
+                mDrivingData.GetData(subTest, "SwpStartFreq", out swpStart);
+                mDrivingData.GetData(subTest, "SwpStopFreq", out swpStop);
+                string outPort = sParam.Substring(1, 1), inPort = sParam.Substring(2, 1);
+                NetworkAnalyzer.WriteDevice(":SENS1:OFFS:PORT" + inPort + ":STAR " + inStart * 1e6);
+                NetworkAnalyzer.WriteDevice(":SENS1:OFFS:PORT" + inPort + ":STOP " + inStop * 1e6);
+                NetworkAnalyzer.WriteDevice(":SENS1:OFFS:PORT" + outPort + ":STAR " + swpStart * 1e6);
+                NetworkAnalyzer.WriteDevice(":SENS1:OFFS:PORT" + outPort + ":STOP " + swpStop * 1e6);
+                NetworkAnalyzer.WriteDevice(":SENS1:OFFS ON");
+            }
+            else if (RowFlag(subTest, "Use LO Channel")) SetNAToVCOMode(sParam);
+            else NetworkAnalyzer.WriteDevice(":SENS1:OFFS OFF");
         }
 
         protected override void UserCleanup()

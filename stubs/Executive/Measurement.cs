@@ -41,6 +41,15 @@ namespace Agilent.TMDeveloper.ComponentModel
     }
 }
 
+namespace Agilent.TMFramework.ModuleFramework
+{
+    /// <summary>The framework's resource kinds, as numbers of ResourceKind (the files cast one to the other).</summary>
+    public enum ResourceKindEnum
+    {
+        InstrumentDriver = Agilent.TMDeveloper.ComponentModel.ResourceKind.InstrumentDriver,
+    }
+}
+
 namespace Agilent.CalTest.Common.CommonTypes
 {
     /// <summary>A checked condition, handed to the pause service, which may ask to repeat or abort.</summary>
