@@ -73,9 +73,11 @@ namespace StandIn
                 {
                     int q = part.IndexOf('?');
                     if (q >= 0) answers.Add(Answer(part));
+                    else if (IsReset(part)) State.Clear();
                     else Keep(part);
                 }
-                if (answers.Count > 0) mAnswers.Enqueue(string.Join(";", answers));
+                // A new query discards a reply that was never read (IEEE 488.2 query interrupted).
+                if (answers.Count > 0) { mAnswers.Clear(); mAnswers.Enqueue(string.Join(";", answers)); }
             }
         }
 
@@ -98,6 +100,13 @@ namespace StandIn
         {
             WriteDevice(query);
             return Read();
+        }
+
+        /// <summary>*RST and a preset put the device back to its defaults: the kept settings go.</summary>
+        static bool IsReset(string command)
+        {
+            string c = command.Trim().TrimStart(':').ToUpperInvariant();
+            return c == "*RST" || c == "SYST:PRES" || c == "SYSTEM:PRESET";
         }
 
         /// <summary>Keeps a setting: "HEADER value" (or a bare "HEADER").</summary>
