@@ -14,9 +14,9 @@ namespace Agilent.NPIM943X.Debug
 
         public static FTDI myFTDI { get; private set; }
 
-        /// <summary>Register addresses of the RFIO board's source (modulator) and receiver (downconverter) control words.</summary>
-        public int RFIOControlModulator_address { get { return 0x20; } }
-        public int RFIOControlDownconverter_address { get { return 0x21; } }
+        /// <summary>Register addresses of the RFIO board's source (modulator) and receiver (downconverter) control words (as RFIO_RegDefs gives them).</summary>
+        public int RFIOControlModulator_address { get { return 3; } }
+        public int RFIOControlDownconverter_address { get { return 2; } }
         /// <summary>The RFIO board control register (the address RFIO_RegDefs gives it).</summary>
         public int Board_Control_address { get { return 30; } }
 
