@@ -97,7 +97,6 @@ namespace Agilent.Etms.Drivers.Interfaces.MXG.Digital { internal static class Na
 namespace Agilent.Etms.Drivers.SDF.Interfaces { internal static class NamespaceMarker { } }
 namespace Agilent.Etms.Drivers.SDF.Standalone { internal static class NamespaceMarker { } }
 namespace Agilent.Etms.Drivers.Standalone { internal static class NamespaceMarker { } }
-namespace Agilent.Etms.Drivers.Standalone.M98xxx { internal static class NamespaceMarker { } }
 namespace Agilent.Etms.Drivers.Standalone.Switch2740 { internal static class NamespaceMarker { } }
 namespace Agilent.Etms.Drivers.StandaloneExceptions { internal static class NamespaceMarker { } }
 namespace Agilent.Etms.Drivers.TestDevices { internal static class NamespaceMarker { } }
@@ -119,17 +118,13 @@ namespace Agilent.Etms.Messages { internal static class NamespaceMarker { } }
 namespace Agilent.Etms.SupportingComponents.ModuleUtilities { internal static class NamespaceMarker { } }
 namespace Agilent.Etms.SwitchingDrivers { internal static class NamespaceMarker { } }
 namespace Agilent.Etms.UserServiceInterfaces.CommonResults { internal static class NamespaceMarker { } }
-namespace Agilent.Instrument { internal static class NamespaceMarker { } }
 namespace Agilent.MBTS.TradFlow.Common { internal static class NamespaceMarker { } }
 namespace Agilent.ModularInstruments.Common { internal static class NamespaceMarker { } }
 namespace Agilent.ModularInstruments.Core { internal static class NamespaceMarker { } }
 namespace Agilent.ModularInstruments.Core.Calibration { internal static class NamespaceMarker { } }
-namespace Agilent.ModularInstruments.Core.DspLib { internal static class NamespaceMarker { } }
-namespace Agilent.ModularInstruments.Core.Events { internal static class NamespaceMarker { } }
 namespace Agilent.ModularInstruments.Core.Module { internal static class NamespaceMarker { } }
 namespace Agilent.ModularInstruments.Core.Register { internal static class NamespaceMarker { } }
 namespace Agilent.ModularInstruments.Core.Settings { internal static class NamespaceMarker { } }
-namespace Agilent.ModularInstruments.Core.Utility { internal static class NamespaceMarker { } }
 namespace Agilent.ModularInstruments.Interactive { internal static class NamespaceMarker { } }
 namespace Agilent.ModularInstruments.Module.M960x.IVI { internal static class NamespaceMarker { } }
 namespace Agilent.ModularInstruments.SwitchBlocks { internal static class NamespaceMarker { } }
@@ -140,7 +135,6 @@ namespace Agilent.NPIM9430.PowerSupplyApplication { internal static class Namesp
 namespace Agilent.NPIM943X { internal static class NamespaceMarker { } }
 namespace Agilent.NPIM943X.Calibration { internal static class NamespaceMarker { } }
 namespace Agilent.NPIM943X.DCLOnullingNewCalibration { internal static class NamespaceMarker { } }
-namespace Agilent.NPIM943X.DCLOnullingNewCalibration.Core.DspLib { internal static class NamespaceMarker { } }
 namespace Agilent.NPIM943X.DebugAndDiagUtils { internal static class NamespaceMarker { } }
 namespace Agilent.NPIM943X.Drivers { internal static class NamespaceMarker { } }
 namespace Agilent.NPIM943X.Flash.FlashFile { internal static class NamespaceMarker { } }
@@ -154,11 +148,9 @@ namespace Agilent.NPIM943X.RFProcessors { internal static class NamespaceMarker 
 namespace Agilent.NPIM943X.TracelLog { internal static class NamespaceMarker { } }
 namespace Agilent.NPITestbase { internal static class NamespaceMarker { } }
 namespace Agilent.NPITestbase.CSVData { internal static class NamespaceMarker { } }
-namespace Agilent.NPITestbase.CSVreadwrite { internal static class NamespaceMarker { } }
 namespace Agilent.NPITestbase.InstrumentControl { internal static class NamespaceMarker { } }
 namespace Agilent.NPITestbase.InstrumentControl.Common { internal static class NamespaceMarker { } }
 namespace Agilent.NPITestbase.InstrumentErrorCheck { internal static class NamespaceMarker { } }
-namespace Agilent.NewCalibration.Receiver { internal static class NamespaceMarker { } }
 namespace Agilent.ObtPhysics { internal static class NamespaceMarker { } }
 namespace Agilent.ObtPhysics.ModuleDriver { internal static class NamespaceMarker { } }
 namespace Agilent.ObtPhysics.ModuleDriver.Common { internal static class NamespaceMarker { } }
@@ -171,7 +163,6 @@ namespace Agilent.ObtPhysics.ModuleDriver.Modulettr.TestLib.Sequence.Action { in
 namespace Agilent.ObtPhysics.ModuleDriver.TRxModule { internal static class NamespaceMarker { } }
 namespace Agilent.ObtPhysics.ModuleDriver.TRxModule.BasebandGenerator { internal static class NamespaceMarker { } }
 namespace Agilent.ObtPhysics.ModuleDriver.TRxModule.Boards { internal static class NamespaceMarker { } }
-namespace Agilent.ObtPhysics.ModuleDriver.TRxModule.Boards.Digitizer { internal static class NamespaceMarker { } }
 namespace Agilent.ObtPhysics.ModuleDriver.TRxModule.Boards.Downconverter { internal static class NamespaceMarker { } }
 namespace Agilent.ObtPhysics.ModuleDriver.TRxModule.Downconverter { internal static class NamespaceMarker { } }
 namespace Agilent.ObtPhysics.ModuleDriver.TRxModule.Downconverter.Carrier { internal static class NamespaceMarker { } }
@@ -193,7 +184,6 @@ namespace Agilent.TMDeveloper.Diagnostics { internal static class NamespaceMarke
 namespace Agilent.TMDeveloper.OperationModel { internal static class NamespaceMarker { } }
 namespace Agilent.TMFramework { internal static class NamespaceMarker { } }
 namespace Agilent.TMFramework.AgtBench_IO { internal static class NamespaceMarker { } }
-namespace Agilent.TMFramework.AgtExec.TmDevInterface { internal static class NamespaceMarker { } }
 namespace Agilent.TMFramework.ApplicationFramework { internal static class NamespaceMarker { } }
 namespace Agilent.TMFramework.BaseComponents { internal static class NamespaceMarker { } }
 namespace Agilent.TMFramework.Common { internal static class NamespaceMarker { } }
@@ -230,7 +220,6 @@ namespace Agilent.TMFramework.MeasurementLibrary { internal static class Namespa
 namespace Agilent.TMFramework.MeasurementLibrary.Configurations { internal static class NamespaceMarker { } }
 namespace Agilent.TMFramework.MeasurementLibrary.Measurements { internal static class NamespaceMarker { } }
 namespace Agilent.TMFramework.Measurements { internal static class NamespaceMarker { } }
-namespace Agilent.TMFramework.ModuleFramework { internal static class NamespaceMarker { } }
 namespace Agilent.TMFramework.ModuleInformation { internal static class NamespaceMarker { } }
 namespace Agilent.TMFramework.RefInstSession { internal static class NamespaceMarker { } }
 namespace Agilent.TMFramework.RefSessionBase { internal static class NamespaceMarker { } }
@@ -258,7 +247,6 @@ namespace Agilent.TMFramework.UtilityLibrary { internal static class NamespaceMa
 namespace Agilent.TMFramework.UtilityServices { internal static class NamespaceMarker { } }
 namespace Agilent.TMFramework.Visa { internal static class NamespaceMarker { } }
 namespace BitMapSampleCs { internal static class NamespaceMarker { } }
-namespace CXACommonLib.CSVData { internal static class NamespaceMarker { } }
 namespace DevComponent { internal static class NamespaceMarker { } }
 namespace Ivi.Driver { internal static class NamespaceMarker { } }
 namespace Keysight.ModularInstruments.Core { internal static class NamespaceMarker { } }
