@@ -178,10 +178,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 this.mMSG.DirectIOCommands.WriteDevice(":OUTPut:STATe ON");
 
                 //ininitial instrument variable
-                this.mDCboard.IsBealge22HW = this.IsBealge22HW();
+                this.mDCboard.IsBealge22HW = this.IsBealge22HW(0);
                 // The product type is cast straight to the board enum, so its numeric values must
                 // match BoardVersion.
-                this.mDCboard.DNCBoardVersion = (Register_Analyzer.BoardVersion)this.ProductType();
+                this.mDCboard.DNCBoardVersion = (Register_Analyzer.BoardVersion)this.ProductType(0);
                 this.mDCboard.Ininitial_Analyzer();
                 // The board is re-initialized on each redo, so a retried pass starts from the same
                 // register state.

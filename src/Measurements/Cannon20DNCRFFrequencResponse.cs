@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Threading;
 using System.ComponentModel;
-using Agilent.CalTest.Modules.M9430xPretest.Properties;
 using Agilent.CalTest.Modules.M9430xPretest;
 using Agilent.CalTest.ModuleCommon;
 using Agilent.TMFramework.ComponentModel;

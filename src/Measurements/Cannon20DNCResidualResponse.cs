@@ -145,8 +145,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 
 
                 //ininitial instrument variable
-                this.mDCboard.IsBealge22HW = this.IsBealge22HW();
-                this.mDCboard.DNCBoardVersion = (Register_Analyzer.BoardVersion)this.ProductType();
+                this.mDCboard.IsBealge22HW = this.IsBealge22HW(0);
+                this.mDCboard.DNCBoardVersion = (Register_Analyzer.BoardVersion)this.ProductType(0);
                 this.mDCboard.Ininitial_Analyzer();
                 this.mDCboard.ReferenceStateSet();
 

@@ -10,9 +10,7 @@ using Agilent.NPITestbase.CSVreadwrite;
 using Agilent.NPIM943X.DCLOnullingNewCalibration;
 using Agilent.CalTest.Common;
 using Agilent.CalTest.ModuleCommon;
-using Agilent.CalTest.Modules.M9430xPretest.Servers;
 using Agilent.CalTest.Modules.M9430xPretest.Measurements;
-using Agilent.CalTest.Modules.M9430xPretest.Algorithms;
 using Agilent.SAFaultDetectives.TestLib;
 
 namespace Agilent.CalTest.Modules.M9430xPretest.Measurements {

@@ -76,6 +76,10 @@ namespace Agilent.NPIM943X.Downconverter
         public BoardVersion DNCBoardVersion { get; set; }
         public bool IsBealge22HW { get; set; }
         public bool IsWLAN11ACSpecial { get; set; }
+        /// <summary>Holds the band path set at the band's centre while a sweep retunes the VCO (Cannon2.0 boards).</summary>
+        public bool BandLock { set { sBoard.Keep("BandLock", value); } }
+        /// <summary>Tunes the LO in its own steps (Cannon boards).</summary>
+        public bool LOTuningMode { set { sBoard.Keep("LOTuningMode", value); } }
         public bool AT2Calibratedflag { set { sBoard.Keep("AT2Calibratedflag", value); } }
         public decimal inputfreq { get; set; }
         /// <summary>The IF output frequency (MHz) the board is tuned to.</summary>
@@ -91,6 +95,7 @@ namespace Agilent.NPIM943X.Downconverter
         public int SW_11_Num { get; set; }
         public int SW_2LO_NULLING_Num { get; set; }
         public int SW_2LO_Filter_Num { get; set; }
+        public int IF2ndFilter_Num { get; set; }
         public int SW_7_8_Num { get; set; }
         public int SW_9_10_Num { get; set; }
         public int IF_SEL_1_2_Num { get; set; }
@@ -130,7 +135,7 @@ namespace Agilent.NPIM943X.Downconverter
         public void RfControl_Write()
         {
             Write("RfControl", "AT2", AT2, "SW_2LO_Filter", SW_2LO_Filter_Num, "SW_7_8", SW_7_8_Num, "SW_9_10", SW_9_10_Num,
-                "SW_2LO_NULLING", SW_2LO_NULLING_Num);
+                "SW_2LO_NULLING", SW_2LO_NULLING_Num, "IF2ndFilter", IF2ndFilter_Num);
         }
 
         public void RfCalPeriod_Write() { Write("RfCalPeriod", "CAL_CLK_EN", CAL_CLK_EN_Num, "StepCal_Select", StepCal_Select_Num); }
