@@ -1,7 +1,8 @@
 // Stand-in for the downconverter's LO-nulling calibration library (LoNullingCal, the receiver
 // module it drives, its Complex type) and the instrument helper it measures with
 // (InstrumentOperate): a search over the board's I/Q nulling DAC codes for the least LO leakage
-// seen on the analyzer, starting from the codes and step sizes in LONullingData.dat.
+// seen on the analyzer, starting from the codes and step sizes in LONullingData.dat (else from
+// mid-scale, halving the step).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -90,23 +91,28 @@ namespace Agilent.NewCalibration.Receiver
         public Complex SigleFrquencyAlignment(ReceiverModule receiverModule, InstrumentOperate pXAoperate, int iOption, double freq, ref double[] fAmpmax)
         {
             BandData band;
-            if (!mBands.TryGetValue(iOption, out band)) throw new ArgumentException("LO-nulling data has no band " + iOption);
+            // With no data file read, the search starts at mid-scale of the 16-bit DACs and halves
+            // its step from a quarter of the range down to one code.
+            bool halving = mBands.Count == 0;
+            if (halving) band = new BandData { I = 32768, Q = 32768, Step = 16384, Steps = 1 };
+            else if (!mBands.TryGetValue(iOption, out band)) throw new ArgumentException("LO-nulling data has no band " + iOption);
             int[] best = { band.I, band.Q };
             receiverModule.SetNullingDacs(best[0], best[1]);
             double least = pXAoperate.MeasurePeak(freq);
             for (int axis = 0; axis < 2; axis++)
-            {
-                int centre = best[axis];
-                for (int k = -band.Steps; k <= band.Steps; k++)
+                for (int step = band.Step; step >= 1; step = halving ? step / 2 : 0)
                 {
-                    if (k == 0) continue;
-                    int[] codes = (int[])best.Clone();
-                    codes[axis] = centre + k * band.Step;
-                    receiverModule.SetNullingDacs(codes[0], codes[1]);
-                    double level = pXAoperate.MeasurePeak(freq);
-                    if (level < least) { least = level; best = codes; }
+                    int centre = best[axis];
+                    for (int k = -band.Steps; k <= band.Steps; k++)
+                    {
+                        if (k == 0) continue;
+                        int[] codes = (int[])best.Clone();
+                        codes[axis] = centre + k * step;
+                        receiverModule.SetNullingDacs(codes[0], codes[1]);
+                        double level = pXAoperate.MeasurePeak(freq);
+                        if (level < least) { least = level; best = codes; }
+                    }
                 }
-            }
             receiverModule.SetNullingDacs(best[0], best[1]);
             if (fAmpmax == null || fAmpmax.Length == 0) fAmpmax = new double[1];
             fAmpmax[0] = least;
