@@ -362,12 +362,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 string subTest = row.ToString();
                 SetBoardPath(subTest);
 
-                string outPort, inPort;
-                RFIOPortMeasurement.GetPorts(mDrivingData, subTest, out outPort, out inPort);
-                string calSet = FindCalSetName(outPort, inPort);
-                SetupTestSetPorts(calSet);
-                NetworkAnalyzer.WriteDevice("MMEM:LOAD \"D:\\B2RFIO_" + calSet + ".sta\"");
-                string sParam = GetNASParam(outPort, inPort, calSet);
+                string sParam = RFIOPortMeasurement.LoadCalSet(mDrivingData, subTest, DrivingDataFields, NetworkAnalyzer, "B2RFIO_",
+                    FindCalSetName, SetupTestSetPorts, GetNASParam);
 
                 List<double> measFreqs, measData;
                 RFIOPortMeasurement.MeasureTrace(NetworkAnalyzer, sParam, out measFreqs, out measData);
@@ -395,8 +391,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         protected void SetBoardPath(string subTest)
         {
             string path;
-            bool hiPwr = false, on;
-            int dB;
+            bool hiPwr = false;
             mDrivingData.GetData(subTest, "Board Path", out path);
             if (DrivingDataFields.Contains("High power path")) mDrivingData.GetData(subTest, "High power path", out hiPwr);
             RFIODriver.RFIODefaultSetting();
@@ -414,30 +409,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 case "Source Loopback": RFIODriver.Source_LPB(); break;
                 default: throw new Exception("Invalid RFIO board path: " + path);
             }
-            if (DrivingDataFields.Contains("Limiting Amp Path"))
-            {
-                mDrivingData.GetData(subTest, "Limiting Amp Path", out on);
-                RFIODriver.Limiting_Amp_OnOff(on);
-            }
-            if (DrivingDataFields.Contains("Preamp"))
-            {
-                mDrivingData.GetData(subTest, "Preamp", out on);
-                RFIODriver.Set_UpLink_PA_On_Off(on);
-            }
-            if (DrivingDataFields.Contains("Attenuation"))
-            {
-                mDrivingData.GetData(subTest, "Attenuation", out dB);
-                RFIODriver.Set_Rec_Attn(dB);
-            }
-            if (DrivingDataFields.Contains("Attenuator"))
-            {
-                string attenuator;
-                mDrivingData.GetData(subTest, "Attenuator", out attenuator);
-                mDrivingData.GetData(subTest, "Attenuator Setting(dB)", out dB);
-                if (attenuator == "610") RFIODriver.Set_First_Src_Attn(dB);
-                else if (attenuator == "640") RFIODriver.Set_Second_Src_Attn(dB);
-                else throw new Exception("Invalid source attenuator: " + attenuator);
-            }
+            RFIOPortMeasurement.ApplyRowSettings(mDrivingData, subTest, DrivingDataFields, RFIODriver.Limiting_Amp_OnOff,
+                RFIODriver.Set_UpLink_PA_On_Off, RFIODriver.Set_Rec_Attn, RFIODriver.Set_First_Src_Attn, RFIODriver.Set_Second_Src_Attn);
         }
 
         /// <summary>
@@ -719,6 +692,65 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
     /// </summary>
     internal static class RFIOPortMeasurement
     {
+        /// <summary>
+        /// Picks the row's cal set from its ports, sets the test set up for it and loads its state
+        /// file (prefix + cal set + ".sta"), then, where the operation has a "Power" field, the
+        /// row's source level; gives the S-parameter that measures the out port from the in port.
+        /// </summary>
+        public static string LoadCalSet(CSVDrivingData drivingData, string subTest, List<string> fields, InstrumentBase networkAnalyzer,
+            string stateFilePrefix, Func<string, string, string> findCalSetName, Action<string> setupTestSetPorts,
+            Func<string, string, string, string> getNASParam)
+        {
+            string outPort, inPort;
+            GetPorts(drivingData, subTest, out outPort, out inPort);
+            string calSet = findCalSetName(outPort, inPort);
+            setupTestSetPorts(calSet);
+            networkAnalyzer.WriteDevice("MMEM:LOAD \"D:\\" + stateFilePrefix + calSet + ".sta\"");
+            if (fields.Contains("Power"))
+            {
+                string power;
+                drivingData.GetData(subTest, "Power", out power);
+                networkAnalyzer.WriteDevice("SOUR:POW " + power);
+            }
+            return getNASParam(outPort, inPort, calSet);
+        }
+
+        /// <summary>
+        /// Applies the board settings that the operation's fields name, from the row: limiting amp,
+        /// uplink preamp ("Preamp" or "RCVR Amp"), receiver attenuation, source attenuator 610 or 640.
+        /// </summary>
+        public static void ApplyRowSettings(CSVDrivingData drivingData, string subTest, List<string> fields, Action<bool> limitingAmp,
+            Action<bool> uplinkPreamp, Action<int> receiverAttenuation, Action<int> firstSourceAttenuation, Action<int> secondSourceAttenuation)
+        {
+            bool on;
+            int dB;
+            if (fields.Contains("Limiting Amp Path"))
+            {
+                drivingData.GetData(subTest, "Limiting Amp Path", out on);
+                limitingAmp(on);
+            }
+            foreach (string preamp in new string[] { "Preamp", "RCVR Amp" })
+            {
+                if (!fields.Contains(preamp)) continue;
+                drivingData.GetData(subTest, preamp, out on);
+                uplinkPreamp(on);
+            }
+            if (fields.Contains("Attenuation"))
+            {
+                drivingData.GetData(subTest, "Attenuation", out dB);
+                receiverAttenuation(dB);
+            }
+            if (fields.Contains("Attenuator"))
+            {
+                string attenuator;
+                drivingData.GetData(subTest, "Attenuator", out attenuator);
+                drivingData.GetData(subTest, "Attenuator Setting(dB)", out dB);
+                if (attenuator == "610") firstSourceAttenuation(dB);
+                else if (attenuator == "640") secondSourceAttenuation(dB);
+                else throw new Exception("Invalid source attenuator: " + attenuator);
+            }
+        }
+
         /// <summary>The row's "Out Port" and "In Port": the S-parameter measures the first from the second.</summary>
         public static void GetPorts(CSVDrivingData drivingData, string subTest, out string outPort, out string inPort)
         {

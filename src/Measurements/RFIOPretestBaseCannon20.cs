@@ -306,18 +306,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements {
                 string subTest = row.ToString();
                 SetBoardPath(subTest);
 
-                string outPort, inPort;
-                RFIOPortMeasurement.GetPorts(mDrivingData, subTest, out outPort, out inPort);
-                string calSet = FindCalSetName(outPort, inPort);
-                SetupTestSetPorts(calSet);
-                NetworkAnalyzer.WriteDevice(@"MMEM:LOAD ""D:\C2RFIO_" + calSet + @".sta""");
-                if (DrivingDataFields.Contains("Power"))
-                {
-                    string power;
-                    mDrivingData.GetData(subTest, "Power", out power);
-                    NetworkAnalyzer.WriteDevice("SOUR:POW " + power);
-                }
-                string sParam = GetNASParam(outPort, inPort, calSet);
+                string sParam = RFIOPortMeasurement.LoadCalSet(mDrivingData, subTest, DrivingDataFields, NetworkAnalyzer, "C2RFIO_",
+                    FindCalSetName, SetupTestSetPorts, GetNASParam);
 
                 List<double> freqs = RFIOPortMeasurement.GetFrequencies(mDrivingData, subTest);
                 List<double> data = MeasurePath(sParam, freqs);
@@ -355,8 +345,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements {
         protected void SetBoardPath(string subTest)
         {
             string path, txPath;
-            bool hiPwr = false, on;
-            int dB;
+            bool hiPwr = false;
             mDrivingData.GetData(subTest, "Board Path", out path);
             if (DrivingDataFields.Contains("High power path")) mDrivingData.GetData(subTest, "High power path", out hiPwr);
             RFIODriver.RFIODefaultSetting();
@@ -375,31 +364,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements {
                 case "Source Loopback": RFIODriver.Source_LPB(); break;
                 default: throw new Exception("Invalid RFIO board path: " + path);
             }
-            if (DrivingDataFields.Contains("Limiting Amp Path"))
-            {
-                mDrivingData.GetData(subTest, "Limiting Amp Path", out on);
-                RFIODriver.Limiting_Amp_OnOff(on);
-            }
-            foreach (string preamp in new string[] { "Preamp", "RCVR Amp" })
-            {
-                if (!DrivingDataFields.Contains(preamp)) continue;
-                mDrivingData.GetData(subTest, preamp, out on);
-                RFIODriver.Set_UpLink_PA_On_Off(on);
-            }
-            if (DrivingDataFields.Contains("Attenuation"))
-            {
-                mDrivingData.GetData(subTest, "Attenuation", out dB);
-                RFIODriver.Set_Rec_Attn(dB);
-            }
-            if (DrivingDataFields.Contains("Attenuator"))
-            {
-                string attenuator;
-                mDrivingData.GetData(subTest, "Attenuator", out attenuator);
-                mDrivingData.GetData(subTest, "Attenuator Setting(dB)", out dB);
-                if (attenuator == "610") RFIODriver.Set_First_Src_Attn(dB);
-                else if (attenuator == "640") RFIODriver.Set_Second_Src_Attn(dB);
-                else throw new Exception("Invalid source attenuator: " + attenuator);
-            }
+            RFIOPortMeasurement.ApplyRowSettings(mDrivingData, subTest, DrivingDataFields, RFIODriver.Limiting_Amp_OnOff,
+                RFIODriver.Set_UpLink_PA_On_Off, RFIODriver.Set_Rec_Attn, RFIODriver.Set_First_Src_Attn, RFIODriver.Set_Second_Src_Attn);
         }
 
         /// <summary>

@@ -271,18 +271,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 string subTest = row.ToString();
                 SetBoardPath(subTest);
 
-                string outPort, inPort;
-                RFIOPortMeasurement.GetPorts(mDrivingData, subTest, out outPort, out inPort);
-                string calSet = FindCalSetName(outPort, inPort);
-                SetupTestSetPorts(calSet);
-                NetworkAnalyzer.WriteDevice("MMEM:LOAD \"D:\\C2RFIO_" + calSet + ".sta\"");
-                string sParam = GetNASParam(outPort, inPort, calSet);
-                if (DrivingDataFields.Contains("Power"))
-                {
-                    string power;
-                    mDrivingData.GetData(subTest, "Power", out power);
-                    NetworkAnalyzer.WriteDevice("SOUR:POW " + power);
-                }
+                string sParam = RFIOPortMeasurement.LoadCalSet(mDrivingData, subTest, DrivingDataFields, NetworkAnalyzer, "C2RFIO_",
+                    FindCalSetName, SetupTestSetPorts, GetNASParam);
                 SetFrequencyOffset(subTest, sParam);
 
                 string units;
@@ -356,24 +346,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 default: throw new Exception("Invalid RFIO board path: " + path);
             }
             if (RowFlag(subTest, "Use LO Channel")) RFIODriver.SetVCOChannel(true);
-            if (DrivingDataFields.Contains("Limiting Amp Path")) RFIODriver.Limiting_Amp_OnOff(RowFlag(subTest, "Limiting Amp Path"));
-            if (DrivingDataFields.Contains("Preamp")) RFIODriver.Set_UpLink_PA_On_Off(RowFlag(subTest, "Preamp"));
-            if (DrivingDataFields.Contains("RCVR Amp")) RFIODriver.Set_UpLink_PA_On_Off(RowFlag(subTest, "RCVR Amp"));
-            int dB;
-            if (DrivingDataFields.Contains("Attenuation"))
-            {
-                mDrivingData.GetData(subTest, "Attenuation", out dB);
-                RFIODriver.Set_Rec_Attn(dB);
-            }
-            if (DrivingDataFields.Contains("Attenuator"))
-            {
-                string attenuator;
-                mDrivingData.GetData(subTest, "Attenuator", out attenuator);
-                mDrivingData.GetData(subTest, "Attenuator Setting(dB)", out dB);
-                if (attenuator == "610") RFIODriver.Set_First_Src_Attn(dB);
-                else if (attenuator == "640") RFIODriver.Set_Second_Src_Attn(dB);
-                else throw new Exception("Invalid source attenuator: " + attenuator);
-            }
+            RFIOPortMeasurement.ApplyRowSettings(mDrivingData, subTest, DrivingDataFields, RFIODriver.Limiting_Amp_OnOff,
+                RFIODriver.Set_UpLink_PA_On_Off, RFIODriver.Set_Rec_Attn, RFIODriver.Set_First_Src_Attn, RFIODriver.Set_Second_Src_Attn);
             if (DrivingDataFields.Contains("NFChannel")) RFIODriver.SwitchNF_ThruPath(!RowFlag(subTest, "NFChannel"));
         }
 
