@@ -11,10 +11,17 @@ namespace Agilent.NPIM943X.Downconverter
     /// <summary>The downconverter board's registers.</summary>
     public class Register_Analyzer
     {
+        /// <summary>
+        /// The board's hardware version. The header gives three (0-2 Beagle 2.0, 3-10 Beagle 2.2,
+        /// 11 and up Cannon 2.0), which the operations name under several names; Cannon60 is a
+        /// version of its own that no header number gives.
+        /// </summary>
         public enum BoardVersion
         {
-            Version20, Version21, Version22, Beagle_Bone, Beagle_Bone_2p2, beagle12, beagle22, Beagle22, cannon20, Cannon20,
-            Cannon20EVT, Cannon20Production, Cannon60, DNC128, EVBoard, Fifth, Standalone,
+            Version20, Version21, Version22, Cannon60,
+            Beagle_Bone = Version20, beagle12 = Version20, EVBoard = Version20, Standalone = Version20,
+            Beagle22 = Version21, beagle22 = Version21, Beagle_Bone_2p2 = Version21, Cannon20EVT = Version21, Fifth = Version21,
+            Cannon20 = Version22, cannon20 = Version22, Cannon20Production = Version22, DNC128 = Version22,
         }
 
         /// <summary>
