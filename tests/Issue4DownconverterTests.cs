@@ -9,7 +9,7 @@ namespace Tests
 {
     public class Issue4DownconverterTests
     {
-        const string Header = "2,3,M9430-63002,MY00001234,A";
+        const string Header = "2,11,M9430-63002,MY00001234,A";
 
         static OperationResult Run(int operation, params string[] args)
         {
