@@ -38,10 +38,7 @@ namespace Tests
         [InlineData(829, 15, "WLAN80Plus;Out;1;0;1;-1;1;0;1;5500;1980.000000;")]
         public void OperationPassesOnTheShippedBench(int operation, int conditions, string logged)
         {
-            OperationResult op = Run(operation);
-            Assert.Equal(CalTestStatusEnum.Pass, op.Status);
-            Assert.Equal(conditions, op.Conditions.Count);
-            Assert.All(op.Conditions, c => Assert.Equal(CalTestStatusEnum.Pass, c.Status));
+            OperationResult op = Station.RunPassing(operation, conditions);
             Assert.Contains(logged, Log(op));
             Assert.DoesNotContain("Cleanup error", Log(op));
         }

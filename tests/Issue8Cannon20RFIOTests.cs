@@ -25,10 +25,7 @@ namespace Tests
         [InlineData(827, 9, 6, "Isolation;FD;S12;400", -71.5)]
         public void EachRowIsMeasuredOnItsBoardPathAndJudgedAtItsFrequencies(int op, int points, int index, string condition, double datum)
         {
-            OperationResult r = Station.Run(op.ToString())[op];
-            Assert.Equal(CalTestStatusEnum.Pass, r.Status);
-            Assert.Equal(points, r.Conditions.Count);
-            Assert.All(r.Conditions, c => Assert.Equal(CalTestStatusEnum.Pass, c.Status));
+            OperationResult r = Station.RunPassing(op, points);
             Assert.Equal(condition, r.Conditions[index].Condition);
             Assert.Equal(datum, r.Conditions[index].Datum, 9);
             Assert.Contains("Condition " + condition + ": ", File.ReadAllText(r.LogFile));

@@ -27,10 +27,7 @@ namespace Tests
         [InlineData(845, 2, 1, "HD;FALSE;TRUE;;S42;800;1900;4000;4500;1;2;0;10", -70.8, -200, -60)]
         public void EachRowIsMeasuredOnItsBoardPathAndJudgedAgainstItsLimits(int op, int points, int index, string condition, double datum, double lower, double upper)
         {
-            OperationResult r = Station.Run(op.ToString())[op];
-            Assert.Equal(CalTestStatusEnum.Pass, r.Status);
-            Assert.Equal(points, r.Conditions.Count);
-            Assert.All(r.Conditions, c => Assert.Equal(CalTestStatusEnum.Pass, c.Status));
+            OperationResult r = Station.RunPassing(op, points);
             Assert.Equal(condition, r.Conditions[index].Condition);
             Assert.Equal(datum, r.Conditions[index].Datum, 9);
             Assert.Equal(lower, r.Conditions[index].LowerLimit);

@@ -5,8 +5,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using Agilent.CalTest.ModuleCommon;
 using Host;
 using StandIn;
+using Xunit;
 
 namespace Tests
 {
@@ -32,6 +34,16 @@ namespace Tests
             {
                 Bench.Reset();
             }
+        }
+
+        /// <summary>Runs one operation and checks that it passes with the given number of conditions, each passing.</summary>
+        public static OperationResult RunPassing(int operation, int conditions)
+        {
+            OperationResult op = Run(operation.ToString())[operation];
+            Assert.Equal(CalTestStatusEnum.Pass, op.Status);
+            Assert.Equal(conditions, op.Conditions.Count);
+            Assert.All(op.Conditions, c => Assert.Equal(CalTestStatusEnum.Pass, c.Status));
+            return op;
         }
 
         /// <summary>Runs with the limits file replaced by the given text, then puts it back.</summary>
