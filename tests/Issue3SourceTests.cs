@@ -150,7 +150,14 @@ namespace Tests
             OperationResult op = Run("--flag", "WorkingDirectory=" + dir, "122");
             Assert.Equal(CalTestStatusEnum.Pass, op.Status);
             foreach (string table in new[] { "StatusTable2_Att.csv", "StatusTable2_Amp.csv" })
-                Assert.Equal(File.ReadAllText(Path.Combine(Station.Folder, "csv", table)), File.ReadAllText(Path.Combine(dir, "csv", table)));
+            {
+                // The shipped table keeps the header, the empty row and a few of 122's rows.
+                string[] shipped = File.ReadAllLines(Path.Combine(Station.Folder, "csv", table));
+                string[] written = File.ReadAllLines(Path.Combine(dir, "csv", table));
+                Assert.Equal(written.Take(2), shipped.Take(2));
+                foreach (string row in shipped.Skip(2))
+                    Assert.Equal(written.Single(w => w.Split(',')[1] == row.Split(',')[1]), row);
+            }
             Directory.Delete(dir, true);
         }
     }
