@@ -2,7 +2,7 @@
 // (receiver) and baseband generator (source) module drivers. A session opens the bench device
 // named by its VISA address (an alias such as "WDIF"); the drivers keep what the code sets on that
 // device and read the board's stored identity, self tests, bus readings and captures from the
-// bench (see bench.txt, "# issue 6").
+// bench (see bench.txt, "# The WDIF digitizer and BBG modules").
 using System;
 using System.Collections.Generic;
 using System.Globalization;

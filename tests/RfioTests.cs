@@ -1,4 +1,4 @@
-// Issue 5: the RFIO self tests (301-306) measured through RFIOPretestBase's run, and the network
+// The RFIO self tests (301-306) measured through RFIOPretestBase's run, and the network
 // analyzer cals (701-703).
 using System.IO;
 using System.Linq;
@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class Issue5RFIOTests
+    public class RfioTests
     {
         [Theory]
         [InlineData(301, 18, 0, "FD1;FALSE;S42;400", -1.195)]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class Issue4DownconverterTests
+    public class DownconverterTests
     {
         const string Header = "2,11,M9430-63002,MY00001234,A";
 

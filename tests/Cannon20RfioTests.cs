@@ -1,4 +1,4 @@
-// Issue 8: the Cannon2.0 RFIO tests (818-827) measured through RFIOPretestBaseCannon20's run, and the
+// The Cannon2.0 RFIO tests (818-827) measured through RFIOPretestBaseCannon20's run, and the
 // Cannon2.0 network analyzer cals (705-707).
 using System.IO;
 using System.Linq;
@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class Issue8Cannon20RFIOTests
+    public class Cannon20RfioTests
     {
         [Theory]
         [InlineData(818, 18, 6, "Tx;FALSE;Att;S42;400", -2.356)]

@@ -1,4 +1,4 @@
-// Issue 9: the Cannon2.5 RFIO tests: the header write (831), the tests measured through
+// The Cannon2.5 RFIO tests: the header write (831), the tests measured through
 // RFIOPretestBaseCannon25's run (832-843, 845) and the noise figure test (844).
 using System.IO;
 using System.Linq;
@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class Issue9Cannon25Tests
+    public class Cannon25Tests
     {
         [Theory]
         [InlineData(832, 14, 6, "Tx;FALSE;TRUE;Thru;S42;1000", -6.396, -12, -2)]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class Issue10StationToolsTests
+    public class StationToolsTests
     {
         /// <summary>Runs with one bench value of the test's own.</summary>
         static RunResult RunWithBench(string key, string value, params string[] args)
@@ -23,7 +23,7 @@ namespace Tests
         /// </summary>
         static string LogMoveDirectory(string serialNumberBoard = "0")
         {
-            string dir = Path.Combine(Path.GetTempPath(), "issueten-station");
+            string dir = Path.Combine(Path.GetTempPath(), "station-tools");
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
             Directory.Move(Station.CopyOfWorkingDirectory(), dir);
             string config = Path.Combine(dir, "csv", "PretestConfig1.csv");

@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>WDIF digitizer, BBG and power-supply board operations (401-412, 501-509, 601, 704).</summary>
-    public class Issue6Tests
+    public class WdifBbgPowerSupplyTests
     {
         const string WdifHeader = "2,3,M9430-63010,SN00009999,A,B,WDIF,0,1";
 

@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>The source (MSO) board self tests, operations 101-124.</summary>
-    public class Issue3SourceTests
+    public class SourceTests
     {
         /// <summary>The header the operator types into 101: the board's own header on the bench.</summary>
         const string Header = "2,3,M9430-63002,SN00002345,A";

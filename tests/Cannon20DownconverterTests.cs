@@ -1,4 +1,4 @@
-// Issue 7: the Cannon2.0 downconverter tests (805, 807-811, 813-817, 828, 829) on the shipped bench,
+// The Cannon2.0 downconverter tests (805, 807-811, 813-817, 828, 829) on the shipped bench,
 // whose downconverter is a Cannon 2.0 board (header version 11); a test that needs an older board
 // sets its header (version 0-2 Beagle 2.0, 3-10 Beagle 2.2).
 using System.IO;
@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class Issue7Cannon20DownconverterTests
+    public class Cannon20DownconverterTests
     {
         const string Beagle20Header = "2,2,M9430-63002,MY00001234,A";
         const string Beagle22Header = "2,3,M9430-63002,MY00001234,A";
