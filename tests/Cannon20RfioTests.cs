@@ -37,11 +37,7 @@ namespace Tests
         [InlineData(707, "Source", "Off", "1 8 2 3")]
         public void AnalyzerCalStoresTheCannon20CalSetOfItsConfiguration(int op, string calSet, string interactive, string ports)
         {
-            BenchDevice na = BenchDevice.Named("NA");
-            int before = na.Written.Count;
-            OperationResult r = Station.Run("--flag", "Interactive Debug=" + interactive, op.ToString())[op];
-            Assert.Equal(CalTestStatusEnum.Pass, r.Status);
-            var written = na.Written.Skip(before).ToList();
+            var written = Station.AnalyzerWritesOfPassingRun(op, "--flag", "Interactive Debug=" + interactive);
             Assert.Equal(ports.Split(' ').Select((p, i) => "SENS:MULT1:PORT" + (i + 1) + " \"" + p + "\""), written.Where(w => w.StartsWith("SENS:MULT1:PORT")));
             Assert.Contains("MMEM:STOR \"D:\\C2RFIO_" + calSet + ".sta\"", written);
         }

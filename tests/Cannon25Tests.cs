@@ -92,11 +92,8 @@ namespace Tests
         [Fact]
         public void RowOnTheNFChannelIsMeasuredOncePerNFPathOfItsFrequencies()
         {
-            BenchDevice na = BenchDevice.Named("NA");
-            int before = na.Written.Count;
-            Assert.Equal(CalTestStatusEnum.Pass, Station.Run("835")[835].Status);
             // Rows 0 and 1 on the through path, row 2 over the paths of 1500, 1700 and 1800, 2600 MHz.
-            Assert.Equal(5, na.Written.Skip(before).Count(w => w == "TRIG:SING"));
+            Assert.Equal(5, Station.AnalyzerWritesOfPassingRun(835).Count(w => w == "TRIG:SING"));
         }
 
         [Fact]

@@ -33,11 +33,7 @@ namespace Tests
         [InlineData(703, "Source", "Off", "1 8 2 3")]
         public void AnalyzerCalStoresTheCalSetOfItsConfiguration(int op, string calSet, string interactive, string ports)
         {
-            BenchDevice na = BenchDevice.Named("NA");
-            int before = na.Written.Count;
-            OperationResult r = Station.Run("--flag", "Interactive Debug=" + interactive, op.ToString())[op];
-            Assert.Equal(CalTestStatusEnum.Pass, r.Status);
-            var written = na.Written.Skip(before).ToList();
+            var written = Station.AnalyzerWritesOfPassingRun(op, "--flag", "Interactive Debug=" + interactive);
             Assert.Equal(ports.Split(' ').Select((p, i) => "SENS:MULT1:PORT" + (i + 1) + " \"" + p + "\""), written.Where(w => w.StartsWith("SENS:MULT1:PORT")));
             Assert.Contains("MMEM:STOR \"D:\\B2RFIO_" + calSet + ".sta\"", written);
         }

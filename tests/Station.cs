@@ -3,6 +3,7 @@
 // After each run the bench is put back as shipped (values set by a test's Bench.Set, what the
 // devices kept), so a test may set bench values just before its run.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Agilent.CalTest.ModuleCommon;
@@ -44,6 +45,15 @@ namespace Tests
             Assert.Equal(conditions, op.Conditions.Count);
             Assert.All(op.Conditions, c => Assert.Equal(CalTestStatusEnum.Pass, c.Status));
             return op;
+        }
+
+        /// <summary>Runs one operation with the given flags, checks that it passes and returns what the network analyzer was sent meanwhile.</summary>
+        public static List<string> AnalyzerWritesOfPassingRun(int operation, params string[] flags)
+        {
+            BenchDevice na = BenchDevice.Named("NA");
+            int before = na.Written.Count;
+            Assert.Equal(CalTestStatusEnum.Pass, Run(flags.Concat(new[] { operation.ToString() }).ToArray())[operation].Status);
+            return na.Written.Skip(before).ToList();
         }
 
         /// <summary>Runs with the limits file replaced by the given text, then puts it back.</summary>
