@@ -65,7 +65,7 @@ namespace Agilent.NPIM943X.RFIO
       public long Read()
       {
           string val = sFTDIIO.Read_Data(RegAddress);
-          return Convert.ToUInt32(ivalue);
+          return Convert.ToUInt32(val, 16);
       }
    }
 
