@@ -980,9 +980,9 @@ namespace Agilent.NPIM943X.RFIO
             Source_Port_Selection_Sw_U10((System.Enum)EnumDLPorts.FullDupPrt2);
             //S1,S2,S0
             SourceRFIO2_En(true);
-            // Starts at bit 1, so it clears bit 1 and sets bit 2 (the RFIO1 source enable). Bits
-            // 0-1 end as code 0, with both source enables set.
-            mRFIO_SrcRegValue = SetReg2BitsValue(mRFIO_SrcRegValue, 1, 2);
+            // Rewrites bits 0-1 with the full-duplex port 2 switch code, leaving the source
+            // enables as they are.
+            mRFIO_SrcRegValue = SetReg2BitsValue(mRFIO_SrcRegValue, 0, Convert.ToInt32(EnumDLPorts.FullDupPrt2));
             MyRegister.Write_Data(Convert.ToString(mRFIO_SrcRegValue, 16), MyRegister.RFIOControlModulator_address);
         }
 
