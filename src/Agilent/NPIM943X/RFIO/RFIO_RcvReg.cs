@@ -94,10 +94,10 @@ namespace Agilent.NPIM943X.RFIO
          {
             // Each pass removes one bit from the mask, leaving zeros only in the field being
             // written.
-            bitmask = bitmask - (0x1 << i);
+            bitmask = bitmask - (0x1L << i);
          }
          oldvalue = bitmask & oldvalue;
-         oldvalue = (long)(oldvalue + (value << startbit));
+         oldvalue = (long)(oldvalue + ((long)value << startbit));
             RcvIO.Value = oldvalue;            
       }
    }
