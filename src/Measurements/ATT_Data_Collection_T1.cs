@@ -231,6 +231,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         sCommentString = string.Format("{0,-15}{1,-15}{2,-15}{3,-15}{4,-25}{5,-15}{6,-15}{7,-15}", i_temp,
                             "OutputAtt", sRF_DET, sTemperature, meas, tempLL, tempUL, " ");
                     }
+                    LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, sCommentString);
                     //Write status of XML file.
                     string testName = string.Format("Freq(double);Output Channel(string)", new object[0]);
                     // The recorded condition name has the form "Freq;Channel", for example
@@ -308,6 +309,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         sCommentString = string.Format("{0,-15}{1,-15}{2,-15}{3,-15}{4,-25}{5,-15}{6,-15}{7,-15}", i_temp,
                             "FinalAmp", sRF_DET, sTemperature, meas, tempLL, tempUL, " ");
                     }
+                    LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, sCommentString);
                     //Write status of XML file.
                     string testName = string.Format("Freq(double);Output Channel(string)", new object[0]);
                     testName = string.Format("{0};{1}", i_temp.ToString(), "FinalAmp");
