@@ -82,7 +82,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         protected bool findmodule(string mymodulename)
         {
             int ins_cnt, index, nl;
-            System.Text.StringBuilder desc = new System.Text.StringBuilder();
+            System.Text.StringBuilder desc = new System.Text.StringBuilder(256);
             Int32 hi;
 
             // A non-zero status means no resource manager is available, so no module can be
@@ -98,16 +98,19 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             visa32.viFindRsrc(hi, "?*INSTR", out nl, out ins_cnt, desc);
             Int32 t;
 
-            if (visa32.viOpen(hi, desc.ToString(), 0, 1000000, out t) != 0)
+            bool firstOpened = visa32.viOpen(hi, desc.ToString(), 0, 1000000, out t) == 0;
+            if (!firstOpened)
             {
                 visa32.viClose(t);
-                visa32.viClose(hi);
             }
             // Reuses the same buffer, so desc now holds the model name and no longer the resource
             // string.
-            visa32.viGetAttribute(t, VI_ATTR_MODEL_NAME, desc);
-            visa32.viClose(t);
-            if (desc.ToString().Contains(mymodulename))
+            if (firstOpened)
+            {
+                visa32.viGetAttribute(t, VI_ATTR_MODEL_NAME, desc);
+                visa32.viClose(t);
+            }
+            if (firstOpened && desc.ToString().Contains(mymodulename))
             {
                 return true;
             }
@@ -121,7 +124,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     if (visa32.viOpen(hi, desc.ToString(), 0, 1000000, out t) != 0)
                     {
                         visa32.viClose(t);
-                        visa32.viClose(hi);
+                        continue;
                     }
                     visa32.viGetAttribute(t, VI_ATTR_MODEL_NAME, desc);
                     visa32.viClose(t);
@@ -158,6 +161,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             {
                 testResult = PrimaryOutcome.Pass;
                 isTestDone = false;
+                bLimitsFlag = true;
                 index = 0;
 
                 //设置打印信息
