@@ -143,8 +143,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // restarts at OnceLoop, calibration included.
                 if (mLoopFlag == false && !AbortRequested)
                 {
+                    PrimaryOutcome rowStartOutcome = retVal;
                     do
                     {
+                        retVal = rowStartOutcome;
                         if (string.Equals(busname, "IQDacCommonModeQ"))
                         {
                             mSource.BBG.QCommonModeOutD = DValueSet;
@@ -178,6 +180,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             strMessage = string.Format("{0}{1,-10:F3}{2,-10}{3,-10}  FAIL", strMessage, actualData, limitLow, limitHigh);
                             retVal = PrimaryOutcome.Fail;
                         }
+                        LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.INFORMATION, strMessage);
                         strMessageFlow = string.Format("IQ(string);Dvalue(double);Orignal Voltage(double)");
                         // Semicolon-separated fields in the order node, code, raw voltage,
                         // matching the header format just above.
