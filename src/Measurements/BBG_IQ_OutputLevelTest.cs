@@ -230,6 +230,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 							DataPaths = string.Format(":MEASure:VPP? CHANnel{0}",iOutMeasChannel);
 							
 							double LevelResult = 0.0;
+							bool bRowFail = false;
 							
 							// Only this peak-to-peak value decides the row's pass or fail.
 							mScope.DirectIOCommands.ReadDevice(DataPaths,ref LevelResult);
@@ -264,9 +265,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 							else
 							{
 								sLogLine = string.Format("{0,-10}{1,-10}{2,-10}{3,-10}  Fail",sLogLine,LevelResult,ll,ul);
-								// One failed row makes the whole pass fail; a later passing row
-								// does not clear it.
-								tmpPrimaryOutcome = PrimaryOutcome.Fail;
+								// A failed row that is not retried makes the whole pass fail; a
+								// later passing row does not clear it.
+								bRowFail = true;
 							}
 							
 							// Log measurement data to AoN.
@@ -275,6 +276,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 							// This can ask for a retry of the same row (bRetry) or a restart of
 							// all rows (bRetest).
 							checkFlagsAndPause(iLoopCounter, 1, "", out bRetry, out bRetest, out bSkipStep);
+							if (bRowFail && !bRetry)
+							{
+								tmpPrimaryOutcome = PrimaryOutcome.Fail;
+							}
 							if (AbortRequested)
 							{
 								// Abort overrides both Pass and Fail as the returned outcome.
