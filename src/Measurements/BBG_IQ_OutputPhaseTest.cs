@@ -188,8 +188,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 					//measure data
 					if (!(bRetest || AbortRequested))
 					{
+						PrimaryOutcome rowStartOutcome = tmpPrimaryOutcome;
 						do
 						{
+							tmpPrimaryOutcome = rowStartOutcome;
 							// User interface - "Scope measure"
 						
 							DataPaths = string.Format(":CHANnel{0}:IMPedance {1}", iOutMeasChannel, sImpedance);			
@@ -249,8 +251,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 							else
 							{
 								sLogLine = string.Format("{0,-10}{1,-10}{2,-10}{3,-10}  Fail",sLogLine,PhaseResult,ll,ul);
-								// Any failed row fails the pass and is not reset by a later pass
-								// within the same pass.
+								// Any failed row fails the pass unless a retry of the same row
+								// replaces it.
 								tmpPrimaryOutcome = PrimaryOutcome.Fail;
 							}
 							LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.LogVerbosity_DUT, sLogLine);
