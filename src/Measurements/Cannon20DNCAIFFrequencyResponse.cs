@@ -270,6 +270,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 					{
 						do
 						{
+							blnIsRetest = false;
 							//Task:FromSubTest
 							mDrivingData.GetData(mSubTests[step].ToString(), "Inputfreq(MHz)", out freq);
 							mDrivingData.GetData(mSubTests[step].ToString(), "FilterNum", out filterNum);
@@ -407,7 +408,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 								// Converted to a relative level before the pause check and the
 								// limit check; the log line above keeps the absolute value.
 								Marker = Marker - Marker0;
-								checkFlagsAndPause(step, Marker, "", out blnIsRetest, out PauseFail, out MultiFailed);
+								bool pointRetest, pointPause, pointMulti;
+								checkFlagsAndPause(step, Marker, "", out pointRetest, out pointPause, out pointMulti);
+								blnIsRetest |= pointRetest;
+								PauseFail |= pointPause;
+								MultiFailed |= pointMulti;
 
 								if (AbortRequested)
 									mResult = PrimaryOutcome.Abort;
