@@ -768,11 +768,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // 1 is logged as Marker2, and fewer than two elements would throw.
                             mPSA.DirectIOCommands.WriteDevice(@":READ:WAV1?");
                             mPSA.DirectIOCommands.ReadDevice(ref readValue);
-                            // Back to SA mode and preset. This *OPC? write has no matching read,
-                            // so the reply stays queued until the buffer is cleared or read.
+                            // Back to SA mode and preset. The *OPC? reply is read into its own
+                            // variable so readValue keeps the trace.
                             mPSA.DirectIOCommands.WriteDevice(@"INST:SEL SA");
                             mPSA.DirectIOCommands.WriteDevice(@":SYSTem:PRESet");
                             mPSA.DirectIOCommands.WriteDevice(@"*OPC?");
+                            string opcReply = null;
+                            mPSA.DirectIOCommands.ReadDevice(ref opcReply);
                             // Restores the nulling and IF switches, and rewrites the control and
                             // attenuator registers, before returning to the reference state.
                             dnc.SW_2LO_NULLING_Num = 1;
