@@ -367,10 +367,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 if (AbortRequested)
                                     isPass = Agilent.TMFramework.ComponentModel.PrimaryOutcome.Abort;
 
-                                // A single out-of-limit point fails the board, and nothing later
-                                // sets it back to Pass within this retry-all pass. The bounds are
-                                // inclusive on both ends.
-                                if (!((sig_amptd >= LowerLimit) && (sig_amptd <= UpperLimit)))
+                                // An out-of-limit point fails the board unless the operator asks
+                                // to measure it again; then only its last measurement counts.
+                                // Nothing later sets it back to Pass within this retry-all pass.
+                                // The bounds are inclusive on both ends.
+                                if (!Retryactions && !((sig_amptd >= LowerLimit) && (sig_amptd <= UpperLimit)))
                                 {
                                     isPass = Agilent.TMFramework.ComponentModel.PrimaryOutcome.Fail;  //when any one is failed, means board is failed.
                                 }
