@@ -121,8 +121,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
             string temp_str;
             double inputfreq = 800;
-            // Starts at 0 so the first row always retunes. Later rows with the same input
-            // frequency reuse the last log-plot sweep and only move the marker.
+            // Set to 0 at the start of every pass, so the first row of each pass retunes after
+            // the preset. Later rows with the same input frequency reuse the last log-plot sweep
+            // and only move the marker; a row that is measured again retunes and sweeps again.
             double lastInputfreq = 0;
             double inputlevel;
 
@@ -152,6 +153,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // The outcome resets on every redo, so only the last full pass decides the result.
                 overallResult = PrimaryOutcome.Pass;
                 redoALL = false;
+                lastInputfreq = 0;
                 int instructLine = 0;
 
                 #region Instrument setup
@@ -246,7 +248,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                           
                             #region Measurement Set Up and Result Capture
                             //tuning engine
-                            if (inputfreq != lastInputfreq)
+                            if (inputfreq != lastInputfreq || isDone)
                             {
                                 // The carrier frequency comes from the board's computed output
                                 // frequency, so the board must be tuned before the analyzer is
