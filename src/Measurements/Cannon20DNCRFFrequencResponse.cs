@@ -364,6 +364,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 // Overlapright. Because of floating-point accumulation, the last
                                 // point can be dropped when the span is not an exact multiple of
                                 // the step. A zero or negative step never terminates.
+                                FwMod = false;
                                 for (dFreq = dStartFreq; dFreq <= dStopFreq; dFreq += dStepFreq)
                                 {
                                     dCableLoss = compensation(dFreq);
@@ -408,7 +409,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     {
                                         POut = PrimaryOutcome.Fail;
                                     }
-                                    checkFlagsAndPause(AbortCounter, dMeasured, string.Empty, out FwMod, out HwMod, out FreqWarning);
+                                    bool bFwPoint, bHwPoint;
+                                    checkFlagsAndPause(AbortCounter, dMeasured, string.Empty, out bFwPoint, out bHwPoint, out FreqWarning);
+                                    FwMod |= bFwPoint;
+                                    HwMod |= bHwPoint;
                                     // An abort overrides a Fail with Canceled.
                                     if (AbortRequested) POut = PrimaryOutcome.Canceled;
 
