@@ -157,8 +157,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
         /// <summary>
         /// Works out the LO2 and LO1 settings for one input frequency and sends both over SPI. On
-        /// Cannon20 it reads the board's CFoutputFreq as the IF offset and then overwrites it with
-        /// the new IF, so each call starts from the value the previous call left.
+        /// Cannon20 it starts from the nominal 300 MHz IF offset on every call and writes the
+        /// resulting IF to the board's CFoutputFreq.
         /// </summary>
         public void tuninglofreq(double inputfreq, string band)
         {
@@ -182,9 +182,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     {
                         case Register_Analyzer.BoardVersion.Cannon20:
                             {
-                                // Only Cannon20 takes the IF offset from the board. The Beagle
-                                // branches keep the 300 MHz default.
-                                AM_offset_cal = mDCboard.CFoutputFreq;  // for forward and 80+ applications
+                                // Cannon20 starts from the nominal 300 MHz IF offset, as the
+                                // Beagle branches do.
+                                AM_offset_cal = AMoffsetW;  // for forward and 80+ applications
 
                                 if (string.Equals(band, "WLAN80Plus"))//for 80+ applications
                                     IsWLAN80Plus = true;
@@ -580,16 +580,15 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         // forcepass as true.
                         do
                         {
-                            // Only mode 1 sets the flag. Any other mode leaves whatever value an
-                            // earlier row set.
-                            if (TuningMode == 1)
-                                mDCboard.LOTuningMode = true;
+                            // Mode 1 sets the flag and any other mode clears it.
+                            mDCboard.LOTuningMode = (TuningMode == 1);
                             mDCboard.inputfreq = (decimal)arrayFreq;
                             mDCboard.InputFreq_to_VCOfreq();
                             mDCboard.InputFreq_to_Channelswitch();  // SPI command delivery, LO2 Freq and Synth filter, and Chanel swicth setting
                             Thread.Sleep(10);
-                            // The analyzer centre follows the IF the board reports after tuning,
-                            // not the fixed 300 MHz IFfreq.
+                            // The analyzer centre and the offset windows follow the IF the board
+                            // reports after tuning.
+                            IFfreq = mDCboard.CFoutputFreq;
                             str = string.Format(":SENSe:FREQuency:CENTer {0} MHz", mDCboard.CFoutputFreq);
                             mPSA.DirectIOCommands.WriteDevice(str);
 
@@ -641,8 +640,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 RBW = 100;
                             }
 
-                            // Offsets in kHz are added to the fixed 300 MHz. For example 50 kHz
-                            // gives a start of 300.05 MHz.
+                            // Offsets in kHz are added to the reported IF. For example 50 kHz on
+                            // a 300 MHz IF gives a start of 300.05 MHz.
                             str = string.Format(":SENSe:FREQuency:START {0} MHz",IFfreq+arrayFreqRange/1000);
                             mPSA.DirectIOCommands.WriteDevice(str);
 
@@ -777,7 +776,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 {
                                     myPrimaryOutcome = PrimaryOutcome.Fail;
                                 }
-                                checkFlagsAndPause(i, Mes, "", out forcepass, out pass, out go_again);
+                                bool winForce, winPass;
+                                checkFlagsAndPause(i, Mes, "", out winForce, out winPass, out go_again);
+                                forcepass |= winForce;
+                                pass |= winPass;
                                 if (AbortRequested)
                                     myPrimaryOutcome = PrimaryOutcome.Aborted;
 
@@ -856,7 +858,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 {
                                     myPrimaryOutcome = PrimaryOutcome.Fail;
                                 }
-                                checkFlagsAndPause(i, Mes, "", out forcepass, out pass, out go_again);
+                                bool winForce, winPass;
+                                checkFlagsAndPause(i, Mes, "", out winForce, out winPass, out go_again);
+                                forcepass |= winForce;
+                                pass |= winPass;
                                 if (AbortRequested)
                                     myPrimaryOutcome = PrimaryOutcome.Aborted;
 
@@ -935,7 +940,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 {
                                     myPrimaryOutcome = PrimaryOutcome.Fail;
                                 }
-                                checkFlagsAndPause(i, Mes, "", out forcepass, out pass, out go_again);
+                                bool winForce, winPass;
+                                checkFlagsAndPause(i, Mes, "", out winForce, out winPass, out go_again);
+                                forcepass |= winForce;
+                                pass |= winPass;
                                 if (AbortRequested)
                                     myPrimaryOutcome = PrimaryOutcome.Aborted;
 
