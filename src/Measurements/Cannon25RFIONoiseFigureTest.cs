@@ -171,11 +171,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 System.Windows.Forms.MessageBox.Show("You need Cal now!");
                 System.Windows.Forms.MessageBox.Show("Please Connect Noise Source toPXA");
                 // The calibration sweep is started, and then the code waits a fixed 80 seconds.
-                // The *OPC? reply is not read here, so the sleep is the only wait before the
+                // The *OPC? reply is then read, so the calibration has finished before the
                 // operator reconnects the cables.
                 mPXA.DirectIOCommands.WriteDevice(":NFIG:CAL:INIT");
                 mPXA.DirectIOCommands.WriteDevice("*OPC?");
                 System.Threading.Thread.Sleep(80000);
+                mPXA.DirectIOCommands.ReadDevice(ref PXAid);
                 System.Windows.Forms.MessageBox.Show("Please connect Noise Source to Rx port, Rx output to PXA");
 
                 // Only RFIO1 and RFIO3 switch the module. RFIO2 and RFIO4 keep the current
@@ -258,9 +259,20 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     }
                     else
                     {
-                        // With the thru path, no sweep is triggered in this loop. Marker reads use
-                        // whatever trace the analyzer already holds.
+                        // With the thru path, one sweep is run at the first point. Later marker
+                        // reads in this subtest reuse that trace.
                         curchannel = -1;
+                        if (curchannel == prevchannel)
+                        {
+                            prevchannel = -2;
+                            mPXA.DirectIOCommands.WriteDevice(":NFIG:AVER ON");//Set Averaging
+                            mPXA.DirectIOCommands.WriteDevice(":INITiate");
+                            System.Threading.Thread.Sleep(30000);
+                            mPXA.DirectIOCommands.WriteDevice("*OPC?");
+                            mPXA.DirectIOCommands.ReadDevice(ref PXAid);
+                            mPXA.DirectIOCommands.WriteDevice(":NFIG:AVER OFF");//Clear Averaging
+                            mPXA.DirectIOCommands.WriteDevice("CALC:NFIG:MARK1 ON");
+                        }
                     }
                     // For example, 1500 from the file becomes 1500000000, which the marker takes
                     // as Hz.
