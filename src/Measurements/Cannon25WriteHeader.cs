@@ -89,6 +89,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             long TotalLength = 1024;
             byte[] Deviceheadervalue_read = new byte[TotalLength];
             SetProgressBarTotalSteps(1);
+            bool idnFromDut = false;
           
             // The flash object is opened on the FTDI handle held by Register_Debug, so
             // MyRegister.Ininitial_Debug() in UserSetup must have run before this line.
@@ -158,9 +159,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             return outcome;
                         }
                         HeaderString = identifier;
-                        // The identity is copied into HeaderString before it is cleared on the
-                        // instrument, so the cleared value never reaches the header.
-                        mDut.WriteDevice("SYSTem:IDN \"\"");
+                        // The identity is cleared on the instrument only after the header has
+                        // been written and read back, and no rerun follows.
+                        idnFromDut = true;
   
                     }
                 }
@@ -255,9 +256,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     HardwareVersion = ReadHeader(5);
   
                     // The read-back is compared with HeaderString from index 17, for as many
-                    // characters as were read. A header shorter than 17 plus that length throws
-                    // ArgumentOutOfRangeException.
-                    if (string.Compare(HardwareVersion, HeaderString.Substring(17, HardwareVersion.Length)) == 0)
+                    // characters as were read. A header shorter than 17 plus that length counts
+                    // as a mismatch.
+                    if (HeaderString.Length >= 17 + HardwareVersion.Length && string.Compare(HardwareVersion, HeaderString.Substring(17, HardwareVersion.Length)) == 0)
                     {
                         errorflag = true;
                         break;
@@ -268,6 +269,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     flag = false;
                     outcome = PrimaryOutcome.Failed;
                 }
+                else if (idnFromDut && breakCondition == false)
+                {
+                    mDut.WriteDevice("SYSTem:IDN \"\"");
+                }
 
                 
                 tempstr = String.Format("Compare Write Read");
@@ -277,6 +282,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // pass or fail from the read-back check.
                 StatusService.UpdateConditionStatus(this, tempstr, 1, 1, 1, ((flag == true) ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed));
                 IncrementProgress();
+                // The debug connection was closed above, so a rerun opens it again first.
+                if (breakCondition == true)
+                {
+                    MyRegister.Ininitial_Debug();
+                    TestUnit.Ininitial(Register_Debug.myFTDI);
+                }
 
             } while (breakCondition == true);
 
