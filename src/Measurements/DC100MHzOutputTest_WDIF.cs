@@ -145,6 +145,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         do
                         {
 
+                            result = PrimaryOutcome.Pass;
                             mDrivingData.GetData(mSubTests[0].ToString(), "Meas", out strItemName);
                             double ll;
                             mDrivingData.GetData(mSubTests[0].ToString(), "LL(dBm)", out ll);
