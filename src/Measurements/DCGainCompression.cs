@@ -345,6 +345,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             mMSG.WriteDevice("*OPC?");
                             mMSG.ReadDevice();
                             compensateValue = 0;
+                            switchOperation = false;
                             PA500nominalLevel = PNValue;
                             // Coarse search: the second tone (MSG) goes up in 1 dB steps from
                             // AdjustLevelStart, and the marker delta is re-read each time. The
@@ -386,9 +387,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 }
                             }
 
-                            // switchOperation is set only in the coarse loop and never cleared
-                            // inside UserRun. After one row hits the ceiling, every later row and
-                            // every retest skips the fine search too.
+                            // switchOperation is cleared before each coarse search and set only
+                            // in the coarse loop. Only a measurement that hits the ceiling skips
+                            // the fine search.
                             if (!switchOperation)
                             {
                                 // Fine search: step back to the last coarse level that did not
