@@ -309,9 +309,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 mPSA.DirectIOCommands.ReadDevice(ref TxtStr);
                                 MeasPower = System.Convert.ToDouble(TxtStr);
                                 mPSA.DirectIOCommands.WriteDevice(":SENSe:AVERage:STATe OFF");
-                                // This *OPC? is never read back. The next read on the analyzer
-                                // would receive its reply first.
+                                // This *OPC? reply is read back here so that it does not reach
+                                // the next read on the analyzer.
                                 mPSA.DirectIOCommands.WriteDevice("*OPC?");
+                                mPSA.DirectIOCommands.ReadDevice(ref strTmp);
 
 
 
