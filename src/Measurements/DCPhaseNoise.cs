@@ -163,6 +163,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             {
                 Retval = PrimaryOutcome.Pass;
                 Pause = false;
+                temp_band = 0;
 
                 mPSA.DirectIOCommands.WriteDevice(":SYSTem:PRESet");
 
@@ -227,8 +228,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         // Board retuning, source setup and the averaged log-plot sweep run only
                         // when the input frequency changes from the previous row, so rows that
                         // share a frequency and differ only in offset read markers off the same
-                        // trace. temp_band starts at 0, so the first row always triggers a sweep.
-                        if (temp_band!=temp_inputfreq)
+                        // trace. temp_band is set to 0 at the start of every pass, so the first
+                        // row of each pass triggers a sweep; a redone row is swept again.
+                        if (temp_band!=temp_inputfreq || Redo_Loop)
                         {
                             temp_band=temp_inputfreq;
                             mDCboard.inputfreq = (decimal)temp_inputfreq;
