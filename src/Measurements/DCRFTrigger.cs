@@ -226,6 +226,16 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             } while (pauseFlag);
                         }
 
+                        if (this.AbortRequested)
+                        {
+                            return PrimaryOutcome.Abort;
+                        }
+                        // Remaining points are measured again on the rerun.
+                        if (abortFlag)
+                        {
+                            continue;
+                        }
+
                         strReportResult = String.Format("{0,-20}{1,-10}{2,-20}| ", freq, level, "");
                         // Limits are inclusive at both ends. A failing point marks the whole run
                         // Fail, but the other points are still measured and reported.
