@@ -330,9 +330,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             mMSG.DirectIOCommands.WriteDevice("*OPC?");
                             mMSG.DirectIOCommands.ReadDevice(ref register);
 
-                            // These lines restore the carrier span, RBW and reference level,
+                            // These lines restore the carrier centre, span, RBW and reference level,
                             // because the previous row's spur sweep left a narrow span, a low
                             // reference and a different RBW.
+                            strCmd = string.Format(":SENSe:FREQuency:CENTer {0} MHz", ifcenter);
+                            mPSA.DirectIOCommands.WriteDevice(strCmd);
                             mPSA.DirectIOCommands.WriteDevice(":SENSe:FREQuency:Span 1 MHz");
                             mPSA.DirectIOCommands.WriteDevice(":SENSe:BANDwidth:RESolution 10  kHz");
                             mPSA.DirectIOCommands.WriteDevice(":DISPlay:WINDow:TRACe:Y:RLEVel 10 dBm");
@@ -494,7 +496,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 {
                                     resultCode = PrimaryOutcome.Fail;
                                 }
-                                checkFlagsAndPause(index, level, "", out release, out retry, out abort);
+                                bool setRelease, setRetry;
+                                checkFlagsAndPause(index, level, "", out setRelease, out setRetry, out abort);
+                                release |= setRelease;
+                                retry |= setRetry;
                                 if (AbortRequested)
                                     resultCode = PrimaryOutcome.Abort;
 
@@ -556,7 +561,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 {
                                     resultCode = PrimaryOutcome.Fail;
                                 }
-                                checkFlagsAndPause(index, level, "", out release, out retry, out abort);
+                                bool setRelease, setRetry;
+                                checkFlagsAndPause(index, level, "", out setRelease, out setRetry, out abort);
+                                release |= setRelease;
+                                retry |= setRetry;
                                 if (AbortRequested)
                                     resultCode = PrimaryOutcome.Abort;
 
@@ -618,7 +626,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 {
                                     resultCode = PrimaryOutcome.Fail;
                                 }
-                                checkFlagsAndPause(index, level, "", out release, out retry, out abort);
+                                bool setRelease, setRetry;
+                                checkFlagsAndPause(index, level, "", out setRelease, out setRetry, out abort);
+                                release |= setRelease;
+                                retry |= setRetry;
                                 if (AbortRequested)
                                     resultCode = PrimaryOutcome.Abort;
 
