@@ -81,11 +81,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
             SetProgressBarTotalSteps(1);
 
-            mDCboard.Ininitial_Analyzer();
-            mFlashDriver.Ininitial(Register_Analyzer.myFTDI);
-            mFlashDriver.SetFlashType(Agilent.NPIM943X.Flash.Board.FlashType.W25Q128FV);
             do
             {
+                mDCboard.Ininitial_Analyzer();
+                mFlashDriver.Ininitial(Register_Analyzer.myFTDI);
+                mFlashDriver.SetFlashType(Agilent.NPIM943X.Flash.Board.FlashType.W25Q128FV);
                 result = PrimaryOutcome.Pass;
                 userWantsToReRun = false;
                 i = 0;
@@ -132,9 +132,6 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         else
                         {
                             headerSN = SN;
-                            // The DUT identity is cleared only after its reply has been captured
-                            // in headerSN.
-                            mDut.WriteDevice("SYSTem:IDN \"\"");
                         }
                         
                     }
@@ -210,8 +207,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 else
                     mFlashDriver.Flash_PageProgramThroughBuffer(w25_SectorAddress, StartAddress, prog1, (long)Length);
                 // The board is closed after writing, but ReadHeader runs after this point. On a
-                // rerun the board is not initialized again, because initialization happens before
-                // the loop.
+                // rerun the board is initialized again at the start of the loop.
                 mDCboard.Close_Analyzer();
                 #endregion
                 #region Save Tbo result string for information
@@ -244,6 +240,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 {
                     testPass = false;
                     result = PrimaryOutcome.Fail;
+                }
+                else if (!userWantsToReRun && !String.Equals(SN, ""))
+                {
+                    // The DUT identity is cleared only after the header has been read back and
+                    // matched, and not when a rerun pass will read it again.
+                    mDut.WriteDevice("SYSTem:IDN \"\"");
                 }
                 resultName = string.Format("Compare Write Read");
                 mParamString = string.Format("Read Header: {0}", readString);
