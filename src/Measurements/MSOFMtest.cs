@@ -184,9 +184,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 mPSA.DirectIOCommands.ReadDevice(ref sData);
 
                 // The user preset puts the analyser in a known state at the start of each pass,
-                // including retests. It also undoes settings kept from a previous pass, although
-                // LastReflevel may still skip the reference-level write.
+                // including retests. It also undoes settings kept from a previous pass, so
+                // LastReflevel is cleared to make the next measurement rewrite the reference level.
                 mPSA.DirectIOCommands.WriteDevice(":SYSTem:PRESet:USER");       //*RST & *CLS	
+                LastReflevel = double.NaN;
                 // The analyser is locked to the external frequency reference so that its readings
                 // match the generator's frequency.
                 mPSA.DirectIOCommands.WriteDevice("SENS:ROSC:SOUR EXT");        //EXT ROSC
@@ -455,6 +456,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 strErrormessageB = string.Format("{0}{1,-10:F3}{2,-10}{3,-10}  FAIL", strMeas, dMeasData, dlimit_lower, dlimit_upper);
                                 ePrimaryOutcomes = PrimaryOutcome.Fail;
                             }
+                            LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, strErrormessageB);
 
 
                             // This call overwrites bAbortFlag, bHoldFlag and bRetest. A true hold
