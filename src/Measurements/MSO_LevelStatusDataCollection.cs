@@ -592,13 +592,16 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             for (int showSubTest = 0; showSubTest < mCsvSubTests1.Count; showSubTest++)
             {
                 tOutputLevel.Clear();
+                tStatus.Clear();
                 for (int i = 1; i <= mNumberOfStatus_Att; i++)
                 {
                     mCSVData1.GetData(mCsvSubTests1[showSubTest].ToString(),
                         "Status" + i.ToString(), out strGetStatus);
+                    if (string.IsNullOrEmpty(strGetStatus))
+                        continue;
                     tOutputLevel.Add(Convert.ToDouble(strGetStatus));
-                    // tStatus is never cleared, so it keeps growing across rows. The indices still
-                    // map correctly, because entries 0..N-1 always hold Status1..StatusN.
+                    // tStatus is cleared with tOutputLevel for every row, so entry k names the
+                    // status whose level is in tOutputLevel[k].
                     tStatus.Add("Status" + i.ToString());
                 }
                 mDTColumn = 0;
@@ -637,10 +640,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             for (int showSubTest = 0; showSubTest < mCsvSubTests1.Count; showSubTest++)
             {
                 tOutputLevel.Clear();
+                tStatus.Clear();
                 for (int i = 1; i <= mNumberOfStatus_Amp; i++)
                 {
                     mCSVData1.GetData(mCsvSubTests1[showSubTest].ToString(),
                         "Status" + i.ToString(), out strGetStatus);
+                    if (string.IsNullOrEmpty(strGetStatus))
+                        continue;
                     tOutputLevel.Add(Convert.ToDouble(strGetStatus));
                     tStatus.Add("Status" + i.ToString());
                 }
