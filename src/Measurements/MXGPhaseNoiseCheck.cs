@@ -136,6 +136,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                 currentTestResult = PrimaryOutcome.Passed;
                 ifPause = false;
+                // The instruments are preset below, so the cached tuned frequency no longer applies.
+                tempvalue1 = 0;
 
                 //Set the noise analyer's parameters to default
                 mPSA.DirectIOCommands.WriteDevice(":SYSTem:PRESet");//设置到预设状态
@@ -208,9 +210,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
 
                             // Retuning and a new averaged trace happen only when the frequency
-                            // changes. Consecutive rows with the same frequency share one trace
+                            // changes or the row is retried. Consecutive rows with the same frequency share one trace
                             // and only move the marker, so rows should be grouped by frequency.
-                            if (tempvalue1 != Freq)
+                            if (tempvalue1 != Freq || tracedState)
                             {
                                 tempvalue1 = Freq;
                                 sendString = string.Format(":SOURce:FREQuency:CW {0} MHz", Freq);
@@ -281,6 +283,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             resultStr = string.Format(
                                 "{0,-10}{1,-10}{2,-10}{3,-10:F3}{4,-10:F3}{5,-10:F3}| ", bandStr, Freq, Off, passedbestsyspower, ntemx1
                                  , ntemx2);
+                            LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Operation, resultStr);
 
                             // The limits are inclusive. Only a failure changes the outcome, so one
                             // failed row fails the whole run.
