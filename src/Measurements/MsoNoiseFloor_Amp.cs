@@ -344,6 +344,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     {
                         sItem = string.Format("{0,-10}{1,-15}{2,-15}{3,-28}{4,-20}{5,-10}{6,-10}{7,-10}", mFreq_Start[i], j.ToString(), sTemperature, Temperature.ToString(), NoiseFloor.ToString(), mLlimit[i], mUlimit[i], " ");
                     }
+                    LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Minimum, sItem);
                     string conditionValues = string.Format("Freq(double);OutputLevel(int);RealSingal(double)");
                     // The condition key is "frequency;output level;real signal". It must keep this
                     // order and separator, because it identifies the point in the status service.
@@ -438,6 +439,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     {
                         sItem = string.Format("{0,-10}{1,-15}{2,-15}{3,-28}{4,-20}{5,-10}{6,-10}{7,-10}", mFreq_Middle[i], j.ToString(), sTemperature, Temperature.ToString(), NoiseFloor.ToString(), mLlimit[i], mUlimit[i], " ");
                     }
+                    LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Minimum, sItem);
                     string conditionValues = string.Format("Freq(double);OutputLevel(int);RealSingal(double)");
                     conditionValues = string.Format("{0};{1};{2}", mFreq_Middle[i], j, Temperature);
                     bool result = MiscUtils.CheckLimits(NoiseFloor, mLlimit[i], mUlimit[i]);
@@ -526,6 +528,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     {
                         sItem = string.Format("{0,-10}{1,-15}{2,-15}{3,-28}{4,-20}{5,-10}{6,-10}{7,-10}", mFreq_Stop[i], j.ToString(), sTemperature, Temperature.ToString(), NoiseFloor.ToString(), mLlimit[i], mUlimit[i], " ");
                     }
+                    LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Minimum, sItem);
                     // The first string is overwritten on the next line. Only the
                     // "frequency;level;value" form is reported.
                     string conditionValues = string.Format("Freq(double);OutputLevel(int);OutputLevel(double)");
@@ -638,6 +641,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         {
                             sItem = string.Format("{0,-10}{1,-15}{2,-15}{3,-28}{4,-20}{5,-10}{6,-10}{7,-10}", m, j.ToString(), sTemperature, Temperature.ToString(), NoiseFloor.ToString(), mLlimit[i], mUlimit[i], " ");
                         }
+                        LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Minimum, sItem);
                         string conditionValues = string.Format("Freq(double);OutputLevel(int);RealSingal(double)");
                         conditionValues = string.Format("{0};{1};{2}", m, j, Temperature);
                         bool result = MiscUtils.CheckLimits(NoiseFloor, mLlimit[i], mUlimit[i]);
