@@ -324,41 +324,45 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     {
                         GetCompensationOfPxaAndCable(3, spurFreq / 1000000, out mCompensationValue);
                     }
-                    spurAmpl = spurAmpl + mCompensationValue;
+                    spurAmpl = spurAmpl + mCompensationValue - pxaAmpl;
                     
                     
                     // Walks successive peaks from the highest downward until one falls below the
-                    // limit, logging each that is outside the excluded bands. If the next-peak
-                    // search keeps returning levels at or above the limit, this loop does not end.
+                    // limit, logging each that is outside the excluded bands. The walk also ends
+                    // when the next-peak search leaves the marker in place.
                     while (spurAmpl >= spurLimit)
                     {
-                        // The test position is frequencyBase in Hz plus the marker frequency,
-                        // compared against the exclusion bands.
-                        if ((frequencyBase * 1000000 + spurFreq >= spurForbiddenFreqStart2) && (frequencyBase * 1000000 + spurFreq <= spurForbiddenFreqStop2)
-                            || (frequencyBase * 1000000 + spurFreq >= spurForbiddenFreqStart3) && (frequencyBase * 1000000 + spurFreq <= spurForbiddenFreqStop3)
-                            || (frequencyBase * 1000000 + spurFreq >= spurForbiddenFreqStart[0]) && (frequencyBase * 1000000 + spurFreq <= spurForbiddenFreqStop[0])
-                            || (frequencyBase * 1000000 + spurFreq >= spurForbiddenFreqStart[1]) && (frequencyBase * 1000000 + spurFreq <= spurForbiddenFreqStop[1])
-                            || (frequencyBase * 1000000 + spurFreq >= spurForbiddenFreqStart[2]) && (frequencyBase * 1000000 + spurFreq <= spurForbiddenFreqStop[2])
-                            || (frequencyBase * 1000000 + spurFreq >= spurForbiddenFreqStart[3]) && (frequencyBase * 1000000 + spurFreq <= spurForbiddenFreqStop[3])
-                            || (frequencyBase * 1000000 + spurFreq >= spurForbiddenFreqStart[4]) && (frequencyBase * 1000000 + spurFreq <= spurForbiddenFreqStop[4])
-                            || (frequencyBase * 1000000 + spurFreq >= spurForbiddenFreqStart[5]) && (frequencyBase * 1000000 + spurFreq <= spurForbiddenFreqStop[5])
-                            || (frequencyBase * 1000000 + spurFreq >= spurForbiddenFreqStart[6]) && (frequencyBase * 1000000 + spurFreq <= spurForbiddenFreqStop[6])
-                            || (frequencyBase * 1000000 + spurFreq >= spurForbiddenFreqStart[7]) && (frequencyBase * 1000000 + spurFreq <= spurForbiddenFreqStop[7])
-                            || (frequencyBase * 1000000 + spurFreq >= spurForbiddenFreqStart[9]) && (frequencyBase * 1000000 + spurFreq <= spurForbiddenFreqStop[9])
-                            || (frequencyBase * 1000000 + spurFreq >= spurForbiddenFreqStart[8]) && (frequencyBase * 1000000 + spurFreq <= spurForbiddenFreqStop[8]))
+                        // The marker frequency, in Hz, is compared against the exclusion bands.
+                        if ((spurFreq >= spurForbiddenFreqStart2) && (spurFreq <= spurForbiddenFreqStop2)
+                            || (spurFreq >= spurForbiddenFreqStart3) && (spurFreq <= spurForbiddenFreqStop3)
+                            || (spurFreq >= spurForbiddenFreqStart[0]) && (spurFreq <= spurForbiddenFreqStop[0])
+                            || (spurFreq >= spurForbiddenFreqStart[1]) && (spurFreq <= spurForbiddenFreqStop[1])
+                            || (spurFreq >= spurForbiddenFreqStart[2]) && (spurFreq <= spurForbiddenFreqStop[2])
+                            || (spurFreq >= spurForbiddenFreqStart[3]) && (spurFreq <= spurForbiddenFreqStop[3])
+                            || (spurFreq >= spurForbiddenFreqStart[4]) && (spurFreq <= spurForbiddenFreqStop[4])
+                            || (spurFreq >= spurForbiddenFreqStart[5]) && (spurFreq <= spurForbiddenFreqStop[5])
+                            || (spurFreq >= spurForbiddenFreqStart[6]) && (spurFreq <= spurForbiddenFreqStop[6])
+                            || (spurFreq >= spurForbiddenFreqStart[7]) && (spurFreq <= spurForbiddenFreqStop[7])
+                            || (spurFreq >= spurForbiddenFreqStart[9]) && (spurFreq <= spurForbiddenFreqStop[9])
+                            || (spurFreq >= spurForbiddenFreqStart[8]) && (spurFreq <= spurForbiddenFreqStop[8]))
                         {
                         }
                         else
                         {
-                            // The logged spur frequency is in MHz; dBc is taken from the
-                            // compensated marker level, which is not referenced to the carrier.
-                            LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Productional, sTemp = String.Format("{0,-20}{1,-25}{2,-20}{3,-25}{4,-15}", frequencyBase.ToString(), pxaAmpl.ToString(), frequencyBase + spurFreq / 1000000, spurAmpl.ToString(), spurLimit.ToString()));
+                            // The logged spur frequency is in MHz; dBc is the compensated
+                            // marker level referenced to the carrier.
+                            LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Productional, sTemp = String.Format("{0,-20}{1,-25}{2,-20}{3,-25}{4,-15}", frequencyBase.ToString(), pxaAmpl.ToString(), spurFreq / 1000000, spurAmpl.ToString(), spurLimit.ToString()));
                         }
 
+                        double prevSpurFreq = spurFreq;
                         mPXA.Marker.SetMarkerToNextPeak(MxaSaMarkers.Normal);
 
                         spurAmpl = System.Convert.ToDouble(mPXA.MeasurementAcquisition.ReadMarkerPeakAmplitude(MxaSaMarkers.Normal));
                         spurFreq = System.Convert.ToDouble(mPXA.MeasurementAcquisition.ReadMarkerPeakFrequency(MxaSaMarkers.Normal));
+                        if (spurFreq == prevSpurFreq)
+                        {
+                            break;
+                        }
 
                         if (mPXA.Amplitude.ReferenceLeveldBm == 20)
                         {
@@ -372,7 +376,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         {
                             GetCompensationOfPxaAndCable(3, spurFreq / 1000000, out mCompensationValue);
                         }
-                        spurAmpl = spurAmpl + mCompensationValue;
+                        spurAmpl = spurAmpl + mCompensationValue - pxaAmpl;
                     }
                 }
 
