@@ -253,7 +253,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         dPSAfund = Convert.ToDouble(sResult); //SPCR328
 
                         // Compensation index 1 corrects the fundamental path and index 2 the
-                        // harmonic path; both are looked up at d, not at d * multiple.
+                        // harmonic path; the fundamental is looked up at d, each harmonic at d * multiple.
                         GetCompensationOfPxaAndCable(1, d, out mCompensationValue);
                         dPSAfund = dPSAfund + mCompensationValue;
 
@@ -267,6 +267,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         {
                             do  // start while for retest
                             {
+                                maxharmonics = -100;
+                                data = String.Format("{0,-10:F2}{1,-10:F2}", d, dPSAfund);
                                 // Reference level drops from 10 dBm to -30 dBm for the harmonic
                                 // sweep, after the fundamental has been read at the higher level.
                                 mPSA.DirectIOCommands.WriteDevice(":DISPlay:WINDow:TRACe:Y:RLEVel -30 dBm");//spcr98265
@@ -304,7 +306,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                         mPSA.DirectIOCommands.ReadDevice(ref sResult);//SPCR328
                                         dPSAharms = Convert.ToDouble(sResult); //SPCR328
 
-                                        GetCompensationOfPxaAndCable(2, d, out mCompensationValue);
+                                        GetCompensationOfPxaAndCable(2, d * multiple, out mCompensationValue);
                                         dPSAharms = dPSAharms + mCompensationValue;
                                         // Harmonic level is made relative to the compensated
                                         // fundamental, so it is in dBc; e.g. fundamental 0 dBm and
@@ -337,6 +339,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     dataName = String.Format("{0}{1,-10:F3}{2,-10}{3,-10}  FAIL", data, maxharmonics, LL, UL);
                                     outcome = PrimaryOutcome.Failed;
                                 }
+                                LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.ExtraVerbose, dataName);
                                 bool satisfied = MiscUtils.CheckLimits(maxharmonics, LL, UL);
 
                                 string datatype = String.Format("Frequency(double);OutputLevel(double)");
