@@ -345,13 +345,16 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     // Walks the marker over successive peaks until it sits within
                                     // 0.9 MHz of the tone at dMeasFreq - dOffsetFreq. With
                                     // dOffsetFreq = -1 the target is dMeasFreq + 1, for example
-                                    // 1001 MHz at a 1000 MHz carrier. The loop has no count limit,
-                                    // so it ends only when such a peak is found.
+                                    // 1001 MHz at a 1000 MHz carrier. If the marker stops moving
+                                    // before such a peak is found, the row is reported as an error.
                                     while (Math.Abs((dPeakFreqMHz - (dMeasFreq - dOffsetFreq))) > 0.9)
                                     {
+                                        double dPrevPeakFreqMHz = dPeakFreqMHz;
                                         mSA.Marker.SetMarkerToNextPeak(MxaSaMarkers.Marker1);
                                         mSA.DirectIOCommands.ReadDevice("CALC:MARK:X?", ref dPeakFreqMHz);
                                         dPeakFreqMHz = dPeakFreqMHz / (double)1e6;
+                                        if (dPeakFreqMHz == dPrevPeakFreqMHz)
+                                            throw new System.Exception("Expected tone not found for SourceIqMapCheck");
                                         mSA.DirectIOCommands.ReadDevice("CALC:MARK:Y?", ref dMeasAmpl);
                                     }
 
@@ -428,6 +431,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     strTemp = string.Format("{0}{1,-10:F2}{2,-10}{3,-10}  FAIL", strTemp, dResult, dLL, dUL); 
                                     outcome = TMFramework.ComponentModel.PrimaryOutcome.Fail;
                                 }
+                                LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Medium, strTemp);
                                 // bIncrease repeats the same row, and bAuto reruns the whole table
                                 // from the start, as the enclosing do-while loops show.
                                 checkFlagsAndPause(iCurrentTest, 1, "", out bIncrease, out bAuto, out bAbort);
@@ -591,9 +595,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
             while (Math.Abs((dPeakFreq - (dFreq - dIQOffsetFreq))) > 0.9)
             {
+                double dPrevPeakFreq = dPeakFreq;
                 mSA.Marker.SetMarkerToNextPeak(MxaSaMarkers.Marker1);
                 mSA.DirectIOCommands.ReadDevice("CALC:MARK:X?", ref dPeakFreq);
                 dPeakFreq = dPeakFreq / (double)1e6;
+                if (dPeakFreq == dPrevPeakFreq)
+                    return false;
                 mSA.DirectIOCommands.ReadDevice("CALC:MARK:Y?", ref dPeakAmpl);
             }
 
