@@ -161,6 +161,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.OverrideOther, logLine);
                 // Starts at 0, so the first row always triggers a carrier search.
                 double lastFreq = 0.0;
+                double lastLevel = 0.0;
+                int lastTuningMode = -1;
                 for (int index = 0; index < this.mSubTests.Count; index++)
                 {
                     // After a repeat request or an abort, the remaining rows are skipped but
@@ -202,12 +204,15 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 // Settling time for the source before the analyzer measures.
                                 Thread.Sleep(100);
                                 // The carrier search and the averaged trace run only when the
-                                // frequency changes. Consecutive rows at the same frequency reuse
-                                // that trace and only move the marker. The CSV should group
-                                // offsets by frequency to avoid extra searches.
-                                if (outputFreq != lastFreq)
+                                // frequency, level or tuning mode changes, or on a retry.
+                                // Consecutive rows with the same settings reuse that trace and
+                                // only move the marker. The CSV should group offsets by frequency
+                                // to avoid extra searches.
+                                if (outputFreq != lastFreq || outputLevel != lastLevel || tuningMode != lastTuningMode || retry)
                                 {
                                     lastFreq = outputFreq;
+                                    lastLevel = outputLevel;
+                                    lastTuningMode = tuningMode;
                                     this.mPSA.DirectIOCommands.WriteDevice(":FREQ:CARR:SEAR");
                                     this.mPSA.DirectIOCommands.WriteDevice("*OPC?");
                                     this.mPSA.DirectIOCommands.ReadDevice(ref opcReply);
@@ -217,6 +222,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     this.mPSA.DirectIOCommands.ReadDevice(ref reply);
                                     this.mPSA.DirectIOCommands.WriteDevice(":SENSe:LPLOT:AVERage:STATe OFF");
                                     this.mPSA.DirectIOCommands.WriteDevice("*OPC?");
+                                    this.mPSA.DirectIOCommands.ReadDevice(ref opcReply);
                                     // The log-plot reply starts with carrier power (dBm) and
                                     // carrier frequency (Hz). A reply with fewer than two fields
                                     // logs both as 0.
