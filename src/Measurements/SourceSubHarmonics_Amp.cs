@@ -164,8 +164,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             this.mRegisterSource.AutoSwitchChannel();
                             base.SetSourceOutAmplitude("Amp", freq, (int) outputLevel);
                             // Raises freq by 1 MHz, so the carrier is centred and logged at
-                            // freq+1. freq-- inside the loop brings it back before the spur
-                            // centres are computed.
+                            // freq+1. freq-- before the retry loop brings it back before the
+                            // spur centres are computed.
                             freq++;
                             this.mPSA.DirectIOCommands.WriteDevice(":SENSe:FREQuency:Span 100 KHz");
                             this.mPSA.DirectIOCommands.WriteDevice(":SENSe:BANDwidth:RESolution 1 KHz");
@@ -193,14 +193,16 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             worst = -100.0;
                             if (!repeat && !base.AbortRequested)
                             {
+                                freq--;
                                 do
                                 {
+                                    resultLine = string.Format("{0,-10:F2}{1,-10:F2}", freq + 1.0, carrierLevel);
+                                    worst = -100.0;
                                     // Reference level is lowered to -30 dBm so low spurs can be
                                     // seen.
                                     this.mPSA.DirectIOCommands.WriteDevice(":DISPlay:WINDow:TRACe:Y:RLEVel -30 dBm");
                                     this.mPSA.DirectIOCommands.WriteDevice("*OPC?");
                                     this.mPSA.DirectIOCommands.ReadDevice(ref opcReply);
-                                    freq--;
                                     // Runs with multiplier 0.5 and 1.5 only, because 2.5 exceeds
                                     // 2.0. At freq = 1000 MHz, the centres are 500, 501, 1500 and
                                     // 1501 MHz.
@@ -222,7 +224,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                         harmonic = Convert.ToDouble(reply);
                                         // Converts to dBc relative to the corrected carrier.
                                         harmonic -= carrierLevel;
-                                        base.GetCompensationOfPxaAndCable(2, freq, out base.mCompensationValue);
+                                        base.GetCompensationOfPxaAndCable(2, freq * multiplier, out base.mCompensationValue);
                                         harmonic += base.mCompensationValue;
                                         // Readings outside -200..100 dBc are forced to -200 so
                                         // they can never become the worst value.
@@ -251,7 +253,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                         this.mPSA.DirectIOCommands.ReadDevice(ref reply);
                                         harmonic = Convert.ToDouble(reply);
                                         harmonic -= carrierLevel;
-                                        base.GetCompensationOfPxaAndCable(2, freq, out base.mCompensationValue);
+                                        base.GetCompensationOfPxaAndCable(2, (freq * multiplier) + 1.0, out base.mCompensationValue);
                                         harmonic += base.mCompensationValue;
                                         if ((harmonic < -200.0) || (harmonic > 100.0))
                                         {
