@@ -234,6 +234,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         }
                     }
                 }
+                if (AbortRequested) return PrimaryOutcome.Aborted;
+                if (abort) continue;
                 IncrementProgress();
                 timestamp = String.Format("ATT Errors:");
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, timestamp);
