@@ -91,7 +91,7 @@ protected override void UserSetup()
         protected bool findmodule(System.String mymodulename, ref string myvisasession)
         {
             int viOpenz, viFindListz;
-            System.Text.StringBuilder viDescriptionz = new System.Text.StringBuilder();
+            System.Text.StringBuilder viDescriptionz = new System.Text.StringBuilder(256);
 
           
             int viUSBsessionz;
@@ -113,10 +113,10 @@ protected override void UserSetup()
            
             
             int viInstrz;
-           if (visa32.viOpen(viUSBsessionz, viDescriptionz.ToString(), 0, System.Convert.ToUInt32(1000000), out viInstrz) != (int)visaStatusCode.VI_SUCCESS)
+           bool firstOpenedz = visa32.viOpen(viUSBsessionz, viDescriptionz.ToString(), 0, System.Convert.ToUInt32(1000000), out viInstrz) == (int)visaStatusCode.VI_SUCCESS;
+           if (!firstOpenedz)
             {
                 visa32.viClose(viInstrz);
-                visa32.viClose(viUSBsessionz);
 
             }
 
@@ -125,9 +125,12 @@ protected override void UserSetup()
 
             // The model name overwrites the resource string in viDescriptionz, which is why
             // viFindNext has to refill it before each open.
-            visa32.viGetAttribute(viInstrz, visaConstants.VI_ATTR_MODEL_NAME, viDescriptionz);
-            visa32.viClose(viInstrz);
-            if (viDescriptionz.ToString().Contains(mymodulename))
+            if (firstOpenedz)
+            {
+                visa32.viGetAttribute(viInstrz, visaConstants.VI_ATTR_MODEL_NAME, viDescriptionz);
+                visa32.viClose(viInstrz);
+            }
+            if (firstOpenedz && viDescriptionz.ToString().Contains(mymodulename))
             {
                 return true;
 
@@ -142,7 +145,7 @@ protected override void UserSetup()
                 if (visa32.viOpen(viUSBsessionz, viDescriptionz.ToString(), 0, System.Convert.ToUInt32(1000000), out viInstrz) != (int)visaStatusCode.VI_SUCCESS)
                 {
                     visa32.viClose(viInstrz);
-                    visa32.viClose(viUSBsessionz);
+                    continue;
 
                 }
                 visa32.viGetAttribute(viInstrz, visaConstants.VI_ATTR_MODEL_NAME, viDescriptionz);
