@@ -109,7 +109,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             //define local variables
             int i;
             int num;
-            StringBuilder buf = new StringBuilder();
+            StringBuilder buf = new StringBuilder(256);
             int resMgr = 0;
 
             //open a global resource manager
@@ -122,16 +122,19 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             // pxiResource tp point to the first one.
             visa32.viFindRsrc(resMgr, "?*INSTR", out i, out num, buf);
             int vi = 0;
-            if (visa32.viOpen(resMgr, buf.ToString(), 0, 1000000, out vi) != VI_SUCCESS)
+            bool firstOpened = visa32.viOpen(resMgr, buf.ToString(), 0, 1000000, out vi) == VI_SUCCESS;
+            if (!firstOpened)
             {
                 visa32.viClose(vi);
-                visa32.viClose(resMgr);
             }
-            visa32.viGetAttribute(vi, VI_ATTR_MODEL_NAME, buf);
-            visa32.viClose(vi);
+            if (firstOpened)
+            {
+                visa32.viGetAttribute(vi, VI_ATTR_MODEL_NAME, buf);
+                visa32.viClose(vi);
+            }
             // Substring test, so a model string with extra text around the wanted name still
             // matches.
-            if (buf.ToString().Contains(mymodulename))
+            if (firstOpened && buf.ToString().Contains(mymodulename))
             {
                 return true;
             }
@@ -143,7 +146,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 if (visa32.viOpen(resMgr, buf.ToString(), 0, 1000000, out vi) != VI_SUCCESS)
                 {
                     visa32.viClose(vi);
-                    visa32.viClose(resMgr);
+                    continue;
                 }
                 visa32.viGetAttribute(vi, VI_ATTR_MODEL_NAME, buf);
                 visa32.viClose(vi);
@@ -175,6 +178,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             {
                 // Reset on each pass so a repeat does not inherit an earlier fail.
                 AlgoResult = PrimaryOutcome.Pass;
+                mTestConditionMet = true;
                 bdotest = false;
 
                 sStationName = SystemInformation.ComputerName;
