@@ -266,10 +266,6 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         lOFR = ln[7];
 
                         lConfig = ln[8];
-
-                        // Clears the identity string after it has been read, so it is only emptied
-                        // once parsing has succeeded.
-                        mDut.WriteDevice("SYSTem:IDN \"\"");
                     }
                 }
                 // When Meas is not "Harnessuse", the revision strings stay empty and
@@ -305,6 +301,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                                                                    Char.Parse(lFirmwareRevision) +
                                                                                    lMR +
                                                                                    Convert.ToUInt16(lOFR)));
+
+                // Clears the identity string after it has been read, so it is only emptied
+                // once the board has been written.
+                if (String.Equals(lMeasurment, "Harnessuse") && Convert.ToInt16(lValue) != 1)
+                {
+                    mDut.WriteDevice("SYSTem:IDN \"\"");
+                }
 
                 lstring = string.Format("Writein formation(string)");//to format the output
                 lstring = string.Format("{0}  ", lHeaderinformation);
