@@ -507,7 +507,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Utilities
    //set the RFIO in the source source loop back test
    public void Source_LPB()
    {
-       Src_LOOPBACK_EN(false); //falsh bit 13=0
+       Src_LOOPBACK_EN(true); //true: bit 13=0 (low = loop back mode)
        Limiting_Amp_OnOff(false);
        Set_First_Src_Attn(0);  //the first source attenuation 610
        Set_Second_Src_Attn(0); //the second source Attenuation 640
@@ -870,7 +870,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Utilities
    {
        Source_Port_Selection_Sw_U10(EnumDLPorts.FullDupPrt2);
        SourceRFIO2_En(true);  //should be disable if not use RFIO and could not use for the spy toll.
-       mRFIO_SrcRegValue = SetReg2BitsValue(mRFIO_SrcRegValue, 1, 2);
+       mRFIO_SrcRegValue = SetReg2BitsValue(mRFIO_SrcRegValue, 0, Convert.ToInt16(EnumDLPorts.FullDupPrt2));
        MyRegister.Write_Data(Convert.ToString(mRFIO_SrcRegValue, 16), MyRegister.RFIOControlModulator_address);
    }
 
