@@ -153,7 +153,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.WrapperServices
                     m_xmlString = new byte[1];
                 }
                 // Reads the file again each time, so the tables pick up on-disk changes. Existing
-                // keys are overwritten but never removed.
+                // keys are removed before the tables are filled again.
+                m_lowerLimit.Clear();
+                m_upperLimit.Clear();
                 readXmlLimitString();
             }
             //Gets upper and lower limits from XML string, and overwrite current limits.
