@@ -67,7 +67,7 @@ namespace Agilent.NPIM943X.RFIO
             // The mask starts at 32 ones, so this also drops anything above bit 31 of the cached
             // word.
             num = num2 & num;
-            num = (long)(num + (value << startbit));
+            num = (long)(num + ((long)value << startbit));
             this.SrcIO.Value = num;
         }
 
