@@ -278,6 +278,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         else
                         { outPutString_log = string.Format("{0,-15}{1,-20}{2,-15}{3,-15}{4,-28}{5,-15}{6,-15}{7,-15}", currFreq.ToString(), atten.ToString(), strbusrf_det, strtemp.ToString(), subtraction.ToString(), LowerLimit.ToString(), UpperLimit.ToString(), " "); }
 
+                        LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.High, outPutString_log);
                         string castr = string.Format("Freq(double);AT38(double)");
                         // The condition key is "frequency;attenuation", for example "1000;5".
                         castr = string.Format("{0};{1}", currFreq.ToString(), (double)atten);
