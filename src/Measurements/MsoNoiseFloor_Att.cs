@@ -372,6 +372,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     {
                         tmpStr = string.Format("{0,-10}{1,-15}{2,-15}{3,-28}{4,-20}{5,-10}{6,-10}{7,-10}", laudStartedList[subTestIndex], amplitudeIndex.ToString(), Temp,ratherPower.ToString(), noiseFloor.ToString(), llimitList[subTestIndex], ulimitList[subTestIndex], " "); ;
                     }
+                    LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Full, tmpStr);
 
 
                     resultString = string.Format("Freq(double);OutputLevel(int);RealSingal(double)");
@@ -499,6 +500,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     {
                         tmpStr = string.Format("{0,-10}{1,-15}{2,-15}{3,-28}{4,-20}{5,-10}{6,-10}{7,-10}", laudMiddleList[subTestIndex], amplitudeIndex.ToString(), Temp,ratherPower.ToString(), noiseFloor.ToString(), llimitList[subTestIndex], ulimitList[subTestIndex], " "); ;
                     }
+                    LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Full, tmpStr);
 
 
                     resultString = string.Format("Freq(double);OutputLevel(int);RealSingal(double)");
@@ -626,6 +628,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     {
                         tmpStr = string.Format("{0,-10}{1,-15}{2,-15}{3,-28}{4,-20}{5,-10}{6,-10}{7,-10}", laudStopedList[subTestIndex], amplitudeIndex.ToString(), Temp,ratherPower.ToString(), noiseFloor.ToString(), llimitList[subTestIndex], ulimitList[subTestIndex], " "); ;
                     }
+                    LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Full, tmpStr);
 
 
                     resultString = string.Format("Freq(double);OutputLevel(int);RealSingal(double)");
@@ -767,6 +770,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         {
                             tmpStr = string.Format("{0,-10}{1,-15}{2,-15}{3,-28}{4,-20}{5,-10}{6,-10}{7,-10}", middleFreqIndex.ToString(), amplitudeIndex.ToString(), Temp,ratherPower.ToString(), noiseFloor.ToString(), llimitList[subTestIndex], ulimitList[subTestIndex], " "); ;
                         }
+                        LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Full, tmpStr);
 
 
                         resultString = string.Format("Freq(double);OutputLevel(int);RealSingal(double)");
