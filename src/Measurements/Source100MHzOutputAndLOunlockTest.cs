@@ -152,6 +152,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 str = string.Format("{0}{1,-10:F3}{2,-10}{3,-10}  FAIL", str, measurement, llimit, ulimit);
                                 outcome = PrimaryOutcome.Fail;
                             }
+                            LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, str);
 
                             string testName = string.Format("Measurement(string)", new object[0]);
                             testName = string.Format("{0}", measurementName);
@@ -180,6 +181,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 measurement = 1.0000;
                                 str = string.Format("{0}{1,-10:F3}{2,-10}{3,-10}  ", str, 1, "NA", "NA");
                             }
+                            LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, str);
 
                             testName = string.Format("Measurement(string)", new object[0]);
                             testName = string.Format("{0}", "HMC833");
@@ -204,6 +206,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 measurement = 1.0000;
                                 str = string.Format("{0}{1,-10:F3}{2,-10}{3,-10}  ", str, 1, "NA", "NA");
                             }
+                            LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, str);
 
                             testName = string.Format("Measurement(string)", new object[0]);
                             testName = string.Format("{0}", "HMC830");
