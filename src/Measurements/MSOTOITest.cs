@@ -160,6 +160,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // preset is sent.
                 mPSA.DirectIOCommands.ReadDevice(ref curSA);
                 mPSA.DirectIOCommands.WriteDevice(":SYSTem:PRESet:USER");
+                LastReflevel = double.NaN;
                 mPSA.DirectIOCommands.WriteDevice("SENS:ROSC:SOUR EXT");
                 mPSA.DirectIOCommands.WriteDevice("*OPC?");
                 mPSA.DirectIOCommands.ReadDevice(ref curSA);
