@@ -317,6 +317,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     while ((dPeakLevel >= dLimit) && (dSpurPkFreq != 1000000))
                     {
                         strggg = string.Format("{0,-20}{1,-20}{2,-15}{3,-15}{4,-20}{5,-15}", dFreq.ToString(), dSignalPeakLevel.ToString(), "OffSet1", (dSpurPkFreq / 1000).ToString(), dPeakLevel.ToString(), dLimit.ToString());
+                        LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Low, strggg);
 
                         string UpperCase = string.Format("OutFreq(double);PeakLevel(double);OffSet(string);SpurFreq(double)");
                         string testData = string.Format("{0};{1};{2};{3:F3}", dFreq, dSignalPeakLevel, "OffSet1", (dSpurPkFreq / 1000));
@@ -325,6 +326,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         bool LimitsStatus = MiscUtils.CheckLimits(dPeakLevel, -200, dLimit);
                         StatusService.UpdateConditionStatus(this, testData, dPeakLevel, -200, dLimit, LimitsStatus ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
 
+                        double prevSpurPkFreq = dSpurPkFreq;
                         mPXA.Marker.SetMarkerToNextPeak(MxaSaMarkers.One);
                         dPeakLevel = Convert.ToDouble(mPXA.MeasurementAcquisition.ReadMarkerPeakAmplitude(MxaSaMarkers.One));
                         dSpurPkFreq = Convert.ToDouble(mPXA.MeasurementAcquisition.ReadMarkerPeakFrequency(MxaSaMarkers.One));
@@ -332,6 +334,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         // check above is also reported per spur; the result never returns to Pass
                         // once set.
                         dutTestResult = PrimaryOutcome.Fail; 
+                        if (dSpurPkFreq == prevSpurPkFreq)
+                        {
+                            break;
+                        }
                     }
 
                 }
@@ -382,16 +388,22 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     while ((dPeakLevel >= dLimit) && (dSpurPkFreq != 1000000))
                     {
                         strggg = string.Format("{0,-20}{1,-20}{2,-15}{3,-15}{4,-20}{5,-15}", dFreq.ToString(), dSignalPeakLevel.ToString(), "OffSet2", (dSpurPkFreq / 1000).ToString(), dPeakLevel.ToString(), dLimit.ToString());
+                        LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Low, strggg);
 
                         string UpperCase = string.Format("OutFreq(double);PeakLevel(double);OffSet(string);SpurFreq(double)");
                         string testData = string.Format("{0};{1};{2};{3:F3}", dFreq, dSignalPeakLevel, "OffSet2", (dSpurPkFreq / 1000));
                         bool LimitsStatus = MiscUtils.CheckLimits(dPeakLevel, -200, dLimit);
                         StatusService.UpdateConditionStatus(this, testData, dPeakLevel, -200, dLimit, LimitsStatus ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
 
+                        double prevSpurPkFreq = dSpurPkFreq;
                         mPXA.Marker.SetMarkerToNextPeak(MxaSaMarkers.One);
                         dPeakLevel = Convert.ToDouble(mPXA.MeasurementAcquisition.ReadMarkerPeakAmplitude(MxaSaMarkers.One));
                         dSpurPkFreq = Convert.ToDouble(mPXA.MeasurementAcquisition.ReadMarkerPeakFrequency(MxaSaMarkers.One));
                         dutTestResult = PrimaryOutcome.Fail;
+                        if (dSpurPkFreq == prevSpurPkFreq)
+                        {
+                            break;
+                        }
                     }
                 }
 
@@ -441,16 +453,22 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     while ((dPeakLevel >= dLimit) && (dSpurPkFreq != 1000000))
                     {
                         strggg = string.Format("{0,-20}{1,-20}{2,-15}{3,-15}{4,-20}{5,-15}", dFreq.ToString(), dSignalPeakLevel.ToString(), "OffSet3", (dSpurPkFreq / 1000).ToString(), dPeakLevel.ToString(), dLimit.ToString());
+                        LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Low, strggg);
 
                         string UpperCase = string.Format("OutFreq(double);PeakLevel(double);OffSet(string);SpurFreq(double)");
                         string testData = string.Format("{0};{1};{2};{3:F3}", dFreq, dSignalPeakLevel, "OffSet3", (dSpurPkFreq / 1000));
                         bool LimitsStatus = MiscUtils.CheckLimits(dPeakLevel, -200, dLimit);
                         StatusService.UpdateConditionStatus(this, testData, dPeakLevel, -200, dLimit, LimitsStatus ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
 
+                        double prevSpurPkFreq = dSpurPkFreq;
                         mPXA.Marker.SetMarkerToNextPeak(MxaSaMarkers.One);
                         dPeakLevel = Convert.ToDouble(mPXA.MeasurementAcquisition.ReadMarkerPeakAmplitude(MxaSaMarkers.One));
                         dSpurPkFreq = Convert.ToDouble(mPXA.MeasurementAcquisition.ReadMarkerPeakFrequency(MxaSaMarkers.One));
                         dutTestResult = PrimaryOutcome.Fail;
+                        if (dSpurPkFreq == prevSpurPkFreq)
+                        {
+                            break;
+                        }
                     }
                 }
 
@@ -500,16 +518,22 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     while ((dPeakLevel >= dLimit) && (dSpurPkFreq != 1000000))
                     {
                         strggg = string.Format("{0,-20}{1,-20}{2,-15}{3,-15}{4,-20}{5,-15}", dFreq.ToString(), dSignalPeakLevel.ToString(), "OffSet4", (dSpurPkFreq / 1000).ToString(), dPeakLevel.ToString(), dLimit.ToString());
+                        LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Low, strggg);
 
                         string UpperCase = string.Format("OutFreq(double);PeakLevel(double);OffSet(string);SpurFreq(double)");
                         string testData = string.Format("{0};{1};{2};{3:F3}", dFreq, dSignalPeakLevel, "OffSet4", (dSpurPkFreq / 1000));
                         bool LimitsStatus = MiscUtils.CheckLimits(dPeakLevel, -200, dLimit);
                         StatusService.UpdateConditionStatus(this, testData, dPeakLevel, -200, dLimit, LimitsStatus ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
 
+                        double prevSpurPkFreq = dSpurPkFreq;
                         mPXA.Marker.SetMarkerToNextPeak(MxaSaMarkers.One);
                         dPeakLevel = Convert.ToDouble(mPXA.MeasurementAcquisition.ReadMarkerPeakAmplitude(MxaSaMarkers.One));
                         dSpurPkFreq = Convert.ToDouble(mPXA.MeasurementAcquisition.ReadMarkerPeakFrequency(MxaSaMarkers.One));
                         dutTestResult = PrimaryOutcome.Fail;
+                        if (dSpurPkFreq == prevSpurPkFreq)
+                        {
+                            break;
+                        }
                     }
                 } 
 
