@@ -97,6 +97,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         // attempt reports status and advances progress again.
                         do
                         {
+                            retVal = PrimaryOutcome.Pass;
                             string strResponse;
                             bool ret;
                             // Any false return is logged as FAIL and sets the outcome to Fail. An
