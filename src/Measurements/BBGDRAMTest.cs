@@ -107,6 +107,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // result line and advances progress.
                             do
                             {
+                                retVal = PrimaryOutcome.Pass;
                                
                                 bool ret;
                                 // The DRAM self-test runs on the BBG section. Its response text is
