@@ -123,6 +123,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     {
                         do
                         {
+                            AlgoResult = PrimaryOutcome.Pass;
                             string log;
                             // Only the pass or fail result is used. The returned log is not
                             // written anywhere.
