@@ -133,6 +133,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 for (int index = 0; index < 1; index++) {
                     if (!retest && !AbortRequested) {
                         do {
+                            primaryOutcome = PrimaryOutcome.Pass;
                             string result;
                             // The self-test details in result are not logged; only the pass or
                             // fail flag is used.
