@@ -146,6 +146,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     {
                         do
                         {
+                            outcome = PrimaryOutcome.Pass;
                             // Limits are re-read on each pause retry, so changes to the driving
                             // data are picked up between retries.
                             mDrivingData.GetData(mSubTests[0].ToString(), "Meas", out meas);
