@@ -93,8 +93,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 {
                     if (!userWantsToReRun && !AbortRequested)
                     {
+                        PrimaryOutcome rowStartOutcome = result;
                         do
                         {
+                            result = rowStartOutcome;
                             mDrivingData.GetData(mSubTests[i].ToString(), "AbusNum", out ABUSPort);
                             mDrivingData.GetData(mSubTests[i].ToString(), "Meas", out GetABUS);
                             double ll;
