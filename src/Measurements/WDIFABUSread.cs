@@ -177,8 +177,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                     if (!testFailed && !AbortRequested)
                     {
+                        PrimaryOutcome rowStartOutcome = outcome;
                         do
                         {
+                            outcome = rowStartOutcome;
                             // The first three CSV rows are fixed by position. Row 0 reports the 5
                             // V reference and row 1 the common, each with its nominal value. Row 2
                             // checks the slope a against the limits. The CSV row order must match
