@@ -167,8 +167,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         if (!AbortRequested)
                         {
                             //Now is for the get Data
+                            PrimaryOutcome rowStartOutcome = outcome;
                             do
                             {
+                                outcome = rowStartOutcome;
                                 // For Every ABUS Value
                                 mDrivingData.GetData(mSubTests[index].ToString(), "Meas", out strInfo);
 
