@@ -194,8 +194,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     // loop still walks through them.
                     if (!isTestDone && !AbortRequested)
                     {
+                        PrimaryOutcome rowStartOutcome = testResult;
                         do
                         {
+                            testResult = rowStartOutcome;
                             Double value;
                             // Rows 0 and 1 log the raw reference reading but check the nominal
                             // value (5.0 or 0.0) against the limits.
