@@ -245,10 +245,6 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 				        BoardName = substrings[6];
 						boardOption = substrings[7];
 						BoardTestCode = (substrings[8]);
-
-						// The stored IDN string is written empty only after all nine fields have
-						// been taken from it.
-						mDut.WriteDevice("SYSTem:IDN \"\"");
 					}
 				}
 				
@@ -272,6 +268,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // material rev, OF char, name and option flags, concatenated with no separators.
                 // It must match the values written above.
                 mSource.Service.BoardWrite(0, ComputeAuthorization2(temp + BoardNumber + SerialNumber + MaterialRev + Char.Parse(BoardOFRev) + BoardName + Convert.ToUInt16(boardOption)));
+
+				// The stored IDN string is written empty only after the board has been written
+				// with the fields taken from it.
+				if(String.Equals(BoardHeaderInfo,"Harnessuse") && Convert.ToInt16(BoardHeaderInfovalue) !=1)
+				{
+					mDut.WriteDevice("SYSTem:IDN \"\"");
+				}
 				
 				
 				//Write the functional status
