@@ -88,6 +88,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
             // One progress step, advanced once after the read-back comparison.
             SetProgressBarTotalSteps(1);
+            bool idnFromDut = false;
 
             Flashflash.Ininitial(Register_Source.myFTDI);
             Flashflash.Flash_DeviceID(4, ref deviceid);
@@ -144,9 +145,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             return rslt;
                         }
                         SN_test = testsn;
-                        // The DUT's IDN string is set to empty after its serial number has been
-                        // read.
-                        mDut.WriteDevice(@"SYSTem:IDN """"");
+                        // The DUT's IDN string is set to empty only after the header has been
+                        // written and read back, and no rerun follows.
+                        idnFromDut = true;
 
                     }
                 }
@@ -244,12 +245,22 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 success = false;
                 rslt = PrimaryOutcome.Error;
             }
+            else if (idnFromDut && !abort)
+            {
+                mDut.WriteDevice(@"SYSTem:IDN """"");
+            }
             measurement = string.Format("Compare Write Read");
             timestamp = string.Format("Read Header: {0}", SN_read);
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, timestamp);
 
             StatusService.UpdateConditionStatus(this, measurement, 1, 1, 1, success ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed);
             IncrementProgress();
+            // The source register link was closed above, so a rerun opens it again first.
+            if (abort)
+            {
+                MyRegister.Ininitial_Source();
+                Flashflash.Ininitial(Register_Source.myFTDI);
+            }
 
                 /*---------end of testing process-------------- */
 
