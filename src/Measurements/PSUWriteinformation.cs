@@ -86,6 +86,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             Byte[] deviceid = new Byte[256];
             DebugBoardFlash DebugBoardflash = new DebugBoardFlash();
             SetProgressBarTotalSteps(mSubTests.Count);
+            bool idnFromDut = false;
             DebugBoardflash.Ininitial(Register_Debug.myFTDI);
             // The first byte of the flash device ID decides which programming method is used; 0x1F
             // selects SPANSION and any other value selects SST.
@@ -139,8 +140,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                           return rslt;
                       }
                       SN_test = testsn;
-                      // After the DUT's IDN has been read, it is set to an empty string.
-                      mDut.WriteDevice(@"SYSTem:IDN """"");
+                      // The DUT's IDN is set to an empty string only after the header has been
+                      // written and read back, and no rerun follows.
+                      idnFromDut = true;
 
                   }
               }
@@ -234,12 +236,22 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 success = false;
                 rslt = PrimaryOutcome.Error;
             }
+            else if (idnFromDut && !abort)
+            {
+                mDut.WriteDevice(@"SYSTem:IDN """"");
+            }
             measurement = string.Format("Compare Write Read");
             timestamp = string.Format("Read Header: {0}", SN_read);
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, timestamp);
 
           StatusService.UpdateConditionStatus(this, measurement, 1, 1, 1, success ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed);
           IncrementProgress();
+            // The debug board link was closed above, so a rerun opens it again first.
+            if (abort)
+            {
+                MyRegister.Ininitial_Debug();
+                DebugBoardflash.Ininitial(Register_Debug.myFTDI);
+            }
 
             /*---------end of testing process-------------- */
 
