@@ -295,6 +295,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                         do
                         {
+                            bkeepRetry = false;
                             mDrivingData.GetData(mSubTests[i].ToString(), "Inputfreq(MHz)", out inputfreq);
                             mDrivingData.GetData(mSubTests[i].ToString(), "FilterNum", out num);
                         
@@ -417,7 +418,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     // -21.5 dBm against a reference of -20.0 dBm gives -1.5 dB.
                                     testResult -= marker1;
                          
-                                    checkFlagsAndPause(i, testResult, "", out bkeepRetry, out isPause, out bNewUUT);
+                                    bool pointRetry, pointPause;
+                                    checkFlagsAndPause(i, testResult, "", out pointRetry, out pointPause, out bNewUUT);
+                                    bkeepRetry |= pointRetry;
+                                    isPause |= pointPause;
 
                                     // Check for Abort
                                     if (AbortRequested)
