@@ -238,6 +238,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                   // incremented once per pass, so a repeated band adds extra progress steps.
                   do
                   {
+                     repeat = false;
 
                      //Get Paramter
                      mDrivingData.GetData(mSubTests[iTest].ToString(), "Meas", out string Meas);
@@ -280,8 +281,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         {
                            // On boards without the IsBealge22HW flag, Band6 is skipped. Because
                            // continue inside a do-while jumps to the while (repeat) test, this
-                           // band is also left out of the progress count. If repeat is still true
-                           // from an earlier band, this continue loops back to the same row.
+                           // band is also left out of the progress count. repeat is cleared at
+                           // the top of each pass, so this continue leaves the row.
                            continue;
                         }
                      }
@@ -352,9 +353,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         }
 
                         // checkFlagsAndPause sets the repeat and breakout flags that drive the two
-                        // enclosing loops. It is called per frequency point, so the last point's
-                        // flags win.
-                        checkFlagsAndPause(iTest, Meas_Level, "", out repeat, out breakout, out Logtestfail);
+                        // enclosing loops. It is called per frequency point, and a request from
+                        // any point of the band is kept.
+                        bool pointRepeat, pointBreakout;
+                        checkFlagsAndPause(iTest, Meas_Level, "", out pointRepeat, out pointBreakout, out Logtestfail);
+                        repeat |= pointRepeat;
+                        breakout |= pointBreakout;
 
 
                         // An abort overrides Fail as well as Pass, but the sweep still runs to the
