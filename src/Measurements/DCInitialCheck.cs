@@ -755,9 +755,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                                mPSA.DirectIOCommands.WriteDevice("INST:SEL SA");
                                mPSA.DirectIOCommands.WriteDevice(":SYSTem:PRESet");
-                               // No reply to this *OPC? is read here, so the reply is left in the
-                               // analyzer output queue.
+                               // The *OPC? reply is read into its own variable so measureTitle
+                               // keeps the trace.
                                mPSA.DirectIOCommands.WriteDevice("*OPC?");
+                               string opcReply = null;
+                               mPSA.DirectIOCommands.ReadDevice(ref opcReply);
 
                                rfadpter.SW_2LO_NULLING_Num = 1;
                                rfadpter.SW_7_8_Num = 0;
