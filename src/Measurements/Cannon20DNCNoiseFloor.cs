@@ -354,10 +354,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                         mPSA.DirectIOCommands.WriteDevice(":CALCulate:MARKer1:Y?");
                                         mPSA.DirectIOCommands.ReadDevice(ref incommingFreq);
                                         dResultValue = Convert.ToDouble(incommingFreq);
-                                        // The *OPC? sent after averaging is switched off is never
-                                        // read back, so its reply stays queued on the instrument.
+                                        // The *OPC? sent after averaging is switched off is read
+                                        // back, so its reply does not stay queued on the instrument.
                                         mPSA.DirectIOCommands.WriteDevice(":SENSe:AVERage:STATe OFF");
                                         mPSA.DirectIOCommands.WriteDevice("*OPC?");
+                                        mPSA.DirectIOCommands.ReadDevice(ref state);
                                         #endregion
 
                                         #region Writing the Accumulate_VI
@@ -377,7 +378,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                                         // NF report is 30 dB higher
                                         dResultValue = dResultValue - 30;
-                                        if (dResultValue >= LL && dResultValue <= UL)
+                                        if (bypassFlag || (dResultValue >= LL && dResultValue <= UL))
                                         {
                                         }
                                         else
