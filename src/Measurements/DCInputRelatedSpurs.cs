@@ -434,7 +434,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 outcomeret = PrimaryOutcome.Aborted;
                             }
                             /////////////////////////////////////////////////////////////////////////////////////////
-                            if (dMeasuAmp >= LodimLL && dMeasuAmp <= LodimUL)
+                            if (retry || (dMeasuAmp >= LodimLL && dMeasuAmp <= LodimUL))
                             {
                             }
                             else
