@@ -356,10 +356,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                         localResult = PrimaryOutcome.Abort;
                                     }
 
-                                    // A failure latches for the rest of the run. localResult is
-                                    // only reset to Pass at the top of the outer loop. A later
-                                    // Fail overwrites an Abort set just above.
-                                    if (V6_3DB >= LL && V6_3DB <= UL)
+                                    // A failure latches for the rest of the run unless the point
+                                    // is measured again; then only its last measurement counts.
+                                    // localResult is only reset to Pass at the top of the outer
+                                    // loop. A later Fail overwrites an Abort set just above.
+                                    if (pauseTest || (V6_3DB >= LL && V6_3DB <= UL))
                                     { }
                                     else
                                     {
