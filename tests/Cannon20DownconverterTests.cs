@@ -131,5 +131,12 @@ namespace Tests
             Assert.Equal(CalTestStatusEnum.Pass, op.Status);
             Assert.Equal(conditions, op.Conditions.Select(c => c.Condition));
         }
+
+        [Fact]
+        public void ASidebandSpurRowInTuningMode0IsMeasuredWithoutLoTuning()
+        {
+            Bench.Set("SA.:CALCulate:MARKer1:Y? @ :SENSe:AVERage:STATe=ON & DNC.LOTuningMode=True & SG.:SOURce:FREQuency:CW=4200 MHz", "-70");
+            Station.RunPassing(811, 3);
+        }
     }
 }

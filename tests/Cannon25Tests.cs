@@ -52,6 +52,7 @@ namespace Tests
             OperationResult shortHeader = Station.Run("--answer", "11,M9420-63002,1,SN00001234", "831")[831];
             Assert.Equal(CalTestStatusEnum.Fail, shortHeader.Status);
             Assert.Equal(CalTestStatusEnum.Fail, CalTestStatus.Meaning(shortHeader.Conditions.Single().Status));
+            Assert.Equal(CalTestStatusEnum.Fail, Station.Run("--answer", "1,X,1,SN1,A", "831")[831].Status);
 
             string dir = Station.CopyOfWorkingDirectory();
             string csv = Path.Combine(dir, "csv", "RFIOWriterHeader.csv");

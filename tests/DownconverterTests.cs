@@ -202,5 +202,25 @@ namespace Tests
             Assert.Contains("Can not read SN from the board,Please check it !", Log(op));
             Assert.DoesNotContain("Step cal tone", Log(op));
         }
+
+        [Fact]
+        public void ARowAfterOneThatReachedTheSourceCeilingIsSearchedFinely()
+        {
+            OperationResult op = Run(221, "--flag", WorkingDirectoryWith("DCGainCompression.csv", "0,0,800,-30,10,0.5,0.5,1,-5,-5,12",
+                "0,0,800,-30,10,0.5,0.5,1,12,-5,12\n1,0,800,-30,10,0.5,0.5,1,-5,-5,12"));
+            Assert.Contains("| 14.500", Log(op));
+            Assert.Contains("| 0.900", Log(op));
+        }
+
+        [Fact]
+        public void AHeaderThatIsNotReadBackLeavesTheUnitsIdentity()
+        {
+            BenchDevice dut = BenchDevice.Named("DUT");
+            Bench.Set("DUT.*IDN?", Header + new string('x', 260));
+            int before = dut.Written.Count;
+            OperationResult op = Run(201, "--flag", WorkingDirectoryWith("DCWriteinformation.csv", "7,Harnessuse,1", "7,Harnessuse,0"));
+            Assert.Equal(CalTestStatusEnum.Fail, op.Status);
+            Assert.DoesNotContain("SYSTem:IDN \"\"", dut.Written.Skip(before));
+        }
     }
 }

@@ -76,6 +76,7 @@ namespace Tests
             RunResult failing = Station.RunWithLimits(Head + "<test num=\"117\"><cond num=\"1\" l=\"0.1\" h=\"0.5\"/></test></limits>", "117");
             Assert.Equal(CalTestStatusEnum.Fail, failing[117].Status);
             Assert.Equal(CalTestStatusEnum.Fail, failing[117].Conditions[1].Status);
+            Assert.True(double.IsNaN(failing[117].Conditions[0].LowerLimit)); // not kept from the file read before
         }
 
         [Fact]

@@ -160,5 +160,18 @@ namespace Tests
             }
             Directory.Delete(dir, true);
         }
+
+        [Fact]
+        public void LevelStatusCollectionTakesABandDictionaryWithFewerStatuses()
+        {
+            string dir = Station.CopyOfWorkingDirectory();
+            string dictionary = Path.Combine(dir, "csv", "DicOfSourceAmpOut-B1Att.csv");
+            File.WriteAllLines(dictionary, File.ReadAllLines(dictionary).Take(21));
+            OperationResult op = Run("--flag", "WorkingDirectory=" + dir, "122");
+            Assert.Equal(CalTestStatusEnum.Pass, op.Status);
+            string row = File.ReadAllLines(Path.Combine(dir, "csv", "StatusTable2_Att.csv")).First(l => l.StartsWith("0,100,"));
+            Assert.DoesNotContain(row.Split(',').Skip(2), s => s.StartsWith("Status") && int.Parse(s.Substring(6)) > 20);
+            Directory.Delete(dir, true);
+        }
     }
 }

@@ -201,6 +201,13 @@ namespace Tests
             OperationResult op = Station.Run("--flag", "WorkingDirectory=" + dir, "402")[402];
             Assert.Equal(CalTestStatusEnum.Error, op.Status);
             Assert.Equal("header information is not full, please check the input", op.Error.Message);
+
+            // A header whose fields do not parse is refused before the unit's identity is cleared.
+            BenchDevice dut = BenchDevice.Named("DUT");
+            Bench.Set("DUT.*IDN?", "2,3,M9430-63010,SN00009999,A,BB,WDIF,0,1");
+            int before = dut.Written.Count;
+            Assert.Equal(CalTestStatusEnum.Error, Station.Run("--flag", "WorkingDirectory=" + dir, "402")[402].Status);
+            Assert.DoesNotContain("SYSTem:IDN \"\"", dut.Written.Skip(before));
         }
 
         [Fact]
