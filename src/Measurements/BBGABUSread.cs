@@ -106,9 +106,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         //测试项目/算法体
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool isTestDone = false;
-            bool bContinueMeasurement = false;
-            bool skipAll = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
 
             int tempOperationNumber = OperationNumber;
             string singleTestResult;
@@ -150,12 +150,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             desc = string.Format("a= {0}, b={1}",Abuscalfactora,Abuscalfactorb);
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Always, desc);
             PrimaryOutcome testResult = PrimaryOutcome.Pass;
-            // The whole pass repeats while checkFlagsAndPause reports isTestDone. testResult is
+            // The whole pass repeats while checkFlagsAndPause reports testRepeat. testResult is
             // reset at the start of each pass.
             do
             {
                 testResult = PrimaryOutcome.Pass;
-                isTestDone = false;
+                testRepeat = false;
 
                 //设置打印信息
                 #region Printoutresult
@@ -190,9 +190,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     mDrivingData.GetData(mSubTests[index].ToString(), "LL(V)", out limitdata);
                     mDrivingData.GetData(mSubTests[index].ToString(), "UL(V)", out upperlimitdata);
 
-                    // Once isTestDone or an abort is seen, the remaining rows are skipped, but the
+                    // Once testRepeat or an abort is seen, the remaining rows are skipped, but the
                     // loop still walks through them.
-                    if (!isTestDone && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         PrimaryOutcome rowStartOutcome = testResult;
                         do
@@ -226,7 +226,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             }
                             singleTestResult = string.Format("{0,-30}{1,-20:F3}| ", desc,value);
                             //写入库
-                            checkFlagsAndPause((int)index, checkdata, "", out bContinueMeasurement, out isTestDone, out skipAll);
+                            checkFlagsAndPause((int)index, checkdata, "", out condRepeat, out testRepeat, out abortFlag);
                             if (AbortRequested) testResult = PrimaryOutcome.Abort;
 
                             // Limits are inclusive at both ends. A single failing row marks the
@@ -257,11 +257,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                             IncrementProgress();
                         }
-                        while (bContinueMeasurement);
+                        while (condRepeat);
                     }
                 }
             }
-            while (isTestDone);
+            while (testRepeat);
             return testResult;
         }
         static string[] latchList = {};

@@ -65,16 +65,16 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         }
         public override TMFramework.ComponentModel.PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool mLoopFlag = false;
-            bool mRetryFlag = false;
-            bool mSoftAbortRequested = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int currOperationNumber = OperationNumber;
 
             base.SetProgressBarTotalSteps(mSubTests.Count);
 
         OneLoop:
             PrimaryOutcome retVal = PrimaryOutcome.Pass;
-            mLoopFlag = false;
+            testRepeat = false;
             string strMessage;
             // Without a board serial number the step fails at once, before the self-test or any
             // status is reported.
@@ -101,7 +101,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                     for (i = 0; i < 1; i++)
                     {
-                        if (mLoopFlag == false && !AbortRequested)
+                        if (testRepeat == false && !AbortRequested)
                         {
                             // Repeats while a retry is requested; each attempt appends another
                             // result line and advances progress.
@@ -122,7 +122,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 }
                                 sTempPrintResults[mPADB_str_count] = strMessage;
                                 mPADB_str_count++;
-                                checkFlagsAndPause(0, 1, "", out mRetryFlag, out mLoopFlag, out mSoftAbortRequested);
+                                checkFlagsAndPause(0, 1, "", out condRepeat, out testRepeat, out abortFlag);
                                 if (AbortRequested)
                                     retVal = PrimaryOutcome.Abort;
 
@@ -133,12 +133,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 // self-test lies inside the limits.
                                 StatusService.UpdateConditionStatus(this, strMessageFlow, (ret == true ? 1 : 0), 1, 1, (limitCheck == true ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed));
                                 base.IncrementProgress();
-                            } while (mRetryFlag);
+                            } while (condRepeat);
                         }
                     }
             // A loop request reruns everything from OneLoop, including the serial check and the
             // index reset.
-            if (mLoopFlag) goto OneLoop;
+            if (testRepeat) goto OneLoop;
 
 
             return retVal;

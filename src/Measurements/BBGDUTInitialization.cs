@@ -98,9 +98,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         //测试项目/算法体
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool isTestDone = false;
-            bool bContinueMeasurement = false;
-            bool skipAll = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int tempOperationNumber = OperationNumber;
             string singleTestResult;
             string desc;
@@ -115,11 +115,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             string statusLabel;
             bool bLimitsFlag = true;
 
-            // The whole pass repeats while checkFlagsAndPause reports isTestDone.
+            // The whole pass repeats while checkFlagsAndPause reports testRepeat.
             do
             {
                 testResult = PrimaryOutcome.Pass;
-                isTestDone = false;
+                testRepeat = false;
                 index = 0;
                 
                     sStationName = System.Windows.Forms.SystemInformation.ComputerName;
@@ -136,7 +136,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     mDrivingData.GetData(mSubTests[index].ToString(), "Meas", out desc);
                     mDrivingData.GetData(mSubTests[index].ToString(), "Value", out statusLabel);
 
-                    if (!isTestDone && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -235,7 +235,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 singleTestResult = string.Format("{0,-20}{1,-20}", desc, data);
                             }
                             //写入库
-                            checkFlagsAndPause(index, 1, "", out bContinueMeasurement, out isTestDone, out skipAll);
+                            checkFlagsAndPause(index, 1, "", out condRepeat, out testRepeat, out abortFlag);
                             if (AbortRequested) testResult = PrimaryOutcome.Abort;
 
 
@@ -249,11 +249,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 1, 1, bLimitsFlag0 ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
                             IncrementProgress();
                         }
-                        while (bContinueMeasurement);
+                        while (condRepeat);
                     }
                 }
             }
-            while (isTestDone);
+            while (testRepeat);
             return testResult;
         }
         static string[] latchList = { }; 

@@ -145,9 +145,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         /// </summary>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool isTestDone = false;
-            bool bContinueMeasurement = false;
-            bool skipAll = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int tempOperationNumber = OperationNumber;
             string singleTestResult;
             string desc;
@@ -160,7 +160,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 testResult = PrimaryOutcome.Pass;
-                isTestDone = false;
+                testRepeat = false;
                 bLimitsFlag = true;
                 index = 0;
 
@@ -182,7 +182,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 {
                     mDrivingData.GetData(mSubTests[index].ToString(), "Modulename", out modulename);
 
-                    if (!isTestDone && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -196,11 +196,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             desc = string.Format("Host name{0} is {1}", index, hostname);
                             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Always, desc);
                             //写入库
-                            checkFlagsAndPause(index, 1, "", out bContinueMeasurement, out isTestDone, out skipAll);
+                            checkFlagsAndPause(index, 1, "", out condRepeat, out testRepeat, out abortFlag);
                             if (AbortRequested) testResult = PrimaryOutcome.Abort;
                             IncrementProgress();
                         }
-                        while (bContinueMeasurement);
+                        while (condRepeat);
                     }
 
                 }
@@ -222,7 +222,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     1, 1, bLimitsFlag0? CalTestStatusEnum.Pass:CalTestStatusEnum.Fail);
 
             }
-            while (isTestDone);
+            while (testRepeat);
             return testResult;
         }
         static string[] latchList = { }; 

@@ -69,15 +69,15 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         }
         public override TMFramework.ComponentModel.PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool mLoopFlag = false;
-            bool mRetryFlag = false;
-            bool mSoftAbortRequested = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int currOperationNumber = OperationNumber;
 
             base.SetProgressBarTotalSteps(mSubTests.Count);
         OneLoop:
             PrimaryOutcome retVal = PrimaryOutcome.Pass;
-            mLoopFlag = false;
+            testRepeat = false;
             string strMessage;
             int i;
 
@@ -91,7 +91,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // Runs exactly once; the loop shape matches the multi-row steps.
                 for (i = 0; i < 1; i++)
                 {
-                    if (mLoopFlag == false && !AbortRequested)
+                    if (testRepeat == false && !AbortRequested)
                     {
                         // Repeats the self-test while checkFlagsAndPause requests a retry; every
                         // attempt reports status and advances progress again.
@@ -115,7 +115,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // whatever entries are already in sTempPrintResults.
                             sTempPrintResults[mPADB_str_count] = strMessage;
                             mPADB_str_count++;
-                            checkFlagsAndPause(0, 1, "", out mRetryFlag, out mLoopFlag, out mSoftAbortRequested);
+                            checkFlagsAndPause(0, 1, "", out condRepeat, out testRepeat, out abortFlag);
                             if (AbortRequested)
                                 retVal = PrimaryOutcome.Abort;
 
@@ -126,12 +126,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // so only a pass sits inside the limits.
                             StatusService.UpdateConditionStatus(this, strMessageFlow, (ret == true ? 1 : 0), 1, 1, (limitCheck == true ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed));
                             base.IncrementProgress();
-                        } while (mRetryFlag);
+                        } while (condRepeat);
                     }
                 }
             // A loop request from checkFlagsAndPause restarts the whole run, so retVal goes back
             // to Pass and earlier failures are discarded.
-            if (mLoopFlag) goto OneLoop;
+            if (testRepeat) goto OneLoop;
             return retVal;
         }
     }

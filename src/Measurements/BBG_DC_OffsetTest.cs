@@ -69,9 +69,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         }
         public override TMFramework.ComponentModel.PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool mLoopFlag = false;
-            bool mRetryFlag = false;
-            bool mSoftAbortRequested = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int currOperationNumber = OperationNumber;
             string strMessage;
             double limitLow, limitHigh;
@@ -88,7 +88,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             int i;
         OnceLoop:
             PrimaryOutcome retVal = PrimaryOutcome.Pass;
-            mLoopFlag = false;
+            testRepeat = false;
             strMessage = string.Format("Abuscalibration");
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.INFORMATION, strMessage);
 
@@ -141,7 +141,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                 // Once a loop request is set, the remaining rows are skipped and the whole run
                 // restarts at OnceLoop, calibration included.
-                if (mLoopFlag == false && !AbortRequested)
+                if (testRepeat == false && !AbortRequested)
                 {
                     PrimaryOutcome rowStartOutcome = retVal;
                     do
@@ -165,7 +165,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         strMessage = string.Format("{0,-20}{1,-10}{2,-20:F3}| ",busname,DValueSet,dataBus);
                         // Passes the row index and calibrated voltage, so a retry of this row
                         // repeats the write, the settle time and the measurement.
-                        checkFlagsAndPause(i, actualData, "", out mRetryFlag, out mLoopFlag, out mSoftAbortRequested);
+                        checkFlagsAndPause(i, actualData, "", out condRepeat, out testRepeat, out abortFlag);
                         if (AbortRequested)
                             retVal = PrimaryOutcome.Abort;
 
@@ -188,11 +188,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         limitCheck = MiscUtils.CheckLimits(actualData, limitLow, limitHigh);
                         StatusService.UpdateConditionStatus(this, strMessageFlow, actualData, limitLow, limitHigh, (limitCheck == true ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed));
                         base.IncrementProgress();
-                    } while (mRetryFlag);
+                    } while (condRepeat);
                 }
             }
             // A restart discards earlier results because retVal is reset at the label.
-            if (mLoopFlag) goto OnceLoop;
+            if (testRepeat) goto OnceLoop;
             return retVal;
         }
     }

@@ -121,9 +121,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 		/// </returns>
 		public override Agilent.TMFramework.ComponentModel.PrimaryOutcome UserRun(object[] passParameters)
 		{
-		    bool bRetest = false; 
-		    bool bRetry = false;
-		    bool bSkipStep = false;
+		    bool testRepeat = false; 
+		    bool condRepeat = false;
+		    bool abortFlag = false;
 			int iMaxSessions = OperationNumber;
 			string sLogLine;		//	log to aon report
 			double ll, ul;
@@ -150,7 +150,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 				// The outcome, retest flag and counter are reset on each pass, so a retest reports
 				// only the latest pass.
 				tmpPrimaryOutcome = PrimaryOutcome.Pass;
-				bRetest = false;
+				testRepeat = false;
 				iLoopCounter = 0;
 				// Write the test station information into the AoN Report..
 				sStationName = SystemInformation.ComputerName;
@@ -199,7 +199,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 					mDrivingData.GetData(mSubTests[iLoopCounter].ToString(), "UL(V)", out ul);
 					
 					//measure data
-					if (!(bRetest || AbortRequested))
+					if (!(testRepeat || AbortRequested))
 					{
 						do
 						{
@@ -273,10 +273,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 							// Log measurement data to AoN.
 							LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.LogVerbosity_DUT, sLogLine);
 							
-							// This can ask for a retry of the same row (bRetry) or a restart of
-							// all rows (bRetest).
-							checkFlagsAndPause(iLoopCounter, 1, "", out bRetry, out bRetest, out bSkipStep);
-							if (bRowFail && !bRetry)
+							// This can ask for a retry of the same row (condRepeat) or a restart of
+							// all rows (testRepeat).
+							checkFlagsAndPause(iLoopCounter, 1, "", out condRepeat, out testRepeat, out abortFlag);
+							if (bRowFail && !condRepeat)
 							{
 								tmpPrimaryOutcome = PrimaryOutcome.Fail;
 							}
@@ -302,11 +302,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 							                                    : CalTestStatusEnum.CalTestStatus_Fail);
 							IncrementProgress();
 							
-						} while (bRetry);
+						} while (condRepeat);
 						
 					}
 				}
-			} while (bRetest);
+			} while (testRepeat);
 						
 			// The outcome returned is the one from the last pass only.
 			return tmpPrimaryOutcome;

@@ -115,9 +115,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 		/// </returns>
 		public override Agilent.TMFramework.ComponentModel.PrimaryOutcome UserRun(object[] passParameters)
 		{
-            bool bRetest = false; 
-            bool bRetry = false;
-            bool bSkipStep = false;
+            bool testRepeat = false; 
+            bool condRepeat = false;
+            bool abortFlag = false;
 			int iMaxSessions = OperationNumber;
 			string sLogLine;		//	log to aon report
 			double ll, ul;
@@ -141,7 +141,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 			{
 				// State is reset per pass, so a retest reports only its own results.
 				tmpPrimaryOutcome = PrimaryOutcome.Pass;
-				bRetest = false;
+				testRepeat = false;
 				iLoopCounter = 0;
 				// Write the test station information into the AoN Report..
 				sStationName = SystemInformation.ComputerName;
@@ -186,7 +186,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 					mDrivingData.GetData(mSubTests[iLoopCounter].ToString(), "UL(degree)", out ul);
 					
 					//measure data
-					if (!(bRetest || AbortRequested))
+					if (!(testRepeat || AbortRequested))
 					{
 						PrimaryOutcome rowStartOutcome = tmpPrimaryOutcome;
 						do
@@ -259,7 +259,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 							
 							// Retry repeats this row, while retest restarts every row in a new
 							// pass.
-							checkFlagsAndPause(iLoopCounter, 1, "", out bRetry, out bRetest, out bSkipStep);
+							checkFlagsAndPause(iLoopCounter, 1, "", out condRepeat, out testRepeat, out abortFlag);
 							if (AbortRequested)
 							{
 								// Abort replaces Pass or Fail as the returned outcome.
@@ -279,11 +279,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 							                                    : CalTestStatusEnum.CalTestStatus_Fail);
 							IncrementProgress();
 							
-						} while (bRetry);
+						} while (condRepeat);
 						
 					}
 				}
-			} while (bRetest);
+			} while (testRepeat);
 						
 			return tmpPrimaryOutcome;
 		}

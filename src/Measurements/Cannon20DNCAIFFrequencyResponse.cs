@@ -190,7 +190,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 			double freq;
 			int filterNum;
 			double release1, release2;
-			bool PauseFail = false, blnIsRetest = false, MultiFailed = false;
+			bool testRepeat = false, condRepeat = false, abortFlag = false;
 			string sCommand, sTmp, strXML;
 			string result = null;
 			double Marker, Marker0;
@@ -210,7 +210,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 			do
 			{
 				mResult = PrimaryOutcome.Pass;
-				PauseFail = false;
+				testRepeat = false;
 				step = 0;
 				mPSA.DirectIOCommands.WriteDevice(":SYSTem:PRESet");
 				mPSA.DirectIOCommands.WriteDevice(":SENSe:FREQuency:Span 1 MHz");
@@ -266,11 +266,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 				// then restarts from row 0.
 				for (step = 0; step < mSubTests.Count; step++)
 				{
-					if (!PauseFail && !base.AbortRequested)
+					if (!testRepeat && !base.AbortRequested)
 					{
 						do
 						{
-							blnIsRetest = false;
+							condRepeat = false;
 							//Task:FromSubTest
 							mDrivingData.GetData(mSubTests[step].ToString(), "Inputfreq(MHz)", out freq);
 							mDrivingData.GetData(mSubTests[step].ToString(), "FilterNum", out filterNum);
@@ -408,11 +408,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 								// Converted to a relative level before the pause check and the
 								// limit check; the log line above keeps the absolute value.
 								Marker = Marker - Marker0;
-								bool pointRetest, pointPause, pointMulti;
-								checkFlagsAndPause(step, Marker, "", out pointRetest, out pointPause, out pointMulti);
-								blnIsRetest |= pointRetest;
-								PauseFail |= pointPause;
-								MultiFailed |= pointMulti;
+								bool pointCondRepeat, pointTestRepeat, pointAbortFlag;
+								checkFlagsAndPause(step, Marker, "", out pointCondRepeat, out pointTestRepeat, out pointAbortFlag);
+								condRepeat |= pointCondRepeat;
+								testRepeat |= pointTestRepeat;
+								abortFlag |= pointAbortFlag;
 
 								if (AbortRequested)
 									mResult = PrimaryOutcome.Abort;
@@ -432,12 +432,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 								StatusService.UpdateConditionStatus(this, strXML, Marker, release1, release2, limitResult ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
 							}
 						}
-						while (blnIsRetest);
+						while (condRepeat);
 					}
 				}
 				// 迭代完成之后无条件需要判断是否需要进行重测.
 				base.IncrementProgress();
-			} while (PauseFail);
+			} while (testRepeat);
 
 			return mResult;
 		}

@@ -76,7 +76,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             double freq;
 			int filterNum;
 			double release1, release2;
-			bool PauseFail = false, blnIsRetest = false, MultiFailed = false;
+			bool testRepeat = false, condRepeat = false, abortFlag = false;
 			string sCommand, sTmp,strXML;
 			string result = null, resultMarker = "";
 			double Marker;
@@ -93,7 +93,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 			do
 			{
                 mResult = PrimaryOutcome.Pass;
-				PauseFail = false;
+				testRepeat = false;
                 step = 0;
 				mPSA.DirectIOCommands.WriteDevice(":SYSTem:PRESet");
                 // External 10 MHz reference, so the analyzer and the board share the same
@@ -216,7 +216,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                         mPSA.DirectIOCommands.WriteDevice("*OPC?");
                         mPSA.DirectIOCommands.ReadDevice(ref result);
-                        if (!PauseFail && !base.AbortRequested)
+                        if (!testRepeat && !base.AbortRequested)
                         {
                             do
                             {
@@ -255,19 +255,19 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                                 // The retest flag repeats only this one point's measurement
                                 // without retuning the board.
-                                checkFlagsAndPause(step, Marker, "", out blnIsRetest, out PauseFail, out MultiFailed);
+                                checkFlagsAndPause(step, Marker, "", out condRepeat, out testRepeat, out abortFlag);
 
                                 if (AbortRequested)
                                    mResult = PrimaryOutcome.Abort;
                             }
-                            while (blnIsRetest);
+                            while (condRepeat);
                         }
                     }
                     // Progress advances once per CSV row, including rows skipped for filter 3.
                     base.IncrementProgress();
                 }
 				// 迭代完成之后无条件需要判断是否需要进行重测.
-			} while (PauseFail);
+			} while (testRepeat);
             
             return mResult;
 		}

@@ -124,12 +124,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             PrimaryOutcome pass = PrimaryOutcome.Pass;
             // Set by checkFlagsAndPause. When true, each group's for-loop breaks before its next
             // entry and the whole sequence repeats from the start.
-            bool skipsubtests;
+            bool testRepeat;
           
             // Set by checkFlagsAndPause. When true, the current CSV entry is measured again by its
             // do-while loop.
-            bool ignorepause = false;
-            bool displaymsg1;
+            bool condRepeat = false;
+            bool abortFlag;
 
             // readValue holds the last instrument reply. Several report strings read it again
             // after later queries, so it is overwritten often; check which query ran last before
@@ -137,11 +137,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             string measurementCommand, readValue = null, strValue, strFormat;
             double dTemp, dMarker;
 
-            displaymsg1 = true;
+            abortFlag = true;
             // Captured at the start but not read again in this method.
             int currentIterationStart = OperationNumber;
 
-            // Repeats all six groups while a subtest set skipsubtests. The station name is logged
+            // Repeats all six groups while a subtest set testRepeat. The station name is logged
             // again at each pass.
             do  // outer loop, repeated while subtests are skipped
             {
@@ -150,7 +150,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, strINFO1);
 
                 pass = PrimaryOutcome.Pass;
-                skipsubtests = false;
+                testRepeat = false;
 
                 // Six matches the six IncrementProgress calls, one per group. The ATT3 group does
                 // not call it.
@@ -232,7 +232,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 for (i = 0; i < mSubTests.Count; i++)
                 {
                     // Checks before executing tests 
-                    if (true == skipsubtests || AbortRequested)  // if skipsubtests is true, do not execute
+                    if (true == testRepeat || AbortRequested)  // if testRepeat is true, do not execute
                         break;
 
                     // The body runs at least once, and again while the operator asks for a retest
@@ -304,7 +304,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
 
                   
-                        checkFlagsAndPause(i, dTemp, "", out ignorepause, out skipsubtests, out displaymsg1);
+                        checkFlagsAndPause(i, dTemp, "", out condRepeat, out testRepeat, out abortFlag);
 
                         // Abort only changes the outcome here. The loop exits at the next entry
                         // check.
@@ -330,7 +330,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                                             _CF_VCOOUTPUTMIN,
                                                             _CF_VCOOUTPUTMAX,
                                                             pass1 == true ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
-                    } while (true == ignorepause);  // innermost loop
+                    } while (true == condRepeat);  // innermost loop
                 }
 
 
@@ -367,7 +367,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 for (i = 0; i < mSubTests.Count; i++)
                 {
                     // Checks before executing tests 
-                    if (true == skipsubtests || AbortRequested)  // if skipsubtests is true, do not execute
+                    if (true == testRepeat || AbortRequested)  // if testRepeat is true, do not execute
                         break;
 
                     do  // innermost loop for retest
@@ -440,7 +440,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         // Example: -30 dBm first and -12 dBm second give 18 dB.
                         dTemp = dMarker - dTemp;
                         strValue = string.Format("{0,-40}{1,-10}| ", strValue, dMarker);
-                        checkFlagsAndPause(i, dTemp, "", out ignorepause, out skipsubtests, out displaymsg1);
+                        checkFlagsAndPause(i, dTemp, "", out condRepeat, out testRepeat, out abortFlag);
 
                         if (AbortRequested) pass = PrimaryOutcome.Aborted;
 
@@ -458,7 +458,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                                             _CF_VCOOUTPUTMIN,
                                                             _CF_VCOOUTPUTMAX,
                                                             pass1 == true ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
-                    } while (true == ignorepause);  // innermost loop
+                    } while (true == condRepeat);  // innermost loop
                 }
 
 
@@ -494,7 +494,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 for (i = 0; i < 1; i++)
                 {
                     // Checks before executing tests 
-                    if (true == skipsubtests || AbortRequested)  // if skipsubtests is true, do not execute
+                    if (true == testRepeat || AbortRequested)  // if testRepeat is true, do not execute
                         break;
 
                     do  // innermost loop for retest
@@ -560,7 +560,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                             // Uses the outer index i, which is always 0 in this group, for every
                             // attenuation step.
-                            checkFlagsAndPause(i, dMarker, "", out ignorepause, out skipsubtests, out displaymsg1);
+                            checkFlagsAndPause(i, dMarker, "", out condRepeat, out testRepeat, out abortFlag);
 
                             if (AbortRequested) pass = PrimaryOutcome.Aborted;
 
@@ -577,7 +577,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                                                 _CF_VCOOUTPUTMAX,
                                                                 pass1 == true ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
                         }
-                    } while (true == ignorepause);  // innermost loop
+                    } while (true == condRepeat);  // innermost loop
                 }
 
 
@@ -611,7 +611,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 for (i = 0; i < mSubTests.Count; i++)
                 {
                     // Checks before executing tests 
-                    if (true == skipsubtests || AbortRequested)  // if skipsubtests is true, do not execute
+                    if (true == testRepeat || AbortRequested)  // if testRepeat is true, do not execute
                         break;
 
                     do  // innermost loop for retest
@@ -686,7 +686,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             mPSA.DirectIOCommands.WriteDevice(@":CALCulate:MARKer1:Y?");
                             mPSA.DirectIOCommands.ReadDevice(ref readValue);
                             dTemp = Convert.ToDouble(readValue);
-                            checkFlagsAndPause(i, dTemp, "", out ignorepause, out skipsubtests, out displaymsg1);
+                            checkFlagsAndPause(i, dTemp, "", out condRepeat, out testRepeat, out abortFlag);
 
                             if (AbortRequested) pass = PrimaryOutcome.Aborted;
 
@@ -793,7 +793,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                             dMarker = Convert.ToDouble(result[1]);
                     
-                            checkFlagsAndPause(i, dTemp, "", out ignorepause, out skipsubtests, out displaymsg1);
+                            checkFlagsAndPause(i, dTemp, "", out condRepeat, out testRepeat, out abortFlag);
 
                             if (AbortRequested) pass = PrimaryOutcome.Aborted;
 
@@ -811,7 +811,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                                                 _CF_VCOOUTPUTMAX,
                                                                 pass1 == true ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
                         }
-                    } while (true == ignorepause);  // innermost loop
+                    } while (true == condRepeat);  // innermost loop
                 }
                 // Disables the calibration clock and restores the switches whatever the loop
                 // outcome, including after an early break.
@@ -850,7 +850,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 for (i = 0; i < 1; i++)
                 {
                     // Checks before executing tests 
-                    if (true == skipsubtests || AbortRequested)  // if skipsubtests is true, do not execute
+                    if (true == testRepeat || AbortRequested)  // if testRepeat is true, do not execute
                         break;
 
                     do  // innermost loop for retest
@@ -911,7 +911,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 strValue = string.Format("{0,-30}{1,-20}| ", strValue, dMarker);
                                 dMarker = dTemp - dMarker;
 
-                                checkFlagsAndPause(i, dMarker, "", out ignorepause, out skipsubtests, out displaymsg1);
+                                checkFlagsAndPause(i, dMarker, "", out condRepeat, out testRepeat, out abortFlag);
 
                                 if (AbortRequested) pass = PrimaryOutcome.Aborted;
 
@@ -929,7 +929,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                                                     pass1 == true ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
                             }
                         }
-                    } while (true == ignorepause);  // innermost loop
+                    } while (true == condRepeat);  // innermost loop
                 }
                 // No progress step here; the ATT27 group that follows counts for both.
                 dnc.Close_Analyzer();
@@ -961,7 +961,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 for (i = 0; i < 1; i++)
                 {
                     // Checks before executing tests 
-                    if (true == skipsubtests || AbortRequested)  // if skipsubtests is true, do not execute
+                    if (true == testRepeat || AbortRequested)  // if testRepeat is true, do not execute
                         break;
 
                     do  // innermost loop for retest
@@ -1023,7 +1023,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 strValue = string.Format("{0,-30}{1,-20}| ", strValue, dMarker);
                                 dMarker = dTemp - dMarker;
 
-                                checkFlagsAndPause(i, dMarker, "", out ignorepause, out skipsubtests, out displaymsg1);
+                                checkFlagsAndPause(i, dMarker, "", out condRepeat, out testRepeat, out abortFlag);
 
                                 if (AbortRequested) pass = PrimaryOutcome.Aborted;
 
@@ -1041,7 +1041,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                                                     pass1 == true ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
                             }
                         }
-                    } while (true == ignorepause);  // innermost loop
+                    } while (true == condRepeat);  // innermost loop
                 }
                 dnc.Close_Analyzer();
                 IncrementProgress();
@@ -1079,7 +1079,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 for (i = 0; i < mSubTests.Count; i++)
                 {
                     // Checks before executing tests 
-                    if (true == skipsubtests || AbortRequested)  // if skipsubtests is true, do not execute
+                    if (true == testRepeat || AbortRequested)  // if testRepeat is true, do not execute
                         break;
 
                     do  // innermost loop for retest
@@ -1233,7 +1233,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 // -20 at the reference and -50 at the offset give 30.
                                 dTemp = dMarker - dTemp;
 
-                                checkFlagsAndPause(i, dTemp, "", out ignorepause, out skipsubtests, out displaymsg1);
+                                checkFlagsAndPause(i, dTemp, "", out condRepeat, out testRepeat, out abortFlag);
 
                                 if (AbortRequested) pass = PrimaryOutcome.Aborted;
 
@@ -1253,12 +1253,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                             dOffset += _CF_STEPFREQ;
                         }
-                    } while (true == ignorepause);  // innermost loop
+                    } while (true == condRepeat);  // innermost loop
                 }
                 dnc.Close_Analyzer();
                 IncrementProgress();
             }
-            while (true == skipsubtests);  // outer loop
+            while (true == testRepeat);  // outer loop
 
             // Returns the outcome of the last full outer pass.
             return (pass);

@@ -124,9 +124,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
         public override Agilent.TMFramework.ComponentModel.PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool Retryactions = false;
-            bool Retryall = false;
-            bool skipactions = false;
+            bool condRepeat = false;
+            bool testRepeat = false;
+            bool abortFlag = false;
 
             int iOperationNumber = OperationNumber;
             string meastopass;
@@ -160,7 +160,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 isPass = Agilent.TMFramework.ComponentModel.PrimaryOutcome.Pass;
-                Retryall = false;
+                testRepeat = false;
                 sRun = 0;
                 //Preset PSA
                 mPSA.DirectIOCommands.WriteDevice(":SYSTem:PRESet");
@@ -286,7 +286,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     {
                         // After a retry-all request or an abort, the remaining points are skipped
                         // but still counted; progress keeps advancing until the band loop ends.
-                        if ((!Retryall) && !(AbortRequested))
+                        if ((!testRepeat) && !(AbortRequested))
                         {
                             // Repeats the same point while the operator asks for a retry; each
                             // repeat posts another status row.
@@ -360,7 +360,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 meastopass = string.Format("{0,-10}{1,-3}{2,-3}{3,-3}{4,-3}{5,-3}{6,-3}{7,-3}{8,-10}{9,-10:F6}| "
                         , sMod, mode_number[0], mode_number[1], mode_number[2], mode_number[3], mode_number[4], mode_number[5], mode_number[6], freqTest, sourcerefer_freq);
 
-                                checkFlagsAndPause(iCurrentSubTest, sig_amptd, "", out Retryactions, out Retryall, out skipactions);
+                                checkFlagsAndPause(iCurrentSubTest, sig_amptd, "", out condRepeat, out testRepeat, out abortFlag);
 
                                 // Abort is recorded but a later limit failure replaces it with
                                 // Fail; the last assignment wins.
@@ -371,7 +371,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 // to measure it again; then only its last measurement counts.
                                 // Nothing later sets it back to Pass within this retry-all pass.
                                 // The bounds are inclusive on both ends.
-                                if (!Retryactions && !((sig_amptd >= LowerLimit) && (sig_amptd <= UpperLimit)))
+                                if (!condRepeat && !((sig_amptd >= LowerLimit) && (sig_amptd <= UpperLimit)))
                                 {
                                     isPass = Agilent.TMFramework.ComponentModel.PrimaryOutcome.Fail;  //when any one is failed, means board is failed.
                                 }
@@ -392,12 +392,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     UpperLimit,
                                     (inoutMode == true) ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
 
-                            } while ((Retryactions));
+                            } while ((condRepeat));
                         }
                     }
                     IncrementProgress();
                 }
-            } while ((Retryall));
+            } while ((testRepeat));
 
             return isPass;
         }			

@@ -122,7 +122,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         /// <returns></returns>
         public override PrimaryOutcome UserRun(Object[] passParameters)
         {
-            bool abortTest = false, pauseTest = false, inError = false;
+            bool testRepeat = false, condRepeat = false, abortFlag = false;
             // Create a counter
             int i = OperationNumber;
             string _queryResults = null, response;
@@ -135,7 +135,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             string nrTest = "";
             string BandWidth;
             PrimaryOutcome localResult = PrimaryOutcome.Pass;
-            abortTest = false; pauseTest = false; inError = false;
+            testRepeat = false; condRepeat = false; abortFlag = false;
 
 
             // The whole setup and sweep repeats while the last flag check reported an error.
@@ -144,7 +144,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             {
                 // Reset the timeout return Pass
                 localResult = PrimaryOutcome.Pass;
-                abortTest = false;
+                testRepeat = false;
                 // i doubles as the sub-test index passed to checkFlagsAndPause.
                 i = 0;
                 //reset the system, make sure nothing influence it.
@@ -270,7 +270,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         // row measures nothing.
                         for (double j = StartFreq; j <= StopFreq; j = j + FreqStep)
                         {
-                            if (!abortTest && !base.AbortRequested)
+                            if (!testRepeat && !base.AbortRequested)
                             {
                                 // Repeats the same frequency point while checkFlagsAndPause
                                 // reports a pause. A paused point is re-measured and recorded
@@ -349,7 +349,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     V6_3DB = System.Convert.ToDouble(nrTest);
 
                                     // This checks to see if we need to pause, abort, or are in error while running the test
-                                    checkFlagsAndPause(i, V6_3DB, "", out pauseTest, out abortTest, out inError);
+                                    checkFlagsAndPause(i, V6_3DB, "", out condRepeat, out testRepeat, out abortFlag);
                                     // Determine Pass / Fail (compare result with limits)
                                     if (base.AbortRequested)
                                     {
@@ -360,7 +360,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     // is measured again; then only its last measurement counts.
                                     // localResult is only reset to Pass at the top of the outer
                                     // loop. A later Fail overwrites an Abort set just above.
-                                    if (pauseTest || (V6_3DB >= LL && V6_3DB <= UL))
+                                    if (condRepeat || (V6_3DB >= LL && V6_3DB <= UL))
                                     { }
                                     else
                                     {
@@ -379,14 +379,14 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                         LL, UL, passfail ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
                                     #endregion
                                 }
-                                while (pauseTest);
+                                while (condRepeat);
                             }
                         }//2nd testSTep--sweep source
                         IncrementProgress();
                     }//1st test step---
                 }//for
                 #endregion
-            } while (inError);
+            } while (abortFlag);
             return localResult;
         }
         #endregion Public Methods
