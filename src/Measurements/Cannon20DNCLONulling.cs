@@ -61,8 +61,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
             #region Initial
-            bool fail = false;            
-            bool bypassFlag = false;
+            bool testRepeat = false;            
+            bool condRepeat = false;
             bool abortFlag = false;
             int OperationID = OperationNumber;            
             string measresultslog;
@@ -94,13 +94,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             
             // Runs the whole test again while checkFlagsAndPause reports a failure, so each pass
             // starts from a fresh analyser preset, board initialisation and limit file; status,
-            // fail and pointcount are reset at the top for that reason.
+            // testRepeat and pointcount are reset at the top for that reason.
             do
             {
                 #region Iniatial the Module
 
                 status = PrimaryOutcome.Pass;
-                fail = false;
+                testRepeat = false;
                 pointcount = 0;
 
                 #region P-series Settings
@@ -170,11 +170,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // straight from the analyser, giving the level before any nulling is applied.
                 for (pointcount = 0; pointcount < mSubTests.Count; pointcount++)
                 {
-                    if (!fail && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         // Repeats the same point for as long as checkFlagsAndPause sets
-                        // bypassFlag; a continue jumps to the while test, so a skipped row leaves
-                        // the point only when bypassFlag is false.
+                        // condRepeat; a continue jumps to the while test, so a skipped row leaves
+                        // the point only when condRepeat is false.
                         do
                         {
                             #region get the relative data in csv
@@ -266,7 +266,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 // The limits are inclusive, so a reading equal to LL or UL passes,
                                 // the same as with CheckLimits below. A failing point only sets
                                 // status and never ends the loop; the loop stops early only
-                                // through fail or an abort.
+                                // through testRepeat or an abort.
                                 if (!(dResultValue >= LL && dResultValue <= UL))
                                     status = PrimaryOutcome.Fail;
 
@@ -280,11 +280,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 StatusService.UpdateConditionStatus(this, stringlog, dResultValue, LL, UL, blPass ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
                                 #endregion
 
-                                checkFlagsAndPause(pointcount, dResultValue, "", out bypassFlag, out fail, out abortFlag);
+                                checkFlagsAndPause(pointcount, dResultValue, "", out condRepeat, out testRepeat, out abortFlag);
                                 if (AbortRequested)
                                     status = PrimaryOutcome.Abort;
                             #endregion
-                        } while (bypassFlag);
+                        } while (condRepeat);
                     }
                 }//for (pointcount = 0; pointcount < mSubTests.Count; pointcount++)
                 #endregion
@@ -295,7 +295,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // columns. The LonullingLL/UL columns are read but not applied.
                 for (pointcount = 0; pointcount < mSubTests.Count; pointcount++)
                 {
-                    if (!fail && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -401,14 +401,14 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // row with switch 0 never advances the bar even though the total step
                             // count is the full row count.
                             IncrementProgress();
-                            checkFlagsAndPause(pointcount, dResultValue, "", out bypassFlag, out fail, out abortFlag);
+                            checkFlagsAndPause(pointcount, dResultValue, "", out condRepeat, out testRepeat, out abortFlag);
                             if (AbortRequested)
                                 status = PrimaryOutcome.Abort;
-                        } while (bypassFlag);
+                        } while (condRepeat);
                     }
                 }//for (pointcount = 0; pointcount < mSubTests.Count; pointcount++)
                 #endregion
-            } while (fail);
+            } while (testRepeat);
             
 
             #region module exit

@@ -178,8 +178,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
             #region Initial
-            bool fail = false;            
-            bool bypassFlag = false;
+            bool testRepeat = false;            
+            bool condRepeat = false;
             bool abortFlag = false;
             int OperationID = OperationNumber;            
             string measresultslog;
@@ -200,7 +200,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {               
                 status = PrimaryOutcome.Pass;
-                fail = false;
+                testRepeat = false;
                 pointcount = 0;
                 
                 #region P-series Settings
@@ -261,7 +261,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 {
                     for (int y = 0; y < sMeasurement.Length; y++)
                     {
-                        if (!fail && !AbortRequested)
+                        if (!testRepeat && !AbortRequested)
                         {
                             int NumberofAverageTimes = 40;
                             #region set test to local
@@ -327,7 +327,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             mDCboard.BandLock = true;
                             for (double freq = startfreq; freq <= endfreq; freq = freq + freqstep)
                             {
-                                if (!fail && !AbortRequested)
+                                if (!testRepeat && !AbortRequested)
                                 {
                                     do
                                     {
@@ -372,13 +372,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                         // The flags are checked against the raw reading before the
                                         // 30 dB correction. pointcount stays 0 all through this
                                         // test.
-                                        checkFlagsAndPause(pointcount, dResultValue, "", out bypassFlag, out fail, out abortFlag);
+                                        checkFlagsAndPause(pointcount, dResultValue, "", out condRepeat, out testRepeat, out abortFlag);
                                         if (AbortRequested)
                                             status = PrimaryOutcome.Abort;
 
                                         // NF report is 30 dB higher
                                         dResultValue = dResultValue - 30;
-                                        if (bypassFlag || (dResultValue >= LL && dResultValue <= UL))
+                                        if (condRepeat || (dResultValue >= LL && dResultValue <= UL))
                                         {
                                         }
                                         else
@@ -393,7 +393,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                         StatusService.UpdateConditionStatus(this, stringlog, dResultValue, LL, UL, blPass ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
                                         #endregion  
                                         #endregion
-                                    } while (bypassFlag);
+                                    } while (condRepeat);
                                 }
                             }
                             IncrementProgress();
@@ -403,7 +403,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                 }  //for (Pre Amp Number)for (the total different bandwidth)                       
                 #endregion
-            } while (fail);
+            } while (testRepeat);
 
             return status;
         }

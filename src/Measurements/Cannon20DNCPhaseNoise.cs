@@ -107,13 +107,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
         /// <summary>
         /// Runs every CSV row once. The whole pass repeats from instrument setup while
-        /// checkFlagsAndPause asks for a redo, and a single row repeats while it reports isDone.
+        /// checkFlagsAndPause asks for a redo, and a single row repeats while it reports condRepeat.
         /// </summary>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool redoALL = false;
-            bool isDone = false;
-            bool fail = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int measNum = this.OperationNumber;
 
             string mString = null;
@@ -152,7 +152,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             {
                 // The outcome resets on every redo, so only the last full pass decides the result.
                 overallResult = PrimaryOutcome.Pass;
-                redoALL = false;
+                testRepeat = false;
                 lastInputfreq = 0;
                 int instructLine = 0;
 
@@ -227,7 +227,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 {
                     // After a redo request or abort, the remaining rows are skipped. The outer
                     // loop then restarts or exits.
-                    if (!redoALL && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -248,7 +248,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                           
                             #region Measurement Set Up and Result Capture
                             //tuning engine
-                            if (inputfreq != lastInputfreq || isDone)
+                            if (inputfreq != lastInputfreq || condRepeat)
                             {
                                 // The carrier frequency comes from the board's computed output
                                 // frequency, so the board must be tuned before the analyzer is
@@ -368,22 +368,22 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             IncrementProgress();
 
 
-                            // Sets isDone to repeat this row and redoALL to restart the whole
+                            // Sets condRepeat to repeat this row and testRepeat to restart the whole
                             // pass.
-                            checkFlagsAndPause(instructLine, result, "", out isDone, out redoALL, out fail); //send into factory view serial interface
+                            checkFlagsAndPause(instructLine, result, "", out condRepeat, out testRepeat, out abortFlag); //send into factory view serial interface
 
                             // An abort replaces a Fail outcome, because Abort is assigned last.
                             if (this.AbortRequested)
                                 overallResult = PrimaryOutcome.Abort;
 
                             #endregion Results Output
-                        } while (isDone);
+                        } while (condRepeat);
                     }
                 }
 
                 #endregion Measurment
                         
-            }while (redoALL);
+            }while (testRepeat);
 
             return overallResult;
         }

@@ -214,9 +214,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
         public override PrimaryOutcome UserRun(object[] passParameters)
 		{
-            bool HwMod = false;
-            bool FreqWarning = false;
-            bool FwMod = false;
+            bool testRepeat = false;
+            bool abortFlag = false;
+            bool condRepeat = false;
             int mOpt = OperationNumber;
             string sCommand;
             string sData="";string sLogStr;
@@ -230,7 +230,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             {
                 // The outcome and flags are reset on each hardware-change retry of the full run.
                 POut = PrimaryOutcome.Pass;
-                HwMod = false;
+                testRepeat = false;
                 AbortCounter = 0;
 
                 //Init PSA: Set Span = 1 MHz, RBW = 10 KHz
@@ -291,11 +291,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         for (int i = 0; i < sMeasurement.Length; i++)
                         {
                             // After a hardware change or an abort, the remaining pairs are
-                            // skipped. The outer do-while restarts the whole run when HwMod is
+                            // skipped. The outer do-while restarts the whole run when testRepeat is
                             // set.
-                            if (HwMod || AbortRequested) continue;
+                            if (testRepeat || AbortRequested) continue;
                             // This repeats the same band and state while checkFlagsAndPause
-                            // reports FwMod.
+                            // reports condRepeat.
                             do
                             {
                                 sBandLast = sMeasurement[i];
@@ -364,7 +364,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 // Overlapright. Because of floating-point accumulation, the last
                                 // point can be dropped when the span is not an exact multiple of
                                 // the step. A zero or negative step never terminates.
-                                FwMod = false;
+                                condRepeat = false;
                                 for (dFreq = dStartFreq; dFreq <= dStopFreq; dFreq += dStepFreq)
                                 {
                                     dCableLoss = compensation(dFreq);
@@ -409,10 +409,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     {
                                         POut = PrimaryOutcome.Fail;
                                     }
-                                    bool bFwPoint, bHwPoint;
-                                    checkFlagsAndPause(AbortCounter, dMeasured, string.Empty, out bFwPoint, out bHwPoint, out FreqWarning);
-                                    FwMod |= bFwPoint;
-                                    HwMod |= bHwPoint;
+                                    bool pointCondRepeat, pointTestRepeat;
+                                    checkFlagsAndPause(AbortCounter, dMeasured, string.Empty, out pointCondRepeat, out pointTestRepeat, out abortFlag);
+                                    condRepeat |= pointCondRepeat;
+                                    testRepeat |= pointTestRepeat;
                                     // An abort overrides a Fail with Canceled.
                                     if (AbortRequested) POut = PrimaryOutcome.Canceled;
 
@@ -426,12 +426,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 }
 
                                 IncrementProgress();
-                            } while (FwMod);
+                            } while (condRepeat);
                     }
 
                     }
                 #endregion
-            } while (HwMod);
+            } while (testRepeat);
             return POut;
         }
 	}

@@ -93,9 +93,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         /// </summary>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool redoALL = false;
-            bool isDone = false;
-            bool fail = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int measNum = this.OperationNumber;
 
             string mString = null;
@@ -124,7 +124,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 overallResult = PrimaryOutcome.Pass;
-                redoALL = false;
+                testRepeat = false;
                 instrucLine = 0;
 
                 #region Instrument setup
@@ -187,7 +187,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 #region Measurment
                 for (instrucLine = 0; instrucLine < mSubTests.Count; instrucLine++)
                 {
-                    if (!redoALL && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -202,7 +202,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                             mDrivingData.GetData(mSubTests[instrucLine].ToString(), "AIFFilter", out mAIFFilter);
                             // Rows for AIF filter 3 apply only to Cannon60. On other boards the
-                            // continue jumps to the do-while check using the previous isDone value
+                            // continue jumps to the do-while check using the previous condRepeat value
                             // and does not advance progress.
                             if ((mAIFFilter==3) && (mDCboard.DNCBoardVersion != Register_Analyzer.BoardVersion.Cannon60))
                                 continue;
@@ -287,7 +287,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 }
                                 // The flags are checked before the status update here, so an abort
                                 // still records this row's reading.
-                                checkFlagsAndPause(instrucLine, tempResult1, "", out isDone, out redoALL, out fail);
+                                checkFlagsAndPause(instrucLine, tempResult1, "", out condRepeat, out testRepeat, out abortFlag);
                                 if (this.AbortRequested)
                                     overallResult = PrimaryOutcome.Abort;
 
@@ -308,11 +308,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 IncrementProgress();
 
                                 #endregion Result Capture
-                        } while (isDone);
+                        } while (condRepeat);
                     }
                 }
                 #endregion Measurment
-            }while (redoALL);
+            }while (testRepeat);
 
             return overallResult;
         }

@@ -433,9 +433,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         {
 
 
-            bool pass = false;
-            bool forcepass = false;
-            bool go_again = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int tempops = OperationNumber;
             string str;
             string strReturn = null;
@@ -495,7 +495,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
 
 
-            // The whole sweep repeats as long as checkFlagsAndPause leaves pass set to true.
+            // The whole sweep repeats as long as checkFlagsAndPause leaves testRepeat set to true.
             do
             {
                 // The outcome is reset on every sweep, so only the last sweep decides the returned
@@ -503,7 +503,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 myPrimaryOutcome = PrimaryOutcome.Pass;
 
 
-                pass = false;
+                testRepeat = false;
                 int i = 0;
                 // The analyzer is preset and locked to its external reference on each sweep. The
                 // *OPC? read blocks until all settings have been applied.
@@ -572,12 +572,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     }
 
 
-                    // Once pass turns true in a sweep, the remaining rows of that sweep are not
+                    // Once testRepeat turns true in a sweep, the remaining rows of that sweep are not
                     // measured.
-                    if ((!pass) && (!AbortRequested))
+                    if ((!testRepeat) && (!AbortRequested))
                     {
                         // A row is measured again for as long as checkFlagsAndPause returns
-                        // forcepass as true.
+                        // condRepeat as true.
                         do
                         {
                             // Mode 1 sets the flag and any other mode clears it.
@@ -691,7 +691,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             {
                                 myPrimaryOutcome = PrimaryOutcome.Fail;
                             }
-                            checkFlagsAndPause(i, Mes, "", out forcepass, out pass, out go_again);
+                            checkFlagsAndPause(i, Mes, "", out condRepeat, out testRepeat, out abortFlag);
                             // Aborted overrides any Pass or Fail already set.
                             if (AbortRequested)
                                 myPrimaryOutcome = PrimaryOutcome.Aborted;
@@ -776,10 +776,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 {
                                     myPrimaryOutcome = PrimaryOutcome.Fail;
                                 }
-                                bool winForce, winPass;
-                                checkFlagsAndPause(i, Mes, "", out winForce, out winPass, out go_again);
-                                forcepass |= winForce;
-                                pass |= winPass;
+                                bool windowCondRepeat, windowTestRepeat;
+                                checkFlagsAndPause(i, Mes, "", out windowCondRepeat, out windowTestRepeat, out abortFlag);
+                                condRepeat |= windowCondRepeat;
+                                testRepeat |= windowTestRepeat;
                                 if (AbortRequested)
                                     myPrimaryOutcome = PrimaryOutcome.Aborted;
 
@@ -858,10 +858,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 {
                                     myPrimaryOutcome = PrimaryOutcome.Fail;
                                 }
-                                bool winForce, winPass;
-                                checkFlagsAndPause(i, Mes, "", out winForce, out winPass, out go_again);
-                                forcepass |= winForce;
-                                pass |= winPass;
+                                bool windowCondRepeat, windowTestRepeat;
+                                checkFlagsAndPause(i, Mes, "", out windowCondRepeat, out windowTestRepeat, out abortFlag);
+                                condRepeat |= windowCondRepeat;
+                                testRepeat |= windowTestRepeat;
                                 if (AbortRequested)
                                     myPrimaryOutcome = PrimaryOutcome.Aborted;
 
@@ -940,10 +940,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 {
                                     myPrimaryOutcome = PrimaryOutcome.Fail;
                                 }
-                                bool winForce, winPass;
-                                checkFlagsAndPause(i, Mes, "", out winForce, out winPass, out go_again);
-                                forcepass |= winForce;
-                                pass |= winPass;
+                                bool windowCondRepeat, windowTestRepeat;
+                                checkFlagsAndPause(i, Mes, "", out windowCondRepeat, out windowTestRepeat, out abortFlag);
+                                condRepeat |= windowCondRepeat;
+                                testRepeat |= windowTestRepeat;
                                 if (AbortRequested)
                                     myPrimaryOutcome = PrimaryOutcome.Aborted;
 
@@ -967,11 +967,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // adds another step.
                             IncrementProgress();
                         }
-                        while (forcepass);
+                        while (condRepeat);
                     }
                     i++;
                 }
-            } while (pass);
+            } while (testRepeat);
             
             return myPrimaryOutcome;
         }

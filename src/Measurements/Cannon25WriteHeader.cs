@@ -68,7 +68,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
  //----------------------------------------------------------------------------------------
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool breakCondition = false, skipCondition = false, abortCondition=false;
+            bool testRepeat = false, condRepeat = false, abortFlag=false;
             int operationID = OperationNumber;
             string testStep;
             PrimaryOutcome outcome = PrimaryOutcome.Other;
@@ -108,12 +108,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 TestUnit.SetFlashType(RFIOBoardFlash.FlashType.GD25);
             }
 
-            // The body repeats only while checkFlagsAndPause leaves breakCondition true; outcome
+            // The body repeats only while checkFlagsAndPause leaves testRepeat true; outcome
             // and operationID are reset at the top of each pass.
             do
             {
                 outcome = PrimaryOutcome.Passed;
-                breakCondition = false;
+                testRepeat = false;
                 operationID = 0;
                
                 // -------- Preparation test
@@ -170,9 +170,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // --------- Measurement test
                 for (operationID = 0; (operationID < mSubTests.Count); operationID++)
                 {
-                    if ((breakCondition == false) && (!AbortRequested))
+                    if ((testRepeat == false) && (!AbortRequested))
                     {
-                        // checkFlagsAndPause can set skipCondition, and then the same row is read
+                        // checkFlagsAndPause can set condRepeat, and then the same row is read
                         // again until it is cleared.
                         do
                         {
@@ -207,11 +207,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
 
                             // Check the flags
-                            checkFlagsAndPause(operationID, 1, "", out skipCondition, out breakCondition, out abortCondition);
+                            checkFlagsAndPause(operationID, 1, "", out condRepeat, out testRepeat, out abortFlag);
 
                             if (AbortRequested == true) outcome = PrimaryOutcome.Aborted;
 
-                        } while (skipCondition == true);
+                        } while (condRepeat == true);
 
                     }           
                 }
@@ -269,7 +269,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     flag = false;
                     outcome = PrimaryOutcome.Failed;
                 }
-                else if (idnFromDut && breakCondition == false)
+                else if (idnFromDut && testRepeat == false)
                 {
                     mDut.WriteDevice("SYSTem:IDN \"\"");
                 }
@@ -283,13 +283,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 StatusService.UpdateConditionStatus(this, tempstr, 1, 1, 1, ((flag == true) ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed));
                 IncrementProgress();
                 // The debug connection was closed above, so a rerun opens it again first.
-                if (breakCondition == true)
+                if (testRepeat == true)
                 {
                     MyRegister.Ininitial_Debug();
                     TestUnit.Ininitial(Register_Debug.myFTDI);
                 }
 
-            } while (breakCondition == true);
+            } while (testRepeat == true);
 
             return (outcome);
         }

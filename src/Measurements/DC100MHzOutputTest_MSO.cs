@@ -77,7 +77,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         // Measurement to perform after a pass
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool abortFlag, pauseFlag, failFlag;
+            bool testRepeat, condRepeat, abortFlag;
             int testNumber = this.OperationNumber;
             string strReportResult = "";
             string strInst;
@@ -94,7 +94,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 outcome = PrimaryOutcome.Pass;
-                abortFlag = false;
+                testRepeat = false;
                 n = 0;
 
                 mPSA.DirectIOCommands.WriteDevice(":INSTrument SA");
@@ -142,7 +142,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // ignored apart from the progress total.
                 for (n = 0; n < 1; n++)
                 {
-                    if (!abortFlag && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -173,7 +173,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             mPSA.DirectIOCommands.ReadDevice(ref strHandle);
                             
                             TestResult = Convert.ToDouble(strHandle);
-                            checkFlagsAndPause(n, TestResult, "", out pauseFlag, out abortFlag, out failFlag);
+                            checkFlagsAndPause(n, TestResult, "", out condRepeat, out testRepeat, out abortFlag);
                             if (this.AbortRequested)
                                 outcome = PrimaryOutcome.Abort;
 
@@ -200,10 +200,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 UL,
                                 (result == true) ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
                             IncrementProgress();
-                        } while (pauseFlag);
+                        } while (condRepeat);
                     }
                 }
-            } while (abortFlag);
+            } while (testRepeat);
 
 
             return outcome;

@@ -71,9 +71,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         /// </summary>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool userWantsToReRun = false;
-            bool userToWantsToContinue = false;
-            bool userWantsToRetry = false;
+            bool testRepeat = false;
+            bool abortFlag = false;
+            bool condRepeat = false;
 
             int tmpOperationNumber = OperationNumber;
             string mParamString, stmp;
@@ -88,7 +88,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 result = PrimaryOutcome.Pass;
-                userWantsToReRun = false;
+                testRepeat = false;
                 i = 0;
                 
                 #region SA Initial Setting
@@ -140,7 +140,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // through mSubTests[0].
                 for (i = 0; i < 1; i++)
                 {
-                    if (!userWantsToReRun && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -167,7 +167,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             mPSA.DirectIOCommands.WriteDevice(":CALCulate:MARKer1:Y?");
                             mPSA.DirectIOCommands.ReadDevice(ref outTBO);
                             measResult = Convert.ToDouble(outTBO);
-                            checkFlagsAndPause(i, measResult, "", out userWantsToRetry, out userWantsToReRun, out userToWantsToContinue);
+                            checkFlagsAndPause(i, measResult, "", out condRepeat, out testRepeat, out abortFlag);
                             
                             #region Abort Process
                             if (AbortRequested)
@@ -204,12 +204,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // Progress advances on each retry as well, so a retried item can push
                             // the bar past its total.
                             IncrementProgress();
-                        } while (userWantsToRetry);
+                        } while (condRepeat);
                     }
                 }
                 #endregion
 
-            } while (userWantsToReRun);
+            } while (testRepeat);
             // The outcome reflects the last pass only, because result is reset to Pass at the
             // start of each rerun.
             return result;

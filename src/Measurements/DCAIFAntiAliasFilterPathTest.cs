@@ -139,14 +139,14 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         /// <summary>
         /// One run per CSV row: measure a reference level at the nominal LO2, then step LO2 by
         /// offsets across StartFreq..StopFreq and check each reference-minus-level drop against
-        /// LL/UL. The outer loop repeats the whole run while checkFlagsAndPause sets loopStop, and
-        /// the inner do-while repeats a row while Enable is set.
+        /// LL/UL. The outer loop repeats the whole run while checkFlagsAndPause sets testRepeat, and
+        /// the inner do-while repeats a row while condRepeat is set.
         /// </summary>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool abortTest = false;
-            bool loopStop = false;
-            bool Enable = false;
+            bool abortFlag = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
             int ii = OperationNumber;
             string inputinfo = "";
             string resultString1, resultString, mcommand;
@@ -163,7 +163,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             {
                 // Reset per pass, so a repeated run reports only its own outcome.
                 outcome = PrimaryOutcome.Pass;
-                loopStop = false;
+                testRepeat = false;
                 testcase = 0;
                 mPSA.WriteDevice(":SYSTem:PRESet");
                 mPSA.WriteDevice(":SENSe:FREQuency:Span 1 MHz");
@@ -200,7 +200,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
       
                 for (testcase = 0; testcase < mSubTests.Count;  testcase++)
                 {
-                    if (!loopStop && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {                          
@@ -295,7 +295,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 // Positive means attenuation relative to the reference. Example:
                                 // reference -20 dBm and measured -45 dBm give 25 dBc.
                                 level = lastlevel - level;
-                                checkFlagsAndPause(testcase, level, "", out Enable, out loopStop, out abortTest);
+                                checkFlagsAndPause(testcase, level, "", out condRepeat, out testRepeat, out abortFlag);
                                 if (AbortRequested) outcome = PrimaryOutcome.Abort;
                                 if (level >= LL && level <= UL)
                                 {
@@ -310,10 +310,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 }
                             }
 
-                        } while (Enable);
+                        } while (condRepeat);
                     }
                 }
-            } while (loopStop);
+            } while (testRepeat);
 
             // The sweep results are not written into sTempPrintResults; only the terminator goes
             // to the database.

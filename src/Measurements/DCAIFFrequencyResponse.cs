@@ -214,9 +214,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
 
-            bool isPause = false;
-            bool bkeepRetry = false;
-            bool bNewUUT = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int operationNumberSaved = OperationNumber;
             string strCommand;
             string str;
@@ -236,12 +236,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
            
             // The outer loop re-runs the full table, including instrument presets, whenever
             // checkFlagsAndPause requests a pause. The inner do-while repeats one frequency point
-            // while bkeepRetry is set. Both flags come only from checkFlagsAndPause inside the
+            // while condRepeat is set. Both flags come only from checkFlagsAndPause inside the
             // sweep, so a row with no nonzero offsets can never retry or pause.
             do
             {
                 outcome = PrimaryOutcome.Pass;
-                isPause = false;
+                testRepeat = false;
                 i = 0;
                 mPSA.DirectIOCommands.WriteDevice(":SYSTem:PRESet");
                 mPSA.DirectIOCommands.WriteDevice(":SENSe:FREQuency:Span 1 MHz");
@@ -290,12 +290,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                     // Once a pause or an abort is flagged, the remaining rows are skipped for this
                     // pass.
-                    if (!(isPause) && !AbortRequested)
+                    if (!(testRepeat) && !AbortRequested)
                     {
 
                         do
                         {
-                            bkeepRetry = false;
+                            condRepeat = false;
                             mDrivingData.GetData(mSubTests[i].ToString(), "Inputfreq(MHz)", out inputfreq);
                             mDrivingData.GetData(mSubTests[i].ToString(), "FilterNum", out num);
                         
@@ -418,10 +418,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     // -21.5 dBm against a reference of -20.0 dBm gives -1.5 dB.
                                     testResult -= marker1;
                          
-                                    bool pointRetry, pointPause;
-                                    checkFlagsAndPause(i, testResult, "", out pointRetry, out pointPause, out bNewUUT);
-                                    bkeepRetry |= pointRetry;
-                                    isPause |= pointPause;
+                                    bool pointCondRepeat, pointTestRepeat;
+                                    checkFlagsAndPause(i, testResult, "", out pointCondRepeat, out pointTestRepeat, out abortFlag);
+                                    condRepeat |= pointCondRepeat;
+                                    testRepeat |= pointTestRepeat;
 
                                     // Check for Abort
                                     if (AbortRequested)
@@ -451,13 +451,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                            
                         }
-                        while (bkeepRetry);
-                    }//if (!(isPause) && !AbortRequested)
+                        while (condRepeat);
+                    }//if (!(testRepeat) && !AbortRequested)
                 }
 
                 #endregion
 
-            } while (isPause);
+            } while (testRepeat);
 
      
             return outcome;

@@ -57,9 +57,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         /// </summary>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool abortTest = false;
-            bool loopStop = false;
-            bool Enable = false;
+            bool abortFlag = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
             int ii = OperationNumber;
             string inputinfo = "";
             string resultString1, resultString, mcommand;
@@ -74,7 +74,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 outcome = PrimaryOutcome.Pass;
-                loopStop = false;
+                testRepeat = false;
                 testcase = 0;
                 mPSA.WriteDevice(":SYSTem:PRESet");
                 mPSA.WriteDevice(":SENSe:FREQuency:Span 1 MHz");
@@ -106,7 +106,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                 for (testcase = 0; testcase < 1; testcase++)
                 {
-                    if (!loopStop && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -162,7 +162,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 // Attenuation achieved in dB. Example: 0 dB reference -20 dBm and
                                 // measured -30 dBm give 10 dB.
                                 level = lastlevel - level;
-                                checkFlagsAndPause(testcase, level, "", out Enable, out loopStop, out abortTest);
+                                checkFlagsAndPause(testcase, level, "", out condRepeat, out testRepeat, out abortFlag);
                                 if (AbortRequested) outcome = PrimaryOutcome.Abort;
                                 if (level >= LL && level <= UL)
                                 {
@@ -180,10 +180,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 sTempPrintResults[mPADB_str_count] = (resultString1);
                                 mPADB_str_count++;
                             }
-                        } while (Enable);
+                        } while (condRepeat);
                     }
                 }
-            } while (loopStop);
+            } while (testRepeat);
 
             sTempPrintResults[mPADB_str_count] = ("PADB STOP");
             StorePADB(Convert.ToInt16(ePADBConfigType.DC_PADB_Config), "DCAIFattenuatorTest", DateTime.Now.ToString());

@@ -48,9 +48,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
             int i = 0;
-            bool userToWantsToContinue = false;
-            bool userWantsToReRun = false;
-            bool userWantsToRetry = false;
+            bool abortFlag = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
 
             int tmpOperationNumber = OperationNumber;
             string mParamString;
@@ -65,7 +65,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 result = PrimaryOutcome.Pass;
-                userWantsToReRun = false;
+                testRepeat = false;
                 i = 0;
 
                 #region Board Initial Setting
@@ -91,7 +91,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Diagnostic, mParamString);
                 for (i = 0; i < mSubTests.Count; i++)
                 {
-                    if (!userWantsToReRun && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         PrimaryOutcome rowStartOutcome = result;
                         do
@@ -136,7 +136,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             }
                             // For bus 30, the attenuator is already back at 0 here, so a retry
                             // sets it to 1 again before it re-measures.
-                            checkFlagsAndPause(i, measResult, "", out userWantsToRetry, out userWantsToReRun, out userToWantsToContinue);
+                            checkFlagsAndPause(i, measResult, "", out condRepeat, out testRepeat, out abortFlag);
                            
                             #region Abort Process
                             if (AbortRequested)
@@ -167,12 +167,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             #endregion
 
                             IncrementProgress();
-                        } while (userWantsToRetry);
+                        } while (condRepeat);
                     }
                 }
                 #endregion
 
-            } while (userWantsToReRun);
+            } while (testRepeat);
             return result;
         }
     }
