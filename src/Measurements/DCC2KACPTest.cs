@@ -239,9 +239,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool ifPause = false;
-            bool continueRun = false;
-            bool tracedState = false;
+            bool testRepeat = false;
+            bool abortFlag = false;
+            bool condRepeat = false;
             // This holds the operation number and is never read again.
             int ProcessTimer = OperationNumber;     //Timer to check how long this test has been running.
 
@@ -283,7 +283,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                 // Reset on every repeat, so only the last pass decides the outcome.
                 currentTestResult = PrimaryOutcome.Passed;/*assume the measurement result would be pass firstly*/
-                ifPause = false;
+                testRepeat = false;
                 // The analyzer is switched to the CDMA2K application before presetting, so the
                 // preset and every later command apply to that mode.
                 mPSA.DirectIOCommands.WriteDevice("inst \"CDMA2K\"");   //PSA display in the front
@@ -412,7 +412,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         // Once a pause or abort is requested, the remaining offsets and
                         // frequencies are skipped without measuring. The loops still run to the
                         // end.
-                        if (!ifPause && !AbortRequested)
+                        if (!testRepeat && !AbortRequested)
                         {
                             do //measurement loop
                             {
@@ -519,18 +519,18 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                                 // The pause check receives the value of the last item in the list,
                                 // not any particular one.
-                                checkFlagsAndPause(i, value, "", out tracedState, out ifPause, out continueRun);
+                                checkFlagsAndPause(i, value, "", out condRepeat, out testRepeat, out abortFlag);
 
                                 // check for abort
                                 if (AbortRequested)
                                     currentTestResult = PrimaryOutcome.Aborted;
-                            } while (tracedState); //end of measurement loop
+                            } while (condRepeat); //end of measurement loop
                             // Progress is advanced once per AT2 offset, not once per frequency.
                             IncrementProgress();
                         }
                     }
                 }
-            } while (ifPause);//end of channel
+            } while (testRepeat);//end of channel
             
 
 

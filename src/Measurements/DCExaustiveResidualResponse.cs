@@ -109,9 +109,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         /// </summary>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool IsPSAOverLoad = false;
-            bool IsDCOverLoad = false;
-            bool NeedPause = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int iOp = OperationNumber;
             string mes_buffer, str, strStartFreq;
             double Result; 
@@ -123,10 +123,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             // Run hardware
             do
             {
-                // Each outer pass starts clean. When an analyzer overload forces a full rerun,
+                // Each outer pass starts clean. When a test repeat forces a full rerun,
                 // only the readings of that new pass decide the outcome.
                 TestResult = PrimaryOutcome.Passed;
-                IsPSAOverLoad = false;
+                testRepeat = false;
                 Stage = 0;
 
                 // The preset has to come first because it wipes every analyzer setting. The
@@ -301,11 +301,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             mPSA.DirectIOCommands.WriteDevice(str);
                         }
                         //Bug38578 End
-                        if (!IsPSAOverLoad && !AbortRequested)
+                        if (!testRepeat && !AbortRequested)
                         {
                             // This measurement repeats at the same frequency for as long as
-                            // checkFlagsAndPause reports a board overload. After an analyzer
-                            // overload, the remaining frequencies and rows are left unmeasured,
+                            // checkFlagsAndPause reports a condition repeat. After a test
+                            // repeat, the remaining frequencies and rows are left unmeasured,
                             // and the outer loop reruns the whole test from the preset.
                             do
                             {//Bug38806,Bug38806 Additional_K
@@ -345,12 +345,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 StatusService.UpdateConditionStatus(this, strCondition, Result, LL, UL, bFlag ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed);
 
                                 //placed here to pause after the measurement.
-                                checkFlagsAndPause(Stage, Result, "", out IsDCOverLoad, out IsPSAOverLoad, out NeedPause);//Bug38806,Bug38806 Additional_K
+                                checkFlagsAndPause(Stage, Result, "", out condRepeat, out testRepeat, out abortFlag);//Bug38806,Bug38806 Additional_K
                                 // Abort is checked after every reading. Once it is set, the guard
                                 // above skips measuring the remaining frequencies, although the
                                 // loops still step through them.
                                 if (AbortRequested) TestResult = PrimaryOutcome.Terminated;
-                            } while (IsDCOverLoad);//Bug38806,Bug38806 Additional_K
+                            } while (condRepeat);//Bug38806,Bug38806 Additional_K
                         }
                         freq += FreqStepData;
                     }
@@ -358,7 +358,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     Stage++;
                 }
 
-            } while (IsPSAOverLoad); //Bug38806,Bug38806 Additional_K
+            } while (testRepeat); //Bug38806,Bug38806 Additional_K
 
             return TestResult;
         }

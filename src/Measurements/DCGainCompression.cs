@@ -147,9 +147,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         }
         public override PrimaryOutcome UserRun(object[] passParameters)
         {  
-            bool reTestFlag = false;
-            bool repeatMeasurement = false;
-            bool resultNoPass = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
 
             int loop;
             string line;
@@ -185,7 +185,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             {
                PrimaryResult =  PrimaryOutcome.Pass;
                 //Reset loop control flags
-                reTestFlag = false;
+                testRepeat = false;
                 loop = 0;
 
                 mPSA.WriteDevice(":SYSTem:PRESet"); // preset 
@@ -245,7 +245,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                     // Once a retest is flagged, the remaining rows are skipped and the outer loop
                     // starts over.
-                    if (!reTestFlag && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -464,15 +464,15 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // stop marker.
                             sTempPrintResults[mPADB_str_count] = message;
                             mPADB_str_count += 1;
-                            checkFlagsAndPause(loop, compensateValue, "", out repeatMeasurement, out reTestFlag, out resultNoPass);
+                            checkFlagsAndPause(loop, compensateValue, "", out condRepeat, out testRepeat, out abortFlag);
                             // An abort only changes the outcome. The measurement for the current
                             // row still completes as usual.
                             if (AbortRequested)
                                 PrimaryResult = PrimaryOutcome.Aborted;
-                        } while (repeatMeasurement);
+                        } while (condRepeat);
                     }
                 }  
-            } while (reTestFlag);
+            } while (testRepeat);
             // The stop marker ends the stored result list.
             sTempPrintResults[mPADB_str_count] = "PADB STOP";
             StorePADB(Convert.ToInt16(M9430xPretestBase.ePADBConfigType.DC_PADB_Config),

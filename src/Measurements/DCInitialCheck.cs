@@ -73,9 +73,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
             //locals
-            bool loopPass = false;
-            bool loopFail = false;
-            bool aborted = false;
+            bool condRepeat = false;
+            bool testRepeat = false;
+            bool abortFlag = false;
             int calNum = OperationNumber;
             string LogString;
             string outputString, subtestName, analyzerOutputString;
@@ -100,7 +100,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.LOW, LogString);
 
                 result = PrimaryOutcome.Pass;
-                loopFail = false;
+                testRepeat = false;
                 // Six steps match the six IncrementProgress calls, one at the end of each section.
                 SetProgressBarTotalSteps(6);
                 #endregion
@@ -165,9 +165,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 for (subtestNumber = 0; subtestNumber < mSubTests.Count; subtestNumber++)
                 {
 
-                    // After any loopFail, the remaining rows are skipped. The outer do-while then
+                    // After any testRepeat, the remaining rows are skipped. The outer do-while then
                     // reruns every case from the start.
-                    if ((!loopFail) && (!this.AbortRequested))
+                    if ((!testRepeat) && (!this.AbortRequested))
                     {
                         do
                         {
@@ -220,9 +220,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 MarkerValue = MarkerValue - inputlevel_dBm;
                      
 
-                                // loopPass from this call decides whether the same row is measured
+                                // condRepeat from this call decides whether the same row is measured
                                 // again.
-                                checkFlagsAndPause(subtestNumber, MarkerValue, "", out loopPass, out loopFail, out aborted);
+                                checkFlagsAndPause(subtestNumber, MarkerValue, "", out condRepeat, out testRepeat, out abortFlag);
                                 if (this.AbortRequested) result = PrimaryOutcome.Aborted;
 
                                 if ((MarkerValue >= inputLL_dBm) && (MarkerValue <= inputUL_dBm))
@@ -245,7 +245,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 StatusService.UpdateConditionStatus(this, LogString, MarkerValue, inputLL_dBm, inputUL_dBm, (HoldPass ? CalTestStatusEnum.PASS : CalTestStatusEnum.FAIL));
 
                                 #endregion
-                        } while (loopPass);//end of loopback
+                        } while (condRepeat);//end of loopback
                     }
                 }
                 // Each case closes its Register_Analyzer and creates a new one, so the register
@@ -285,7 +285,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                // 3. Loop all subtests
                for (subtestNumber = 0; subtestNumber < mSubTests.Count; subtestNumber++)
                {
-                   if ((!loopFail) && (!this.AbortRequested))
+                   if ((!testRepeat) && (!this.AbortRequested))
                    {
                        do
                        {
@@ -359,7 +359,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                outputString = string.Format("{0,-40}{1,-10}| ", outputString, MarkerValue);
 
                                //CheckingLimit and Pausing - EnableLimitChecking = false or ActualValue=0 , check PAUSE
-                               checkFlagsAndPause(subtestNumber, ActualValue, "", out loopPass, out loopFail, out aborted);
+                               checkFlagsAndPause(subtestNumber, ActualValue, "", out condRepeat, out testRepeat, out abortFlag);
                                if (this.AbortRequested) result = PrimaryOutcome.Aborted;
 
                                if ((ActualValue >= inputLL_dBm) && (ActualValue <= inputUL_dBm))
@@ -385,7 +385,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                StatusService.UpdateConditionStatus(this, LogString, ActualValue, inputLL_dBm, inputUL_dBm, (HoldPass ? CalTestStatusEnum.PASS : CalTestStatusEnum.FAIL));
 
                                #endregion
-                       } while (loopPass);//end of loopback
+                       } while (condRepeat);//end of loopback
                    }
                }
 
@@ -425,7 +425,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                // 3. Loop all subtests
                for (subtestNumber = 0; subtestNumber < 1; subtestNumber++)
                {
-                   if ((!loopFail) && (!this.AbortRequested))
+                   if ((!testRepeat) && (!this.AbortRequested))
                    {
                        do
                        {
@@ -501,7 +501,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                ActualValue = MarkerValue - ActualValue;
 
 
-                               checkFlagsAndPause(subtestNumber, ActualValue, "", out loopPass, out loopFail, out aborted);
+                               checkFlagsAndPause(subtestNumber, ActualValue, "", out condRepeat, out testRepeat, out abortFlag);
                                if (this.AbortRequested) result = PrimaryOutcome.Aborted;
 
                                if ((ActualValue >= inputLL_dBm) && (ActualValue <= inputUL_dBm))
@@ -527,7 +527,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                StatusService.UpdateConditionStatus(this, LogString, ActualValue, inputLL_dBm, inputUL_dBm, (HoldPass ? CalTestStatusEnum.PASS : CalTestStatusEnum.FAIL));
                            #endregion
                            }
-                       } while (loopPass);
+                       } while (condRepeat);
                    }
                }
 
@@ -564,7 +564,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                // 3. Loop all subtests
                for (subtestNumber = 0; subtestNumber < mSubTests.Count; subtestNumber++)
                {
-                   if ((!loopFail) && (!this.AbortRequested))
+                   if ((!testRepeat) && (!this.AbortRequested))
                    {
                        do
                        {
@@ -648,7 +648,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                mPSA.DirectIOCommands.ReadDevice(ref analyzerOutputString);
                                ActualValue = Convert.ToDouble(analyzerOutputString);
 
-                               checkFlagsAndPause(subtestNumber, ActualValue, "", out loopPass, out loopFail, out aborted);
+                               checkFlagsAndPause(subtestNumber, ActualValue, "", out condRepeat, out testRepeat, out abortFlag);
                                if (this.AbortRequested) result = PrimaryOutcome.Aborted;
 
                                if ((ActualValue >= inputLL_dBm) && (ActualValue <= inputUL_dBm))
@@ -779,7 +779,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                Result_List = measureTitle.Split(',');
                                ReferenceValue = Convert.ToDouble(Result_List[1]);
 
-                               checkFlagsAndPause(subtestNumber, ActualValue, "", out loopPass, out loopFail, out aborted);
+                               checkFlagsAndPause(subtestNumber, ActualValue, "", out condRepeat, out testRepeat, out abortFlag);
                                if (this.AbortRequested) result = PrimaryOutcome.Aborted;
 
                                if ((ActualValue >= inputLL_dBm) && (ActualValue <= inputUL_dBm))
@@ -803,7 +803,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
 
                            }
-                    } while (loopPass);//end of loopback
+                    } while (condRepeat);//end of loopback
                    }
                }
                // The cal clock is disabled and the nulling and step switches are restored after
@@ -849,7 +849,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                    // 3. Loop all subtests
                    for (subtestNumber = 0; subtestNumber < 1; subtestNumber++)
                    {
-                       if ((!loopFail) && (!this.AbortRequested))
+                       if ((!testRepeat) && (!this.AbortRequested))
                        {
                            do
                            {
@@ -921,7 +921,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                        ActualValue = MarkerValue - ActualValue;
 
 
-                                       checkFlagsAndPause(subtestNumber, ActualValue, "", out loopPass, out loopFail, out aborted);
+                                       checkFlagsAndPause(subtestNumber, ActualValue, "", out condRepeat, out testRepeat, out abortFlag);
                                        if (this.AbortRequested) result = PrimaryOutcome.Aborted;
 
                                        if ((ActualValue >= inputLL_dBm) && (ActualValue <= inputUL_dBm))
@@ -948,7 +948,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                        #endregion
                                    }
                                }
-                           } while (loopPass);
+                           } while (condRepeat);
                        }
                    }
                    rfadpter.Close_Analyzer();
@@ -988,7 +988,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                    // 3. Loop all subtests
                    for (subtestNumber = 0; subtestNumber < 1; subtestNumber++)
                    {
-                       if ((!loopFail) && (!this.AbortRequested))
+                       if ((!testRepeat) && (!this.AbortRequested))
                        {
                            do
                            {
@@ -1061,7 +1061,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                        ActualValue = MarkerValue - ActualValue;
 
 
-                                       checkFlagsAndPause(subtestNumber, ActualValue, "", out loopPass, out loopFail, out aborted);
+                                       checkFlagsAndPause(subtestNumber, ActualValue, "", out condRepeat, out testRepeat, out abortFlag);
                                        if (this.AbortRequested) result = PrimaryOutcome.Aborted;
 
                                        if ((ActualValue >= inputLL_dBm) && (ActualValue <= inputUL_dBm))
@@ -1088,7 +1088,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                        #endregion
                                    }
                                }
-                           } while (loopPass);
+                           } while (condRepeat);
                        }
                    }
                    rfadpter.Close_Analyzer();
@@ -1126,7 +1126,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                // 3. Loop all subtests
                for (subtestNumber = 0; subtestNumber < mSubTests.Count; subtestNumber++)
                {
-                   if ((!loopFail) && (!this.AbortRequested))
+                   if ((!testRepeat) && (!this.AbortRequested))
                    {
                        do
                        {
@@ -1254,7 +1254,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                    // 40 dB.
                                    ActualValue = MarkerValue - ActualValue;
 
-                                   checkFlagsAndPause(subtestNumber, ActualValue, "", out loopPass, out loopFail, out aborted);
+                                   checkFlagsAndPause(subtestNumber, ActualValue, "", out condRepeat, out testRepeat, out abortFlag);
                                    if (this.AbortRequested) result = PrimaryOutcome.Aborted;
 
                                    if ((ActualValue >= inputLL_dBm) && (ActualValue <= inputUL_dBm))
@@ -1281,7 +1281,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                                }
                            }
-                       } while (loopPass);//end of loopback
+                       } while (condRepeat);//end of loopback
                    }
                }
 
@@ -1289,7 +1289,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                rfadpter.Close_Analyzer();
                base.IncrementProgress();
                #endregion
-           } while (loopFail);//Loopback
+           } while (testRepeat);//Loopback
 
             // A Fail or Aborted is kept even when later readings pass. Pass is returned only if
             // every check was in limits.

@@ -168,9 +168,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
             #region Local Variables
-            bool retry = false;
-            bool pause = false;
-            bool skip = false;
+            bool condRepeat = false;
+            bool testRepeat = false;
+            bool abortFlag = false;
             string strCmd;
             string strMessage;
 
@@ -204,7 +204,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 
                 //Deal with Primary outcome of secondary test.
                 outcomeret = PrimaryOutcome.Pass;
-                pause = false;
+                testRepeat = false;
 
 
                 #region Initialize Instruments	
@@ -329,10 +329,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         // Once a pause is requested, the remaining points of every row are skipped
                         // without measuring. The outer loop then restarts the whole sequence from
                         // instrument setup.
-                        if (!pause && !this.AbortRequested)
+                        if (!testRepeat && !this.AbortRequested)
                         {
                         // The same frequency point is measured again for as long as
-                        // checkFlagsAndPause reports retry.
+                        // checkFlagsAndPause reports condRepeat.
                         do
                         {
                             // This centring must match the IF choice made in calculatesourcefreq.
@@ -423,9 +423,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             checkFlagsAndPause(OpNumber,
                                                dMeasuAmp,
                                                "",
-                                               out retry,
-                                               out pause,
-                                               out skip);
+                                               out condRepeat,
+                                               out testRepeat,
+                                               out abortFlag);
 
                             // Abort is recorded here, but a later failed limit check in the same
                             // point can overwrite the outcome with Fail.
@@ -434,7 +434,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 outcomeret = PrimaryOutcome.Aborted;
                             }
                             /////////////////////////////////////////////////////////////////////////////////////////
-                            if (retry || (dMeasuAmp >= LodimLL && dMeasuAmp <= LodimUL))
+                            if (condRepeat || (dMeasuAmp >= LodimLL && dMeasuAmp <= LodimUL))
                             {
                             }
                             else
@@ -457,14 +457,14 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                            
                             /////////////////////////////////////////////////////////////////////////////////////////
                             IncrementProgress();
-                        } while (retry);
+                        } while (condRepeat);
                         }
 
                     }
                     #endregion
                 }
                 
-            } while (pause);
+            } while (testRepeat);
             return outcomeret;
         }
 #endregion

@@ -64,7 +64,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         // Measurement to perform after a pass
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool abortFlag, pauseFlag, failFlag;
+            bool testRepeat, condRepeat, abortFlag;
             int testNumber = this.OperationNumber;
             string strReportResult = "";
             string strInst;
@@ -74,7 +74,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 outcome = PrimaryOutcome.Pass;
-                abortFlag = false;
+                testRepeat = false;
                 n = 0;
 
                 // Initializations
@@ -114,7 +114,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                 for (n = 0; n < Register_Analyzer.myLO_to_AT2.outputfreq.Length; n++)
                 {
-                    if (!abortFlag && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -145,7 +145,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                             strReportResult = String.Format("{0,-20}{1,-10}{2,-10}| ", Register_Analyzer.myLO_to_AT2.outputfreq[n], Register_Analyzer.myLO_to_AT2.vcoatt[n], Register_Analyzer.myLO_to_AT2.freq_comp[n]);
 
-                            checkFlagsAndPause(n, actValue, "", out pauseFlag, out abortFlag, out failFlag);
+                            checkFlagsAndPause(n, actValue, "", out condRepeat, out testRepeat, out abortFlag);
                             if (this.AbortRequested)
                                 outcome = PrimaryOutcome.Abort;
 
@@ -174,10 +174,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // pauses can push it past the total.
                             IncrementProgress();
 
-                        } while (pauseFlag);
+                        } while (condRepeat);
                     }
                 }
-            } while (abortFlag);
+            } while (testRepeat);
 
             // Set after every run, including aborted or failed ones, so later operations treat AT2
             // as calibrated.

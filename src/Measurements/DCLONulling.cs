@@ -75,9 +75,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         /// <param name="passParameters">array of passed in variables from the test executive (can be empty if no parameters are defined)</param>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool bRepeatData = false;
-            bool bAbort = false;
-            bool bPause = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
+            bool testRepeat = false;
             int iTestOperation = this.OperationNumber;
             string strCommand, strTmp = null;
             double[] iAmp = new double[1];
@@ -97,7 +97,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             {
                 // Start w/ na pass/fail.  We will set this to fail if any measurements fail.
                 Results_LNL = PrimaryOutcome.None;
-                bPause = false;
+                testRepeat = false;
 
                 // init counter
                 i = 0;
@@ -147,7 +147,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 for (i = 0; i < this.mSubTests.Count; i++)
                 {
 
-                    if (bPause || this.AbortRequested) break;
+                    if (testRepeat || this.AbortRequested) break;
 
 
                     do
@@ -162,7 +162,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                         if (NLSwitch == 1)
                         {
-                            // In a do-while, continue jumps to the condition check. bRepeatData
+                            // In a do-while, continue jumps to the condition check. condRepeat
                             // still holds its last value here, so a skipped row loops again if the
                             // previous row asked for a repeat.
                             continue; //nonull
@@ -229,18 +229,18 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         bool bTmp = MiscUtils.CheckLimits(MeasPower, LL, UL);
                         StatusService.UpdateConditionStatus(this, strCommand, MeasPower, LL, UL, bTmp ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed);
 
-                        checkFlagsAndPause(i, MeasPower, "", out bRepeatData, out bPause, out bAbort);
+                        checkFlagsAndPause(i, MeasPower, "", out condRepeat, out testRepeat, out abortFlag);
 
                         if (this.AbortRequested) Results_LNL = PrimaryOutcome.Aborted;
                  
-                    } while (bRepeatData);
+                    } while (condRepeat);
                 }
 
                 //Lonulling on data
                 for (i = 0; i < this.mSubTests.Count; i++)
                 {
 
-                    if (bPause || this.AbortRequested) break;
+                    if (testRepeat || this.AbortRequested) break;
 
 
                     do
@@ -347,7 +347,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // Passes 1 as a placeholder measurement. Pause and repeat flags set
                             // here are overwritten by the checkFlagsAndPause call after the
                             // alignment, so only AbortRequested from this point has an effect.
-                            checkFlagsAndPause(i, 1, "", out bRepeatData, out bPause, out bAbort);
+                            checkFlagsAndPause(i, 1, "", out condRepeat, out testRepeat, out abortFlag);
 
                             if (this.AbortRequested) Results_LNL = PrimaryOutcome.Aborted;
 
@@ -405,13 +405,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         // Progress advances only in the second loop, so rows skipped there do not
                         // count toward the bar total of mSubTests.Count.
                         IncrementProgress();
-                        checkFlagsAndPause(i, MeasPower, "", out bRepeatData, out bPause, out bAbort);
+                        checkFlagsAndPause(i, MeasPower, "", out condRepeat, out testRepeat, out abortFlag);
 
                         if (this.AbortRequested) Results_LNL = PrimaryOutcome.Aborted;
                  
-                    } while (bRepeatData);
+                    } while (condRepeat);
                 }
-            } while (bPause);
+            } while (testRepeat);
 
             // Done!
             return Results_LNL;

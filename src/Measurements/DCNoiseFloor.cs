@@ -121,9 +121,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         /// <param name="passParameters">array of passed in variables from the test executive (can be empty if no parameters are defined)</param>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool bRepeatData = false;
-            bool bAbort = false;
-            bool bPause = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
+            bool testRepeat = false;
             int iTestOperation = this.OperationNumber;
             string strCommand, strTmp = null, command;
             double MeasPower = 0;
@@ -143,7 +143,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             {
                 // Start w/ na pass/fail.  We will set this to fail if any measurements fail.
                 Results_LNL = PrimaryOutcome.None;
-                bPause = false;
+                testRepeat = false;
 
                 // init counter
                 i = 0;
@@ -280,7 +280,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         // After a pause or abort, the remaining sweep points are skipped without
                         // measuring, while the outer loop still runs through the remaining rows
                         // and progress still advances.
-                        if (!bPause && !this.AbortRequested)
+                        if (!testRepeat && !this.AbortRequested)
                         {
                             do
                             {
@@ -322,7 +322,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
 
 
-                                checkFlagsAndPause(i, MeasPower, "", out bRepeatData, out bPause, out bAbort);
+                                checkFlagsAndPause(i, MeasPower, "", out condRepeat, out testRepeat, out abortFlag);
 
                                 // The abort status can be overwritten by Failed below within the
                                 // same step if the limit check fails.
@@ -347,13 +347,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 bool bTest = MiscUtils.CheckLimits(MeasPower, LL, UL);
                                 StatusService.UpdateConditionStatus(this, strCommand, MeasPower, LL, UL, bTest ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed);
 
-                        } while (bRepeatData);
+                        } while (condRepeat);
                         }
                     }
                     IncrementProgress();
               }
 
-            } while (bPause);
+            } while (testRepeat);
 
             // Done!
             return Results_LNL;

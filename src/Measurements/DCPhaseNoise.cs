@@ -134,9 +134,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool Redo_Loop = false;
-            bool Pause = false;
-            bool Stop = false;
+            bool condRepeat = false;
+            bool testRepeat = false;
+            bool abortFlag = false;
 
             int CurOp = OperationNumber;
 
@@ -162,7 +162,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 Retval = PrimaryOutcome.Pass;
-                Pause = false;
+                testRepeat = false;
                 temp_band = 0;
 
                 mPSA.DirectIOCommands.WriteDevice(":SYSTem:PRESet");
@@ -213,7 +213,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                 for (index = 0; index < mSubTests.Count; index = index + 1)
                 {
-                    if (Pause || AbortRequested) break;
+                    if (testRepeat || AbortRequested) break;
                     do
                     {
 
@@ -230,7 +230,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         // share a frequency and differ only in offset read markers off the same
                         // trace. temp_band is set to 0 at the start of every pass, so the first
                         // row of each pass triggers a sweep; a redone row is swept again.
-                        if (temp_band!=temp_inputfreq || Redo_Loop)
+                        if (temp_band!=temp_inputfreq || condRepeat)
                         {
                             temp_band=temp_inputfreq;
                             mDCboard.inputfreq = (decimal)temp_inputfreq;
@@ -339,16 +339,16 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         // The operator may redo the current row, which repeats the inner loop with
                         // the same index, or pause, which leaves the row loop and restarts the
                         // full setup in the outer loop.
-                        checkFlagsAndPause(index, ActualValue, "", out Redo_Loop, out Pause, out Stop);
+                        checkFlagsAndPause(index, ActualValue, "", out condRepeat, out testRepeat, out abortFlag);
                         // An abort overrides Pass or Fail; the next row check then stops the loop.
                         if (AbortRequested) Retval = PrimaryOutcome.Aborted;
 
                     }
 
-                    while (Redo_Loop);
+                    while (condRepeat);
                 }
             }
-            while (Pause);
+            while (testRepeat);
 
             return Retval;
         }

@@ -126,9 +126,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool Redo_Loop = false;
-            bool Pause = false;
-            bool Stop = false;
+            bool condRepeat = false;
+            bool testRepeat = false;
+            bool abortFlag = false;
 
             int CurOp = OperationNumber;
 
@@ -148,7 +148,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 Retval = PrimaryOutcome.Pass;
-                Pause = false;
+                testRepeat = false;
 
                 mPSA.WriteDevice(":SYSTem:PRESet");
                 mPSA.WriteDevice(":SENSe:FREQuency:Span 1 MHz");
@@ -182,7 +182,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.SUMMARY, MessageName);
                 for (int index = 0; index < mSubTests.Count; index = index + 1)
                 {
-                    if (Pause || AbortRequested) break;
+                    if (testRepeat || AbortRequested) break;
                     do
                     {
                         mDrivingData.GetData(mSubTests[index].ToString(), "Meas", out strData);
@@ -244,7 +244,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         result = string.Format("{0,-40}{1,-10}| ", result, PAon_level);
 
 #if (!LAB_TEST)
-                        checkFlagsAndPause(index, ActualValue, "", out Redo_Loop, out Pause, out Stop);
+                        checkFlagsAndPause(index, ActualValue, "", out condRepeat, out testRepeat, out abortFlag);
                         if (AbortRequested) Retval = PrimaryOutcome.Aborted;
 #endif
                         if ((ActualValue >= LowLimit) && (ActualValue <= HighLimit))
@@ -260,10 +260,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         }
                         sTempPrintResults[mPADB_str_count] = MessageName; mPADB_str_count++;
                     }
-                    while (Redo_Loop);
+                    while (condRepeat);
                 }
             }
-            while (Pause);
+            while (testRepeat);
             sTempPrintResults[mPADB_str_count] = "PADB STOP";
 
             StorePADB(Convert.ToInt16(ePADBConfigType.DC_PADB_Config), "DCPreampGainTest", DateTime.Now.ToString());

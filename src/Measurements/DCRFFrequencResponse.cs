@@ -165,9 +165,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
       /// </summary>
       public override PrimaryOutcome UserRun(object[] passParameters)
       {
-         bool breakout = false;
-         bool repeat = false;
-         bool Logtestfail = false;
+         bool testRepeat = false;
+         bool condRepeat = false;
+         bool abortFlag = false;
 
          string strData = null;
          string StrData1 = "";
@@ -180,12 +180,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
          PrimaryOutcome result;
          // The outer loop reruns the whole setup and sweep while checkFlagsAndPause reports
-         // breakout. The result is reset to Pass at the start of each pass, so only the last pass
+         // testRepeat. The result is reset to Pass at the start of each pass, so only the last pass
          // decides the outcome.
          do
          {
             result = PrimaryOutcome.Pass;
-            breakout = false;
+            testRepeat = false;
 
 
             int iTest = 0;
@@ -232,13 +232,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
             for (iTest = 0; iTest < mSubTests.Count; iTest++)
             {
-               if (!breakout && !AbortRequested)
+               if (!testRepeat && !AbortRequested)
                {
-                  // The inner loop repeats the same band while repeat is true. Progress is
+                  // The inner loop repeats the same band while condRepeat is true. Progress is
                   // incremented once per pass, so a repeated band adds extra progress steps.
                   do
                   {
-                     repeat = false;
+                     condRepeat = false;
 
                      //Get Paramter
                      mDrivingData.GetData(mSubTests[iTest].ToString(), "Meas", out string Meas);
@@ -280,8 +280,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         if (string.Equals(Meas, "Band6"))
                         {
                            // On boards without the IsBealge22HW flag, Band6 is skipped. Because
-                           // continue inside a do-while jumps to the while (repeat) test, this
-                           // band is also left out of the progress count. repeat is cleared at
+                           // continue inside a do-while jumps to the while (condRepeat) test, this
+                           // band is also left out of the progress count. condRepeat is cleared at
                            // the top of each pass, so this continue leaves the row.
                            continue;
                         }
@@ -352,13 +352,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                            result = PrimaryOutcome.Fail;
                         }
 
-                        // checkFlagsAndPause sets the repeat and breakout flags that drive the two
+                        // checkFlagsAndPause sets the condRepeat and testRepeat flags that drive the two
                         // enclosing loops. It is called per frequency point, and a request from
                         // any point of the band is kept.
-                        bool pointRepeat, pointBreakout;
-                        checkFlagsAndPause(iTest, Meas_Level, "", out pointRepeat, out pointBreakout, out Logtestfail);
-                        repeat |= pointRepeat;
-                        breakout |= pointBreakout;
+                        bool pointCondRepeat, pointTestRepeat;
+                        checkFlagsAndPause(iTest, Meas_Level, "", out pointCondRepeat, out pointTestRepeat, out abortFlag);
+                        condRepeat |= pointCondRepeat;
+                        testRepeat |= pointTestRepeat;
 
 
                         // An abort overrides Fail as well as Pass, but the sweep still runs to the
@@ -379,11 +379,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                      base.IncrementProgress();
 
 
-                  } while (repeat);
+                  } while (condRepeat);
                }
 
             }
-         } while (breakout);
+         } while (testRepeat);
 
       return result;
    }

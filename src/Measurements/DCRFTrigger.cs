@@ -77,7 +77,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         // Measurement to perform after a pass
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool abortFlag, pauseFlag, failFlag;
+            bool testRepeat, condRepeat, abortFlag;
             int testNumber = this.OperationNumber;
             string strReportResult = "";
             string strInst, strData;
@@ -96,7 +96,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 outcome = PrimaryOutcome.Pass;
-                abortFlag = false;
+                testRepeat = false;
 
                 // Initialize the signal generator
                 mMSG.DirectIOCommands.WriteDevice("*RST");
@@ -170,7 +170,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         mMSG.DirectIOCommands.WriteDevice("*OPC?");
                         mMSG.DirectIOCommands.ReadDevice(ref strCurrentDateTime);
 
-                        if (!abortFlag && !AbortRequested)
+                        if (!testRepeat && !AbortRequested)
                         {
                             // The search repeats when checkFlagsAndPause requests a pause, so the
                             // operator can re-run the same level.
@@ -217,13 +217,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     TestResult = wMid; ;
                                 }
 
-                                checkFlagsAndPause(i, TestResult, "", out pauseFlag, out abortFlag, out failFlag);
+                                checkFlagsAndPause(i, TestResult, "", out condRepeat, out testRepeat, out abortFlag);
                                 if (this.AbortRequested)
                                     outcome = PrimaryOutcome.Abort;
 
 
                                 #endregion
-                            } while (pauseFlag);
+                            } while (condRepeat);
                         }
 
                         if (this.AbortRequested)
@@ -231,7 +231,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             return PrimaryOutcome.Abort;
                         }
                         // Remaining points are measured again on the rerun.
-                        if (abortFlag)
+                        if (testRepeat)
                         {
                             continue;
                         }
@@ -263,7 +263,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     IncrementProgress();
                 }
 
-            } while (abortFlag);
+            } while (testRepeat);
 
             return outcome;
         }

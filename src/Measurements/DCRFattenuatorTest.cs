@@ -58,9 +58,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool CAG_needPauseTorestart = false;
-            bool NeedSkipRestartPause = false;
-            bool ResumePauseCheck = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
+            bool testRepeat = false;
             int TestNumber = this.OperationNumber;
             string sConvertedMeasString, Msg, Supplement, MSGCmd, mWriteString;
             double mPSAMeasureReceivedAmpl,PDPeakAmpl;
@@ -73,7 +73,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 Poutcome = PrimaryOutcome.None;
-                ResumePauseCheck = false;
+                testRepeat = false;
                 subListIndex = 0;
                 mPSA.WriteDevice(":SYSTem:PRESet");
                 mPSA.WriteDevice(":SENSe:FREQuency:Span 1 MHz");
@@ -107,7 +107,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // steps.
                 for (subListIndex = 0; subListIndex <1; subListIndex++)
                 {
-                    if (!ResumePauseCheck && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -180,7 +180,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 // passed to checkFlagsAndPause and checked against the limits.
                                 mPSAMeasureReceivedAmpl = PDPeakAmpl - mPSAMeasureReceivedAmpl;
 
-                                this.checkFlagsAndPause(subListIndex, mPSAMeasureReceivedAmpl, "", out CAG_needPauseTorestart, out ResumePauseCheck, out NeedSkipRestartPause);
+                                this.checkFlagsAndPause(subListIndex, mPSAMeasureReceivedAmpl, "", out condRepeat, out testRepeat, out abortFlag);
                                 if (AbortRequested)
                                     Poutcome = PrimaryOutcome.Error;
 
@@ -203,10 +203,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 sTempPrintResults[M9430xPretestBase.mPADB_str_count] = Msg;
                                 M9430xPretestBase.mPADB_str_count++;
                             }
-                        } while (CAG_needPauseTorestart == true);
+                        } while (condRepeat == true);
                     }
                 }
-            } while (ResumePauseCheck == true);
+            } while (testRepeat == true);
             // "PADB STOP" marks the end of the buffered lines for StorePADB. The counter is not
             // advanced, so the next write overwrites this marker.
             sTempPrintResults[M9430xPretestBase.mPADB_str_count] = "PADB STOP";

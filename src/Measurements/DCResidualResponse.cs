@@ -60,15 +60,15 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
         /// <summary>
         /// Runs every CSV row once. The outer loop restarts the whole pass, with a fresh analyzer
-        /// preset and board init, whenever checkFlagsAndPause sets ResumePauseCheck. The inner loop
-        /// repeats one row while CAG_needPauseTorestart is set. The outcome starts at None and
+        /// preset and board init, whenever checkFlagsAndPause sets testRepeat. The inner loop
+        /// repeats one row while condRepeat is set. The outcome starts at None and
         /// turns Fail on any out-of-limit reading, or Error on abort.
         /// </summary>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool CAG_needPauseTorestart = false;
-            bool NeedSkipRestartPause = false;
-            bool ResumePauseCheck = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
+            bool testRepeat = false;
             const int BOARD_NUMBER = 0;// DB211 use 0
             int TestNumber = this.OperationNumber;
             string sConvertedMeasString, Msg;
@@ -87,7 +87,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             {
 
                 Poutcome = PrimaryOutcome.None;
-                ResumePauseCheck = false;
+                testRepeat = false;
                 subListIndex = 0;
                 // The preset must come before the setup commands that follow, because it would
                 // wipe them. "*OPC?" plus the read blocks until the analyzer has applied them all.
@@ -132,7 +132,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 {
                     // Once a pause asks for a restart, or an abort is requested, the remaining
                     // rows are skipped and the outer loop decides whether to run the pass again.
-                    if (!ResumePauseCheck && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -214,7 +214,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 Poutcome = PrimaryOutcome.Fail;
                             }
 
-                            this.checkFlagsAndPause(subListIndex, mMeasureReceivedEcNo, "", out CAG_needPauseTorestart, out ResumePauseCheck, out NeedSkipRestartPause);
+                            this.checkFlagsAndPause(subListIndex, mMeasureReceivedEcNo, "", out condRepeat, out testRepeat, out abortFlag);
                             if (AbortRequested)
                                 Poutcome = PrimaryOutcome.Error;
 
@@ -238,10 +238,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                             //------------------------------------
                             base.IncrementProgress();
-                        } while (CAG_needPauseTorestart == true);
+                        } while (condRepeat == true);
                     }
                 }
-            }while (ResumePauseCheck == true);
+            }while (testRepeat == true);
             return Poutcome;
         }     //end of UserRun
 

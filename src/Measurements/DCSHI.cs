@@ -127,9 +127,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         }
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool bRetry = false;
-            bool moduleretry = false;
-            bool modulefail = false;
+            bool testRepeat = false;
+            bool abortFlag = false;
+            bool condRepeat = false;
             double OutputPowerMean_H;
             double OutputPowerMean_L;
             int iterationCount = OperationNumber;
@@ -166,7 +166,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 testResult = PrimaryOutcome.Pass;
-                bRetry = false;
+                testRepeat = false;
                 Int32 ResultIndex = 0;
                 // Init Model
                 #region Pmsg_X Pre Setup
@@ -222,9 +222,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     mDrivingData.GetData(mSubTests[ResultIndex].ToString(), "UL(dB)", out UL);
                     // Once a retry is requested or an abort is pending, the remaining rows are
                     // skipped and only their CSV values are read.
-                    if (bRetry == false && AbortRequested == false)
+                    if (testRepeat == false && AbortRequested == false)
                     {
-                        // Repeats the same row while checkFlagsAndPause reports modulefail.
+                        // Repeats the same row while checkFlagsAndPause reports condRepeat.
                         do
                         {
                             #region 开关打开
@@ -352,17 +352,17 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             sTempPrintResults[mPADB_str_count] = result;
                             mPADB_str_count++;
                             
-                            // Sets modulefail, bRetry and moduleretry, which drive the inner and
+                            // Sets condRepeat, testRepeat and abortFlag, which drive the inner and
                             // outer loops.
-                            checkFlagsAndPause(ResultIndex, OutputPowerMean_H,"", out modulefail, out bRetry ,out moduleretry );
+                            checkFlagsAndPause(ResultIndex, OutputPowerMean_H,"", out condRepeat, out testRepeat ,out abortFlag );
 	                        if (AbortRequested == true)
 		                        testResult = PrimaryOutcome.Abort;
-                        } while (modulefail == true);
+                        } while (condRepeat == true);
                     #endregion
                     }
                     
                 }
-            } while (bRetry == true);
+            } while (testRepeat == true);
             // Terminator entry placed after the last row before storing.
             sTempPrintResults[mPADB_str_count] = "PADB STOP";
             StorePADB(Convert.ToInt16(ePADBConfigType.DC_PADB_Config), "DCSHI", DateTime.Now.ToString());

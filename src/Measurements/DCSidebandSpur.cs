@@ -192,9 +192,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         }
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool retry = false;
-            bool release = false;
-            bool abort = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             // nCurrentCondition, strCmd text, linkfaultDetectionArray and the abort flag are not
             // used to decide the result. The outcome comes only from the limit checks and
             // AbortRequested.
@@ -237,7 +237,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // Each retry pass starts again from Pass and re-presets both instruments, so
                 // nothing from the previous pass carries over.
                 resultCode = PrimaryOutcome.Pass;
-                retry = false;
+                testRepeat = false;
                 index = 0;
 
                 // The external reference must be selected after the preset, because the preset
@@ -314,7 +314,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     mPSA.DirectIOCommands.WriteDevice("*OPC?");
                     mPSA.DirectIOCommands.ReadDevice(ref register);
 
-                    if (!(retry || AbortRequested))
+                    if (!(testRepeat || AbortRequested))
                     {
                         do
                         {
@@ -425,10 +425,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             {
                                 resultCode = PrimaryOutcome.Fail;
                             }
-                            // checkFlagsAndPause sets release and retry. A true release repeats
-                            // this same row, and a true retry restarts the full pass from the
+                            // checkFlagsAndPause sets condRepeat and testRepeat. A true condRepeat repeats
+                            // this same row, and a true testRepeat restarts the full pass from the
                             // first row, after the row loop finishes.
-                            checkFlagsAndPause(index, level, "", out release, out retry, out abort);
+                            checkFlagsAndPause(index, level, "", out condRepeat, out testRepeat, out abortFlag);
                             // Abort overrides both Pass and Fail, whatever the measured level.
                             if (AbortRequested)
                                 resultCode = PrimaryOutcome.Abort;
@@ -496,10 +496,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 {
                                     resultCode = PrimaryOutcome.Fail;
                                 }
-                                bool setRelease, setRetry;
-                                checkFlagsAndPause(index, level, "", out setRelease, out setRetry, out abort);
-                                release |= setRelease;
-                                retry |= setRetry;
+                                bool setCondRepeat, setTestRepeat;
+                                checkFlagsAndPause(index, level, "", out setCondRepeat, out setTestRepeat, out abortFlag);
+                                condRepeat |= setCondRepeat;
+                                testRepeat |= setTestRepeat;
                                 if (AbortRequested)
                                     resultCode = PrimaryOutcome.Abort;
 
@@ -561,10 +561,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 {
                                     resultCode = PrimaryOutcome.Fail;
                                 }
-                                bool setRelease, setRetry;
-                                checkFlagsAndPause(index, level, "", out setRelease, out setRetry, out abort);
-                                release |= setRelease;
-                                retry |= setRetry;
+                                bool setCondRepeat, setTestRepeat;
+                                checkFlagsAndPause(index, level, "", out setCondRepeat, out setTestRepeat, out abortFlag);
+                                condRepeat |= setCondRepeat;
+                                testRepeat |= setTestRepeat;
                                 if (AbortRequested)
                                     resultCode = PrimaryOutcome.Abort;
 
@@ -626,10 +626,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 {
                                     resultCode = PrimaryOutcome.Fail;
                                 }
-                                bool setRelease, setRetry;
-                                checkFlagsAndPause(index, level, "", out setRelease, out setRetry, out abort);
-                                release |= setRelease;
-                                retry |= setRetry;
+                                bool setCondRepeat, setTestRepeat;
+                                checkFlagsAndPause(index, level, "", out setCondRepeat, out setTestRepeat, out abortFlag);
+                                condRepeat |= setCondRepeat;
+                                testRepeat |= setTestRepeat;
                                 if (AbortRequested)
                                     resultCode = PrimaryOutcome.Abort;
 
@@ -640,12 +640,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             }
                             IncrementProgress();
                         }
-                        while (release);
+                        while (condRepeat);
                     }
                 }
 
             }
-            while (retry);
+            while (testRepeat);
             return resultCode;
 
         }
