@@ -68,9 +68,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
     /// <returns></returns>
     public override Agilent.TMFramework.ComponentModel.PrimaryOutcome UserRun( object[] passParameters)
     {
-      bool _sAllTestsPassed = false;
-      bool _bRetestTest = false;
-      bool _bWarn = false;
+      bool testRepeat = false;
+      bool condRepeat = false;
+      bool abortFlag = false;
       int idx = base.OperationNumber; //OperationNumber used by Telemetry and TestDescFactory
       string _sMeasPoint = "";
       string sSubTestFullName;
@@ -84,11 +84,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
       double MeasureFreq, MinVal, MaxVal;
 
-      // The whole pass repeats while checkFlagsAndPause reports _sAllTestsPassed as true.
+      // The whole pass repeats while checkFlagsAndPause reports testRepeat as true.
       do
       {
         rTestOutcome = PrimaryOutcome.Undefined;				//Sets the variable rTestOutcome to Undefined at the start of each pass
-        _sAllTestsPassed = false;
+        testRepeat = false;
    
         // A null board serial returns Fail before any instrument or board is touched.
         if (mSerialNumberofBoard == null)
@@ -139,8 +139,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         for (int i = 0; i < mSubTests.Count; i++)
         {
           // Rows are skipped once an abort is requested. The inner loop only exits with
-          // _bRetestTest false.
-          if ((!_bRetestTest) && (!AbortRequested))
+          // condRepeat false.
+          if ((!condRepeat) && (!AbortRequested))
           {
             do
             {
@@ -198,7 +198,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
               readvalue = mPSA.ReadDevice();
               resultofMeas = Convert.ToDouble(readvalue);
 
-              checkFlagsAndPause(i, resultofMeas, "", out _bRetestTest, out _sAllTestsPassed, out _bWarn);
+              checkFlagsAndPause(i, resultofMeas, "", out condRepeat, out testRepeat, out abortFlag);
               // Aborted can still be overwritten by Fail from the limit check below.
               if (AbortRequested) rTestOutcome = PrimaryOutcome.Aborted;
 
@@ -216,12 +216,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // of the next pass.
                 rTestOutcome = PrimaryOutcome.Fail;
               }           
-            } while (_bRetestTest);
-          }//if ((!_bRetestTest) && (!AbortRequested)) 
+            } while (condRepeat);
+          }//if ((!condRepeat) && (!AbortRequested)) 
 
         }//for (int i = 0; i < mSubTests.Count; i++)
        
-      } while (_sAllTestsPassed);
+      } while (testRepeat);
 
       // Marks the end of the PADB lines at the current count before storing.
       sTempPrintResults[mPADB_str_count] = "PADB STOP";

@@ -93,9 +93,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
         public override PrimaryOutcome UserRun(object[] passParameters)
         {   
-            bool bNext = false;
-            bool bBypass = false;
-            bool bLoopAll = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
 
             int OperateNo = OperationNumber;
             
@@ -138,7 +138,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 m_Result = PrimaryOutcome.Pass;
-                bNext = false;
+                testRepeat = false;
                 irowCounter=0;                    
                 // The preset clears any leftover state before the fixed reference, span and RBW
                 // are applied.
@@ -211,7 +211,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     
                     // Once the operator skips ahead or aborts, the remaining rows are not
                     // measured, but they still advance the progress bar.
-                    if (bNext == false && AbortRequested == false)
+                    if (testRepeat == false && AbortRequested == false)
                     {
                         // Repeats this row while the pause dialog returns bypass.
                         do
@@ -342,8 +342,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             ConditionString = String.Format("{0};{1:F2};{2:F2};{3:F2};{4:F2}", PAstatus, SG1freq, SG2freq, mSA_measurevalue, SpurLevel);
                             CalTestStatusEnum ConditionStatus = Agilent.Apa.MfgTools.MfgUtils.MiscUtils.CheckLimits(mSA_measurevalue2, LowLimit, UpperLimit) ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail;
                             StatusService.UpdateConditionStatus(this, ConditionString, mSA_measurevalue2, LowLimit, UpperLimit, ConditionStatus);
-                            // Can set bNext and bBypass, which drive the row and outer loops.
-                            checkFlagsAndPause(irowCounter, mSA_measurevalue2, "", out bBypass, out bNext, out bLoopAll);
+                            // Can set testRepeat and condRepeat, which drive the row and outer loops.
+                            checkFlagsAndPause(irowCounter, mSA_measurevalue2, "", out condRepeat, out testRepeat, out abortFlag);
                             // Abort takes the place of any earlier pass or fail.
                             if (AbortRequested) m_Result = PrimaryOutcome.Abort;
 
@@ -400,16 +400,16 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             ConditionString = String.Format("{0};{1:F2};{2:F2};{3:F2};{4:F2}", PAstatus, SG1freq, SG2freq, mSA_measurevalue, SpurLevel);
                             CalTestStatusEnum ConditionStatus2 = Agilent.Apa.MfgTools.MfgUtils.MiscUtils.CheckLimits(mSA_measurevalue2, LowLimit, UpperLimit) ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail;
                             StatusService.UpdateConditionStatus(this, ConditionString, mSA_measurevalue2, LowLimit, UpperLimit, ConditionStatus2);
-                            checkFlagsAndPause(irowCounter, mSA_measurevalue2, "", out bBypass, out bNext, out bLoopAll);
+                            checkFlagsAndPause(irowCounter, mSA_measurevalue2, "", out condRepeat, out testRepeat, out abortFlag);
                             if (AbortRequested) m_Result = PrimaryOutcome.Abort;
 
 
-                        } while (bBypass);
+                        } while (condRepeat);
                     }
 
                     IncrementProgress();
                 } 
-            }while(bNext);
+            }while(testRepeat);
 
             return m_Result;
         }

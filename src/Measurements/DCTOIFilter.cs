@@ -114,15 +114,15 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         /// <summary>
         /// Runs every band row in the CSV and returns Pass, Refailed or AbortFramework. The outer
         /// do-while restarts the whole band list, with instruments and board reinitialized, as long
-        /// as checkFlagsAndPause leaves IsNotResult set. The inner do-while repeats the current row
-        /// as long as ProceedWithoutAsking is set. Only a Pass or Refailed outcome from the final
+        /// as checkFlagsAndPause leaves testRepeat set. The inner do-while repeats the current row
+        /// as long as condRepeat is set. Only a Pass or Refailed outcome from the final
         /// pass of the outer loop is returned, because each restart resets testoutcome to Pass.
         /// </summary>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool IsNotResult;
-            bool ProceedWithoutAsking = false;
-            bool testagain = false;
+            bool testRepeat;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int indexid, iStep = OperationNumber;
             string MSG, MeasurementName;
             string sMessage = null;
@@ -140,7 +140,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 testoutcome = PrimaryOutcome.Pass;
-                IsNotResult = false;
+                testRepeat = false;
                 indexid = 0;
                 // The analyzer is preset and locked to the external reference. A 10 kHz span at
                 // 100 Hz RBW is narrow enough to separate the tone from nearby products.
@@ -205,9 +205,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     mPSA.DirectIOCommands.WriteDevice(SCPIcmd7);
                     mPSA.DirectIOCommands.WriteDevice(@"*OPC?");
                     mPSA.DirectIOCommands.ReadDevice(ref sMessage);
-                    // Rows are skipped once checkFlagsAndPause sets IsNotResult or an abort is
+                    // Rows are skipped once checkFlagsAndPause sets testRepeat or an abort is
                     // requested. The outer loop then decides whether to restart.
-                    if (false == IsNotResult && !AbortRequested)
+                    if (false == testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -389,7 +389,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // value and limits.
                             REFLeveltestResult = MiscUtils.CheckLimits(Meas_PSA, _TestLimit_L, _TestLimit_U);
                             StatusService.UpdateConditionStatus(this, sResult, Meas_PSA, _TestLimit_L, _TestLimit_U, ((REFLeveltestResult == true) ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail));
-                            checkFlagsAndPause(indexid, Meas_PSA, "", out ProceedWithoutAsking, out IsNotResult, out testagain);
+                            checkFlagsAndPause(indexid, Meas_PSA, "", out condRepeat, out testRepeat, out abortFlag);
                             // An abort overrides any pass or fail outcome for this pass.
                             if (AbortRequested)
                                 testoutcome = PrimaryOutcome.AbortFramework; ;
@@ -524,16 +524,16 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 el, sg1frequency, sg2frequency, Meas_INT, Meas_Spur);
                             REFLeveltestResult = MiscUtils.CheckLimits(Meas_PSA, _TestLimit_L, _TestLimit_U);
                             StatusService.UpdateConditionStatus(this, sResult, Meas_PSA, _TestLimit_L, _TestLimit_U, ((REFLeveltestResult == true) ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail));
-                            checkFlagsAndPause(indexid, Meas_PSA, "", out ProceedWithoutAsking, out IsNotResult, out testagain);
+                            checkFlagsAndPause(indexid, Meas_PSA, "", out condRepeat, out testRepeat, out abortFlag);
                             if (AbortRequested)
                                 testoutcome = PrimaryOutcome.AbortFramework; ;
                         }
-                        while (ProceedWithoutAsking != false);
+                        while (condRepeat != false);
                     }
                 }
             }
 
-            while (IsNotResult != false);
+            while (testRepeat != false);
 
             return testoutcome;
         }

@@ -49,9 +49,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
             int i = 0;
-            bool userToWantsToContinue = false;
-            bool userWantsToReRun = false;
-            bool userWantsToRetry = false;
+            bool abortFlag = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
             bool testPass = false;
             int tmpOperationNumber = OperationNumber;
 
@@ -87,7 +87,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 mFlashDriver.Ininitial(Register_Analyzer.myFTDI);
                 mFlashDriver.SetFlashType(Agilent.NPIM943X.Flash.Board.FlashType.W25Q128FV);
                 result = PrimaryOutcome.Pass;
-                userWantsToReRun = false;
+                testRepeat = false;
                 i = 0;
 
                 #region Start to Test
@@ -139,7 +139,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 }
                 for (i = 0; i < mSubTests.Count; i++)
                 {
-                    if (!userWantsToReRun && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -172,7 +172,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     Extra = strValue;
                                     break;
                             }
-                            checkFlagsAndPause(i, 1, "", out userWantsToRetry, out userWantsToReRun, out userToWantsToContinue);
+                            checkFlagsAndPause(i, 1, "", out condRepeat, out testRepeat, out abortFlag);
                             #region Abort Process
                             if (AbortRequested)
                             {
@@ -180,7 +180,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             }
                             #endregion
 
-                        } while (userWantsToRetry);
+                        } while (condRepeat);
                     }
                 }
                 #endregion
@@ -241,7 +241,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     testPass = false;
                     result = PrimaryOutcome.Fail;
                 }
-                else if (!userWantsToReRun && !String.Equals(SN, ""))
+                else if (!testRepeat && !String.Equals(SN, ""))
                 {
                     // The DUT identity is cleared only after the header has been read back and
                     // matched, and not when a rerun pass will read it again.
@@ -256,7 +256,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 StatusService.UpdateConditionStatus(this, resultName, 1, 1, 1, testPass ? CalTestStatusEnum.good : CalTestStatusEnum.bad);
                 IncrementProgress();
                 #endregion
-            } while (userWantsToReRun);
+            } while (testRepeat);
 
             return result;
         }

@@ -66,9 +66,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 			//Initializes mSelfTestUtils.  Only call if you plan to use mSelfTestUtils.
 			initSelfTestUtils();
 
-			bool _sAllTestsPassed = false;
-			bool _bRetestTest = false;
-			bool _bWarn = false;
+			bool testRepeat = false;
+			bool condRepeat = false;
+			bool abortFlag = false;
 			int idx = base.OperationNumber; //OperationNumber used by Telemetry and TestDescFactory
 			double resultofPowerSensor;
 			string resultString, sMeas;
@@ -81,11 +81,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 			do
 			{
 				rTestOutcome = PrimaryOutcome.Undefined;				//Sets the variable rTestOutcome to Undefined at the start of each pass
-				_sAllTestsPassed = false;
+				testRepeat = false;
 				for (int i = 0; i < mSubTests.Count; i++)				//Start of looping through all fields in mSubTests
 				{		
 					//if user doesn't press Fail or if operator hasn't aborted the program yet						
-					if ((!_bRetestTest) && (!AbortRequested))
+					if ((!condRepeat) && (!AbortRequested))
 					{
 						do
 						{
@@ -125,16 +125,16 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 							if (!compareDatumToLimits(resultofPowerSensor, MinVal, MaxVal, resultString))
 								rTestOutcome = PrimaryOutcome.Fail;
 
-							//After this function call, _bRetestTest tells if user pressed RETEST or not
-							checkFlagsAndPause(resultofPowerSensor, MinVal, MaxVal, resultString, out _bRetestTest, out _sAllTestsPassed, out _bWarn);
-						} while (_bRetestTest);	//end of while loop.  Loops until user no longer hits warning.
+							//After this function call, condRepeat tells if user pressed RETEST or not
+							checkFlagsAndPause(resultofPowerSensor, MinVal, MaxVal, resultString, out condRepeat, out testRepeat, out abortFlag);
+						} while (condRepeat);	//end of while loop.  Loops until user no longer hits warning.
 						// Only the last reading after any retests is recorded.
 						addTestResult(resultofPowerSensor, sSubTestFullName, MinVal, MaxVal, resultString);
-					}//if ((!_bRetestTest) && (!AbortRequested)) 
+					}//if ((!condRepeat) && (!AbortRequested)) 
 				}//for (int i = 0; i < mSubTests.Count; i++)
 				// Checked after the whole pass, so Aborted overrides Fail here.
 				if (AbortRequested) rTestOutcome = PrimaryOutcome.Aborted;
-			} while (_sAllTestsPassed);
+			} while (testRepeat);
 			return rTestOutcome;
 		}
 	}

@@ -135,9 +135,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool bRetest = false;
+            bool testRepeat = false;
             bool bAbortFlag = false;
-            bool bHoldFlag = false;
+            bool condRepeat = false;
             int iIndex;
 
             int iMethod = OperationNumber;
@@ -174,7 +174,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 ePrimaryOutcomes = PrimaryOutcome.Pass;
-                bRetest = false;
+                testRepeat = false;
                 iIndex = 0;
                 //Preset the analyzer
 
@@ -314,7 +314,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         { }
                     }
 
-                    if (!bRetest && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -459,10 +459,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, strErrormessageB);
 
 
-                            // This call overwrites bAbortFlag, bHoldFlag and bRetest. A true hold
+                            // This call overwrites bAbortFlag, condRepeat and testRepeat. A true hold
                             // flag repeats the same row, and a true retest flag restarts the whole
                             // table from its first row.
-                            checkFlagsAndPause(iIndex, dMeasData, "", out bHoldFlag, out bRetest, out bAbortFlag);
+                            checkFlagsAndPause(iIndex, dMeasData, "", out condRepeat, out testRepeat, out bAbortFlag);
 
                             if (AbortRequested)
                                 ePrimaryOutcomes = PrimaryOutcome.Aborted;
@@ -489,13 +489,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             
 
                         }
-                        while (bHoldFlag);
+                        while (condRepeat);
                     }
 
                     IncrementProgress();
                 }
 
-            } while (bRetest);
+            } while (testRepeat);
 
             return ePrimaryOutcomes;
         }

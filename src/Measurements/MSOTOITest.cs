@@ -120,9 +120,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         /// <returns></returns>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool toWait = false;
-            bool doAgain = false;
-            bool doKill = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int mOperationNumber = OperationNumber;
             string strTemp;
             string strSend;
@@ -149,7 +149,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 outcome = PrimaryOutcome.Pass;
-                toWait = false;
+                testRepeat = false;
                 i = 0;               
                 // Long timeout, because averaged sweeps at narrow span can take many seconds
                 // before *OPC? answers.
@@ -202,9 +202,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                     // Once a wait is requested or an abort arrives, the remaining rows are not
                     // measured, but the progress bar still advances for each of them.
-                    if (!toWait && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
-                        // A row is measured again as long as checkFlagsAndPause sets doAgain.
+                        // A row is measured again as long as checkFlagsAndPause sets condRepeat.
                         do
                         {
                             strTemp = string.Format("{0,-20}{1,-10:F2}{2,-10:F2}", strMeas,LoMHz, PwrLevel);
@@ -212,8 +212,8 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             {
                                 case "FM":
                                     // "continue" in a do-while jumps straight to the
-                                    // while(doAgain) test. A skipped row therefore posts no status
-                                    // and keeps the doAgain value left from before.
+                                    // while(condRepeat) test. A skipped row therefore posts no status
+                                    // and keeps the condRepeat value left from before.
                                     if (mRegisterSource.MSOBoardVersion == Register_Source.BoardVersion.MSO)
                                         continue;
                                     // readFilePath holds the last mode set up on the generator.
@@ -393,7 +393,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             }
                             // Decides per row whether to repeat, pause or stop, based on the
                             // station flags and this result.
-                            checkFlagsAndPause(i, curresult, "", out doAgain, out toWait, out doKill);
+                            checkFlagsAndPause(i, curresult, "", out condRepeat, out testRepeat, out abortFlag);
 
                             if (AbortRequested)
                                 outcome = PrimaryOutcome.Abort;
@@ -405,11 +405,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             bool limitFlag = MiscUtils.CheckLimits(curresult, LL, UL);                    
                             StatusService.UpdateConditionStatus(this, strSend, curresult, LL, UL,
                                 limitFlag ? CalTestStatusEnum.PASSED : CalTestStatusEnum.FAILED);
-                        } while (doAgain);
+                        } while (condRepeat);
                     }
                     IncrementProgress();
                 }
-            } while (toWait);
+            } while (testRepeat);
             return outcome;
         }
 

@@ -85,9 +85,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool ifPause = false;
-            bool continueRun = false;
-            bool tracedState = false;
+            bool testRepeat = false;
+            bool abortFlag = false;
+            bool condRepeat = false;
             int ProcessTimer = OperationNumber;     //Timer to check how long this test has been running.
 
             string sendString = null;
@@ -135,7 +135,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             {
 
                 currentTestResult = PrimaryOutcome.Passed;
-                ifPause = false;
+                testRepeat = false;
                 // The instruments are preset below, so the cached tuned frequency no longer applies.
                 tempvalue1 = 0;
 
@@ -188,7 +188,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                 for (i = 0; i < mSubTests.Count; i++)//用于测量一个band里的三个频点
                 {
-                    if (!ifPause && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         // This loop repeats the same row while checkFlagsAndPause reports a traced
                         // state, so the condition can be measured again.
@@ -212,7 +212,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // Retuning and a new averaged trace happen only when the frequency
                             // changes or the row is retried. Consecutive rows with the same frequency share one trace
                             // and only move the marker, so rows should be grouped by frequency.
-                            if (tempvalue1 != Freq || tracedState)
+                            if (tempvalue1 != Freq || condRepeat)
                             {
                                 tempvalue1 = Freq;
                                 sendString = string.Format(":SOURce:FREQuency:CW {0} MHz", Freq);
@@ -305,15 +305,15 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // Progress advances on every pass through this loop, so repeated rows
                             // push it past mSubTests.Count.
                             IncrementProgress();
-                            checkFlagsAndPause(i, tempValue, "", out tracedState, out ifPause, out continueRun);
+                            checkFlagsAndPause(i, tempValue, "", out condRepeat, out testRepeat, out abortFlag);
 
                             // check for abort
                             if (AbortRequested)
                                 currentTestResult = PrimaryOutcome.Aborted;
-                        } while (tracedState);//next loop of 二
+                        } while (condRepeat);//next loop of 二
                     }
                 } 
-            } while (ifPause);//last loop of 一
+            } while (testRepeat);//last loop of 一
 
 
 

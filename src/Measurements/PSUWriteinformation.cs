@@ -62,9 +62,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
         public override PrimaryOutcome UserRun(Object[] passParameters)
         {
-            bool abort = false;
-            bool toContinue = false;
-            bool stop = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
 
             int passedOperationNumber = this.OperationNumber;
             string timestamp, measurement, mvalue;
@@ -103,7 +103,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {   // Implement retry for this block of code
                 rslt = PrimaryOutcome.Pass;
-                abort = false;
+                testRepeat = false;
                 i = 0;
 
               sStationName = System.Windows.Forms.SystemInformation.ComputerName;
@@ -149,7 +149,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
               /*---------start testing process-------------- */
               while (i < mSubTests.Count)
               {
-                 if (!abort && !AbortRequested)
+                 if (!testRepeat && !AbortRequested)
                   {
                       // The values picked up here are stored in locals but are not part of the
                       // header; only SN_test is written.
@@ -181,10 +181,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                   extra = mvalue;
                                   break;
                           }
-                          checkFlagsAndPause(i, 1, "" , out toContinue, out abort, out stop);
+                          checkFlagsAndPause(i, 1, "" , out condRepeat, out testRepeat, out abortFlag);
                           if (AbortRequested) rslt = PrimaryOutcome.Aborted;
                           
-                          if (!toContinue) break;
+                          if (!condRepeat) break;
                       }        
                   }
                   i++;
@@ -236,7 +236,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 success = false;
                 rslt = PrimaryOutcome.Error;
             }
-            else if (idnFromDut && !abort)
+            else if (idnFromDut && !testRepeat)
             {
                 mDut.WriteDevice(@"SYSTem:IDN """"");
             }
@@ -247,7 +247,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
           StatusService.UpdateConditionStatus(this, measurement, 1, 1, 1, success ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed);
           IncrementProgress();
             // The debug board link was closed above, so a rerun opens it again first.
-            if (abort)
+            if (testRepeat)
             {
                 MyRegister.Ininitial_Debug();
                 DebugBoardflash.Ininitial(Register_Debug.myFTDI);
@@ -255,7 +255,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
             /*---------end of testing process-------------- */
 
-        } while (abort);       // ends do statement for whole algorithm
+        } while (testRepeat);       // ends do statement for whole algorithm
 
     return (rslt);
 }

@@ -59,9 +59,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         }
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool LOUnLock = false;
-            bool ReTestFlag = false;
-            bool ReadLOUnLockFlag = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int index = OperationNumber;
 
             string str, temp;
@@ -78,7 +78,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 outcome = PrimaryOutcome.Undetermined;
-                LOUnLock = false;
+                testRepeat = false;
                 subTestNo = 0;
                 mPSA.DirectIOCommands.WriteDevice(":SYSTem:PRESet:USER");
                 mPSA.DirectIOCommands.WriteDevice("SENS:ROSC:SOUR EXT");
@@ -107,7 +107,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // Runs only subtest 0, so only the first CSV row is ever read.
                 for (subTestNo = 0; subTestNo < 1; subTestNo++)
                 {
-                    if (!LOUnLock && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -134,9 +134,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             mPSA.DirectIOCommands.ReadDevice(ref numChans);
                             measurement = Convert.ToDouble(numChans);
 
-                            // Sets ReTestFlag, which repeats the inner loop, and LOUnLock, which
+                            // Sets condRepeat, which repeats the inner loop, and testRepeat, which
                             // repeats the whole outer loop.
-                            checkFlagsAndPause(subTestNo, measurement, "", out ReTestFlag, out LOUnLock, out ReadLOUnLockFlag);
+                            checkFlagsAndPause(subTestNo, measurement, "", out condRepeat, out testRepeat, out abortFlag);
                             if (AbortRequested)
                             {
                                 outcome = PrimaryOutcome.Terminated;
@@ -216,11 +216,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             IncrementProgress();
 
                         }
-                        while (ReTestFlag);
+                        while (condRepeat);
                     }
                 }
             }
-            while (LOUnLock);
+            while (testRepeat);
             return outcome;
         }
     }

@@ -90,9 +90,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
 
-            bool bOutRange = false;
-            bool bReadAgain = false;
-            bool bReadSf = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int iOrignalOpNumber = OperationNumber;
 
             string strInfo;
@@ -105,13 +105,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             strInfo = String.Empty;
 
             base.SetProgressBarTotalSteps(mSubTests.Count);
-            // The whole pass starts again from the first row while bOutRange is set by
+            // The whole pass starts again from the first row while testRepeat is set by
             // checkFlagsAndPause. Pass is restored at the top of each repeat, so only the last
             // full pass decides the outcome.
             do
             {
                 outcome = PrimaryOutcome.Pass;
-                bOutRange = false;
+                testRepeat = false;
                 index = 0;
                 //get Test station name
                 sStationName = SystemInformation.ComputerName;
@@ -162,7 +162,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 {
                     // Once a row reports out of range, the remaining rows are skipped and the
                     // outer loop restarts the list.
-                    if (!bOutRange)
+                    if (!testRepeat)
                     {
                         if (!AbortRequested)
                         {
@@ -220,7 +220,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
 
                                 //Check out of range or not  
-                                checkFlagsAndPause(index, dbValue, "", out bReadAgain, out bOutRange, out bReadSf);
+                                checkFlagsAndPause(index, dbValue, "", out condRepeat, out testRepeat, out abortFlag);
                                 //After do this we need record this states.
 
                                 if (AbortRequested)
@@ -264,11 +264,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 // count can go beyond the total set from mSubTests.Count.
                                 IncrementProgress();
 
-                            } while (bReadAgain == true);
+                            } while (condRepeat == true);
                         }
                     }
                 }
-            } while (bOutRange == true);
+            } while (testRepeat == true);
 
 
             return (outcome);

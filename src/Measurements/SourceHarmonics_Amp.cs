@@ -127,9 +127,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool fail = false;
-            bool loop = false;
-            bool isErrorAndNotNotify = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int iOperationNumber = OperationNumber;//SPCR 167
             double d, LL, UL, OutputAmp;
             double stopFreq, freqStep;
@@ -143,10 +143,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             #region Run this test loop if fail and retest = true.
             do
             {
-                // Outcome and fail are reset on every retest pass, so only the last pass decides
+                // Outcome and testRepeat are reset on every retest pass, so only the last pass decides
                 // the returned result.
                 outcome = PrimaryOutcome.Passed;
-                fail = false;
+                testRepeat = false;
                 #region PSA setup
                 mPSA.DirectIOCommands.WriteDevice(":SYSTem:PRESet:USER");
                 mPSA.DirectIOCommands.WriteDevice("SENS:ROSC:SOUR EXT");
@@ -263,7 +263,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         // Once a point fails, later points in this pass are tuned and their
                         // fundamental read, but no harmonics are measured or reported until the
                         // outer retest loop runs again.
-                        if (!fail && !AbortRequested)   // stop while pass or Abort 
+                        if (!testRepeat && !AbortRequested)   // stop while pass or Abort 
                         {
                             do  // start while for retest
                             {
@@ -323,9 +323,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     }
                                 }
                                 data = data + "| ";
-                                // checkFlagsAndPause sets loop to repeat the same point and fail
+                                // checkFlagsAndPause sets condRepeat to repeat the same point and testRepeat
                                 // to restart the whole plan; both are driven only from here.
-                                checkFlagsAndPause(i, maxharmonics, "", out loop, out fail, out isErrorAndNotNotify);
+                                checkFlagsAndPause(i, maxharmonics, "", out condRepeat, out testRepeat, out abortFlag);
 
                                 // An abort sets Aborted, but a limit failure checked just after
                                 // can still overwrite it with Failed.
@@ -345,7 +345,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 string datatype = String.Format("Frequency(double);OutputLevel(double)");
                                 datatype = String.Format("{0};{1}", d, dPSAfund);
                                 StatusService.UpdateConditionStatus(this, datatype, maxharmonics, LL, UL, satisfied ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed);
-                            } while (loop);
+                            } while (condRepeat);
                         }
                         #endregion
                         d += freqStep;
@@ -354,7 +354,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 }
             }
             #endregion
-            while (fail);//retest
+            while (testRepeat);//retest
 
             return outcome;
         }

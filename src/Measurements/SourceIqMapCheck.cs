@@ -214,9 +214,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         #endregion
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool bIncrease = false;
-            bool bAuto = false;
-            bool bAbort = false;
+            bool condRepeat = false;
+            bool testRepeat = false;
+            bool abortFlag = false;
 
             string strTemp;
             string strMeasTemp = "";
@@ -244,7 +244,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 outcome = TMFramework.ComponentModel.PrimaryOutcome.NotTested;
-                bAuto = false;
+                testRepeat = false;
 
                 int iCurrentTest = 0;
 
@@ -300,7 +300,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         default:
                             break;
                     }
-                    if (!bAuto)
+                    if (!testRepeat)
                     {
                         if (!base.AbortRequested)
                         {
@@ -432,9 +432,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     outcome = TMFramework.ComponentModel.PrimaryOutcome.Fail;
                                 }
                                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Medium, strTemp);
-                                // bIncrease repeats the same row, and bAuto reruns the whole table
+                                // condRepeat repeats the same row, and testRepeat reruns the whole table
                                 // from the start, as the enclosing do-while loops show.
-                                checkFlagsAndPause(iCurrentTest, 1, "", out bIncrease, out bAuto, out bAbort);
+                                checkFlagsAndPause(iCurrentTest, 1, "", out condRepeat, out testRepeat, out abortFlag);
                                 
                                 // An abort is recorded in the outcome but does not stop the
                                 // current row loop. Only later rows check AbortRequested.
@@ -454,14 +454,14 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     bStatus ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
 
                                 IncrementProgress();
-                            } while (bIncrease == true); 
+                            } while (condRepeat == true); 
 
                         }
                     
                     }
                     
                 }
-            } while (bAuto == true);
+            } while (testRepeat == true);
             
 
             return outcome;

@@ -101,9 +101,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             PrimaryOutcome outcome;
             string opcReply = null;
             string reply = "";
-            bool repeat = false;
-            bool retry = false;
-            bool pause = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             double carrierLevel = 0.0;
             double carrierFreq = 0.0;
             // One progress step per CSV row. Skipped rows count as well, because IncrementProgress
@@ -123,7 +123,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 bool condition;
                 // Reset on each repeat pass, so the returned outcome reflects only the last pass.
                 outcome = PrimaryOutcome.Critical;
-                repeat = false;
+                testRepeat = false;
                 // Each pass starts from a preset analyzer on the external reference, in
                 // phase-noise log-plot mode with offsets up to 10 MHz and single-sweep triggering.
                 this.mPSA.DirectIOCommands.WriteDevice(":SYSTem:PRESet");
@@ -167,7 +167,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 {
                     // After a repeat request or an abort, the remaining rows are skipped but
                     // progress still advances. The outer loop then restarts on repeat.
-                    if (!repeat && !base.AbortRequested)
+                    if (!testRepeat && !base.AbortRequested)
                     {
                         do
                         {
@@ -208,7 +208,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 // Consecutive rows with the same settings reuse that trace and
                                 // only move the marker. The CSV should group offsets by frequency
                                 // to avoid extra searches.
-                                if (outputFreq != lastFreq || outputLevel != lastLevel || tuningMode != lastTuningMode || retry)
+                                if (outputFreq != lastFreq || outputLevel != lastLevel || tuningMode != lastTuningMode || condRepeat)
                                 {
                                     lastFreq = outputFreq;
                                     lastLevel = outputLevel;
@@ -281,21 +281,21 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 conditionName = string.Format(mesg, args);
                                 condition = MiscUtils.CheckLimits(ssb, lowerLimit, upperLimit);
                                 base.StatusService.UpdateConditionStatus(this, conditionName, ssb, lowerLimit, upperLimit, condition ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
-                                // May set retry, which repeats this row, or repeat, which restarts
+                                // May set condRepeat, which repeats this row, or testRepeat, which restarts
                                 // the whole run after this loop.
-                                base.checkFlagsAndPause(index, ssb, "", out retry, out repeat, out pause);
+                                base.checkFlagsAndPause(index, ssb, "", out condRepeat, out testRepeat, out abortFlag);
                                 if (base.AbortRequested)
                                 {
                                     outcome = PrimaryOutcome.Cancelled;
                                 }
                             }
                         }
-                        while (retry);
+                        while (condRepeat);
                     }
                     base.IncrementProgress();
                 }
             }
-            while (repeat);
+            while (testRepeat);
             return outcome;
         }
     }
