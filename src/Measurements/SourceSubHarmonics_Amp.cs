@@ -91,9 +91,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             string logLine;
             string opcReply = null;
             string reply = "";
-            bool repeat = false;
-            bool retry = false;
-            bool pause = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             do
             {
                 double lowerLimit;
@@ -112,7 +112,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 bool condition;
                 // Reset on each repeat pass, so only the last pass decides the result.
                 outcome = PrimaryOutcome.Critical;
-                repeat = false;
+                testRepeat = false;
                 // User preset, not factory preset, so the span and other settings depend on the
                 // analyzer's saved user state.
                 this.mPSA.DirectIOCommands.WriteDevice(":SYSTem:PRESet:USER");
@@ -191,7 +191,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // Floor for the worst-spur search. If every spur reads below -100 dBc,
                             // -100 is what gets checked.
                             worst = -100.0;
-                            if (!repeat && !base.AbortRequested)
+                            if (!testRepeat && !base.AbortRequested)
                             {
                                 freq--;
                                 do
@@ -270,7 +270,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     resultLine = resultLine + string.Format("{0,-20}", "") + "| ";
                                     // Unlike the phase-noise test, flags are checked before the
                                     // limit test.
-                                    base.checkFlagsAndPause(i, worst, "", out retry, out repeat, out pause);
+                                    base.checkFlagsAndPause(i, worst, "", out condRepeat, out testRepeat, out abortFlag);
                                     if (base.AbortRequested)
                                     {
                                         outcome = PrimaryOutcome.Cancelled;
@@ -295,7 +295,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     condition = MiscUtils.CheckLimits(worst, lowerLimit, upperLimit);
                                     base.StatusService.UpdateConditionStatus(this, conditionName, worst, lowerLimit, upperLimit, condition ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
                                 }
-                                while (retry);
+                                while (condRepeat);
                             }
                         }
                         // Steps from the frequency restored by freq--, so the sweep keeps the CSV
@@ -305,7 +305,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     base.IncrementProgress();
                 }
             }
-            while (repeat);
+            while (testRepeat);
             return outcome;
         }
     }

@@ -63,9 +63,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         {
 
             int i = 0, loop = 0;
-            bool abort = false;
-            bool toContinue = false;
-            bool stop = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
 
             int passedOperationNumber = this.OperationNumber;
             string timestamp, measurement, mvalue;
@@ -107,7 +107,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {   // Implement retry for this block of code
                 rslt = PrimaryOutcome.Pass;
-                abort = false;
+                testRepeat = false;
                 i = 0;
 
                 
@@ -156,7 +156,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                 while (i < mSubTests.Count)
                 {
-                    if (!abort && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         // The values collected here are stored in locals but are not part of the
                         // header; only SN_test is written.
@@ -188,9 +188,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                     extra = mvalue;
                                     break;
                             }
-                            checkFlagsAndPause(i, 1, "", out toContinue, out abort, out stop);
+                            checkFlagsAndPause(i, 1, "", out condRepeat, out testRepeat, out abortFlag);
                             if (AbortRequested) rslt = PrimaryOutcome.Aborted;
-                            if (!toContinue) break;
+                            if (!condRepeat) break;
                         }
                     }
 
@@ -245,7 +245,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 success = false;
                 rslt = PrimaryOutcome.Error;
             }
-            else if (idnFromDut && !abort)
+            else if (idnFromDut && !testRepeat)
             {
                 mDut.WriteDevice(@"SYSTem:IDN """"");
             }
@@ -256,7 +256,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             StatusService.UpdateConditionStatus(this, measurement, 1, 1, 1, success ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed);
             IncrementProgress();
             // The source register link was closed above, so a rerun opens it again first.
-            if (abort)
+            if (testRepeat)
             {
                 MyRegister.Ininitial_Source();
                 Flashflash.Ininitial(Register_Source.myFTDI);
@@ -264,7 +264,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                 /*---------end of testing process-------------- */
 
-            } while (abort);       // ends do statement for whole algorithm
+            } while (testRepeat);       // ends do statement for whole algorithm
 
             return (rslt);
         }

@@ -28,12 +28,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
             // Template for a single fixed-limit subtest. It repeats while checkFlagsAndPause
-            // reports done, and repeats a single check while it reports abortRun.
+            // reports testRepeat, and repeats a single check while it reports condRepeat.
             this.initSelfTestUtils();
 
-            bool done = false;
-            bool abortRun = false;
-            bool retest = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int operation = this.OperationNumber;
 
             string measurementtype;
@@ -42,18 +42,18 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
             PrimaryOutcome outcome;
 
-            // The outer loop runs again only when done comes back true, and it restarts the
+            // The outer loop runs again only when testRepeat comes back true, and it restarts the
             // outcome at Pass each time.
             do
             {
                 outcome = PrimaryOutcome.Pass;
-                done = false;
+                testRepeat = false;
 
                 // Condition Name
                 subtest = 0;
-                if (!done && !this.AbortRequested)
+                if (!testRepeat && !this.AbortRequested)
                 {
-                    // Re-evaluates the same reading while abortRun is set. The result is recorded
+                    // Re-evaluates the same reading while condRepeat is set. The result is recorded
                     // only once, after this loop exits.
                     do
                     {
@@ -61,15 +61,15 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         reading = 1;
                         if (!this.compareDatumToLimits(subtest, reading, measurementtype)) outcome = PrimaryOutcome.Fail;
                         this.checkFlagsAndPause(subtest, reading, measurementtype,
-                                out abortRun, out done, out retest);
-                    } while (abortRun);
+                                out condRepeat, out testRepeat, out abortFlag);
+                    } while (condRepeat);
                     this.addTestResult(subtest, reading, measurementtype);
                 }
 
                 // Abort takes priority over Fail. A run that was requested to stop always reports
                 // Skip.
                 if (this.AbortRequested) outcome = PrimaryOutcome.Skip;
-            } while (done);
+            } while (testRepeat);
 
             return outcome;
         }
@@ -109,9 +109,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         {
             this.initSelfTestUtils();
 
-            bool done = false;
-            bool abortRun = false;
-            bool retest = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int operation = this.OperationNumber;
 
             string measurementtype;
@@ -126,13 +126,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 outcome = PrimaryOutcome.Pass;
-                done = false;
+                testRepeat = false;
 
-                // One pass per CSV row. Once done is set, the remaining rows are skipped until the
+                // One pass per CSV row. Once testRepeat is set, the remaining rows are skipped until the
                 // outer loop restarts.
                 for (subtest = 0; subtest < this.mSubTests.Count; subtest++)
                 {
-                    if (!done && !this.AbortRequested)
+                    if (!testRepeat && !this.AbortRequested)
                     {
                         do
                         {
@@ -161,15 +161,15 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // This overload checks against the CSV LL/UL limits and not against
                             // the limits looked up by subtest index.
                             if (!this.compareDatumToLimits(reading, LL, UL, measurementtype)) outcome = PrimaryOutcome.Fail;
-                            this.checkFlagsAndPause(reading, LL, UL, measurementtype, out abortRun, out done, out retest);
-                        } while (abortRun);
+                            this.checkFlagsAndPause(reading, LL, UL, measurementtype, out condRepeat, out testRepeat, out abortFlag);
+                        } while (condRepeat);
 
                         this.addTestResult(reading, units, LL, UL, measurementtype);
                     }
                 }
 
                 if (this.AbortRequested) outcome = PrimaryOutcome.Skip;
-            } while (done);
+            } while (testRepeat);
 
             return outcome;
         }
@@ -215,9 +215,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         {
             this.initSelfTestUtils();
 
-            bool done = false;
-            bool abortRun = false;
-            bool retest = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int operation = this.OperationNumber;
 
             string measurementtype;
@@ -229,11 +229,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 outcome = PrimaryOutcome.Pass;
-                done = false;
+                testRepeat = false;
 
                 // ALC Open
                 subtest = 0;
-                if (!done && !this.AbortRequested)
+                if (!testRepeat && !this.AbortRequested)
                 {
                     do
                     {
@@ -241,16 +241,16 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         reading = 1;
                         if (!this.compareDatumToLimits(subtest, reading, measurementtype)) outcome = PrimaryOutcome.Fail;
                         this.checkFlagsAndPause(subtest, reading, measurementtype,
-                                out abortRun, out done, out retest);
-                    } while (abortRun);
+                                out condRepeat, out testRepeat, out abortFlag);
+                    } while (condRepeat);
                     this.addTestResult(subtest, reading, measurementtype);
                 }
 
                 // ALC Closed
                 subtest = 1;
-                // Skipped if subtest 0 set done, which sends the outer loop back to re-run from
+                // Skipped if subtest 0 set testRepeat, which sends the outer loop back to re-run from
                 // subtest 0.
-                if (!done && !this.AbortRequested)
+                if (!testRepeat && !this.AbortRequested)
                 {
                     do
                     {
@@ -258,13 +258,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         reading = 0;
                         if (!this.compareDatumToLimits(subtest, reading, measurementtype)) outcome = PrimaryOutcome.Fail;
                         this.checkFlagsAndPause(subtest, reading, measurementtype,
-                                out abortRun, out done, out retest);
-                    } while (abortRun);
+                                out condRepeat, out testRepeat, out abortFlag);
+                    } while (condRepeat);
                     this.addTestResult(subtest, reading, measurementtype);
                 }
 
                 if (this.AbortRequested) outcome = PrimaryOutcome.Skip;
-            } while (done);
+            } while (testRepeat);
 
             return outcome;
         }

@@ -354,10 +354,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         /// <returns>Outcome of the algorithm.</returns>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            Boolean testFailed = false;
+            Boolean testRepeat = false;
             PrimaryOutcome outcome = PrimaryOutcome.Pass;
-            Boolean runScript;
-            Boolean pauseFlag;
+            Boolean condRepeat;
+            Boolean abortFlag;
             Int32 OpNum = OperationNumber;
             String strTmp;
             String strTmp2;
@@ -373,12 +373,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             int ii = 0;
             double dataaa;
             base.SetProgressBarTotalSteps(mSubTests.Count);
-            // The whole sweep is repeated while checkFlagsAndPause reports testFailed. outcome and
+            // The whole sweep is repeated while checkFlagsAndPause reports testRepeat. outcome and
             // the source setup are reset on each pass.
             do
             {
                 outcome = PrimaryOutcome.Pass;
-                testFailed = false;
+                testRepeat = false;
                 ii = 0;
                 mSG.DirectIOCommands.WriteDevice("*RST");
                 mSG.DirectIOCommands.WriteDevice(":OUTPut:STATe ON");
@@ -444,9 +444,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         mPowerSensor.Frequency_MHz = freqtemp;
                         powermetervalue = mPowerSensor.MeasPower(); ;
 
-                        if (!testFailed && !AbortRequested)
+                        if (!testRepeat && !AbortRequested)
                         {
-                            // The do/while repeats the same point while runScript is set. The
+                            // The do/while repeats the same point while condRepeat is set. The
                             // accumulators are cleared at the top, so each repeat starts its
                             // average again.
                             do
@@ -476,7 +476,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 Array.Sort(spectrumtempavg);
                                 dataaa = spectrumtempavg[spectrumtempavg.Length - 1];
                                 strTmp = string.Format("{0,-10}{1,-10}{2,-10}{3,-10:F3}{4,-10:F3}| ", freqtemp, inputlevel, cablelosslevel, powermetervalue, dataaa);
-                                checkFlagsAndPause(ii, dataaa, "", out runScript, out testFailed, out pauseFlag);
+                                checkFlagsAndPause(ii, dataaa, "", out condRepeat, out testRepeat, out abortFlag);
                                 if (AbortRequested) outcome = PrimaryOutcome.Aborted;
                                 double MeasResult = dataaa;
                                 // Limits apply to the spectrum peak minus the power meter reading,
@@ -501,11 +501,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 StatusService.UpdateConditionStatus(this, val1, dataaa, ll, ul,
                                      (meas_pass ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail));
                                 IncrementProgress();
-                            } while (runScript);
+                            } while (condRepeat);
                         }
                     } // end for freqtemp loop
                 } // end for ii loop
-            } while (testFailed);
+            } while (testRepeat);
             // Done with the work
             return outcome;
         }

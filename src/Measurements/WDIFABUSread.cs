@@ -104,12 +104,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         /// <returns>Outcome of the algorithm.</returns>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            Boolean testFailed = false;
+            Boolean testRepeat = false;
             PrimaryOutcome outcome = PrimaryOutcome.Pass;
-            // runScript, testFailed and pauseFlag are written by checkFlagsAndPause and control
+            // condRepeat, testRepeat and abortFlag are written by checkFlagsAndPause and control
             // the repeat loops below.
-            Boolean runScript;
-            Boolean pauseFlag;
+            Boolean condRepeat;
+            Boolean abortFlag;
             Int32 OpNum = OperationNumber;
             String strTmp;
             String strTmp2;
@@ -146,7 +146,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 outcome = PrimaryOutcome.Pass;
-                testFailed = false;
+                testRepeat = false;
                 ii = 0;
                 // Both trigger thresholds are set to 2.5 and applied on every pass, before any bus
                 // reading.
@@ -175,7 +175,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     mDrivingData.GetData(mSubTests[ii].ToString(), "LL(V)", out ll);
                     mDrivingData.GetData(mSubTests[ii].ToString(), "UL(V)", out ul);
 
-                    if (!testFailed && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         PrimaryOutcome rowStartOutcome = outcome;
                         do
@@ -210,7 +210,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             }
                             strTmp = string.Format("{0,-30}{1,-20:F3}| ", strTmp2, measvalue);
 
-                            checkFlagsAndPause(ii, davalue, "", out runScript, out testFailed, out pauseFlag);
+                            checkFlagsAndPause(ii, davalue, "", out condRepeat, out testRepeat, out abortFlag);
                             if (AbortRequested) outcome = PrimaryOutcome.Aborted;
 
                             if (davalue >= ll && davalue <= ul)
@@ -231,11 +231,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             StatusService.UpdateConditionStatus(this, val1, davalue, ll, ul,
                                  (meas_pass ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail));
                             IncrementProgress();
-                        } while (runScript);
+                        } while (condRepeat);
                     }
                 } // end for ii loop
 
-            } while (testFailed);
+            } while (testRepeat);
             // Done with the work
             return outcome;
         }

@@ -370,9 +370,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
          
         public override Agilent.TMFramework.ComponentModel.PrimaryOutcome UserRun(params object[] passParameters)
         {
-            bool abort = false;
-            bool menu = false;
-            bool loop = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
+            bool testRepeat = false;
             int opNo = OperationNumber;
             string statusDetail, result_sting2;
             double testValue;
@@ -400,7 +400,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             {
                 popResult = PrimaryOutcome.Pass;  // assume; figure out otherwise
                 // repeat for debug
-                loop = false;
+                testRepeat = false;
                 i = 0;
                 // Sets the channel back to a 200 MHz sample rate with no offset at the start of
                 // each pass; WDIFSpectrum sets these again for every capture.
@@ -455,7 +455,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     mSG.DirectIOCommands.WriteDevice("*OPC?");
                     mSG.DirectIOCommands.ReadDevice(ref readcomm);
                     Thread.Sleep(500);
-                    if (!loop && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -492,7 +492,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                    frequency, inputlevel, attvalue, errorvalue,
                                    testValue,
                                    increaseValue);
-                            checkFlagsAndPause(i, increaseError, "", out abort, out loop, out menu);
+                            checkFlagsAndPause(i, increaseError, "", out condRepeat, out testRepeat, out abortFlag);
                             // An abort sets the outcome to Aborted, but a later limit failure in
                             // the same pass can still replace it with Fail.
                             if (AbortRequested) popResult = PrimaryOutcome.Aborted;
@@ -520,10 +520,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 result ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
                             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Low, result_sting2);
                             IncrementProgress();
-                        } while (abort);
+                        } while (condRepeat);
                     }
                 }
-            } while (loop);
+            } while (testRepeat);
              
             return (popResult);
 

@@ -149,9 +149,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         }
         public override PrimaryOutcome UserRun(Object[] passParameters)
         {
-            bool abort = false;
-            bool toContinue = false;
-            bool stop = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int passedOperationNumber = this.OperationNumber;
 
             string timestamp;
@@ -168,7 +168,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {   // Implement retry for this block of code
                 rslt = Agilent.TMFramework.ComponentModel.PrimaryOutcome.Pass;
-                abort = false;
+                testRepeat = false;
 
                 //set SG
                 this.mSG.DirectIOCommands.WriteDevice("*RST");
@@ -203,9 +203,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // step is measured against.
                 for (i = 0; i < mATTcalvalue.Length; i++)  
                 {
-                    if (!abort && !AbortRequested) 
+                    if (!testRepeat && !AbortRequested) 
                     {
-                        // This repeats the same setting while checkFlagsAndPause keeps toContinue
+                        // This repeats the same setting while checkFlagsAndPause keeps condRepeat
                         // true, and goes on to the next setting once it is false.
                         while (true) 
                         { 
@@ -223,19 +223,19 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             mATTcalerror[i] = mATTcalvalue[i] - (reference - meas);
 
                             timestamp = String.Format("{0,-10}{1,-10}{2,-10}{3,-10:F3}| ", 300, 10, mATTcalvalue[i], meas);
-                            checkFlagsAndPause(i, mATTcalerror[i], "", out toContinue, out abort, out stop);
+                            checkFlagsAndPause(i, mATTcalerror[i], "", out condRepeat, out testRepeat, out abortFlag);
                             if (AbortRequested) rslt = PrimaryOutcome.Aborted;
                             // -100 and 100 are only written to the log as limits; the real ±2 dB
                             // check is applied to the derived table.
                             timestamp = String.Format("{0}{1,-10:F3}{2,-10}{3,-10}  ", timestamp, mATTcalerror[i], -100, 100);
                             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, timestamp);
-                            if (!toContinue) break;
+                            if (!condRepeat) break;
 
                         }
                     }
                 }
                 if (AbortRequested) return PrimaryOutcome.Aborted;
-                if (abort) continue;
+                if (testRepeat) continue;
                 IncrementProgress();
                 timestamp = String.Format("ATT Errors:");
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, timestamp);
@@ -305,7 +305,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 
                 /*---------end of testing process-------------- */
 
-            } while (abort);       // ends do statement for whole algorithm
+            } while (testRepeat);       // ends do statement for whole algorithm
 
             return rslt;
         }

@@ -144,9 +144,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         /// <returns>A PASS/FAIL/ERROR type based on PrimaryOutcome enum</returns>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool completed = false;
-            bool serviceRequired = false;
-            bool abortSigned = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int currentIteration = this.OperationNumber;
             string textTemp, textResults;
             string currentTestInfo;
@@ -166,7 +166,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 theOutcome = PrimaryOutcome.Pass;
-                completed = false;
+                testRepeat = false;
                 int currentSubTest = 0;
                 // Put the generator in a known state, then switch the output on. The *OPC? query
                 // and its read block until the generator has finished the commands.
@@ -264,7 +264,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     double totalQData = 0;
                     double totalIQData = 0;
                    
-                    if (!(completed) && !base.AbortRequested)
+                    if (!(testRepeat) && !base.AbortRequested)
                     {
                         do
                         {
@@ -300,10 +300,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // is not used in this result.
                             testResult = Math.Sqrt((Math.Pow(averageIdata, 2) + Math.Pow(averageQdata, 2)));
 
-                            // Sets completed, serviceRequired and abortSigned from the operator or
+                            // Sets testRepeat, condRepeat and abortFlag from the operator or
                             // test executive response. The inner loop repeats the same row while
-                            // serviceRequired is true.
-                            checkFlagsAndPause(currentSubTest, testResult, "", out serviceRequired, out completed, out abortSigned);
+                            // condRepeat is true.
+                            checkFlagsAndPause(currentSubTest, testResult, "", out condRepeat, out testRepeat, out abortFlag);
                             if (base.AbortRequested)
                                 theOutcome = PrimaryOutcome.Aborted;
 
@@ -341,11 +341,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
                             IncrementProgress();
 
-                        } while (serviceRequired);
+                        } while (condRepeat);
                     }
                 }
                    
-            } while (completed);
+            } while (testRepeat);
             return theOutcome;
 
         }

@@ -103,7 +103,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         /// <returns>PrimaryOutcome</returns>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool retest = false, enterService = false, enterDebug = false;
+            bool condRepeat = false, testRepeat = false, abortFlag = false;
             int operationNumber = OperationNumber;
             // The progress total comes from the host verification row count, while the run loop
             // does exactly one self test.
@@ -117,7 +117,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             // Code for looping, preparing to enter Service/Debug mode and retest
             do {
                 primaryOutcome = PrimaryOutcome.Pass;
-                retest = false;
+                condRepeat = false;
                 i = 0;
 
                 sStationName = SystemInformation.ComputerName;
@@ -131,7 +131,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // This loop always runs once; the index is passed to checkFlagsAndPause as the
                 // sub-test number.
                 for (int index = 0; index < 1; index++) {
-                    if (!retest && !AbortRequested) {
+                    if (!condRepeat && !AbortRequested) {
                         do {
                             primaryOutcome = PrimaryOutcome.Pass;
                             string result;
@@ -148,7 +148,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.DetailedVerification, resultString);
                             // A fixed value of 1 is passed as the measured value whether the test
                             // passed or failed.
-                            checkFlagsAndPause(index, 1, "", out retest, out enterService, out enterDebug);
+                            checkFlagsAndPause(index, 1, "", out condRepeat, out testRepeat, out abortFlag);
 
                             #region Evaluate and process outcome
                             // Abort replaces Fail here, which is the reverse of the dither test,
@@ -170,10 +170,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             #endregion
                             // Progress is advanced on every attempt, including retests.
                             IncrementProgress();
-                        } while (retest);
+                        } while (condRepeat);
                     }
                 }
-            } while (enterService);
+            } while (testRepeat);
             return primaryOutcome;
         }
         #endregion

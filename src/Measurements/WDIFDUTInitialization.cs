@@ -173,9 +173,9 @@ protected override void UserSetup()
         #region User Run
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool bDC = false;
-            bool bSave = false;
-            bool bAbort = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int bnCnt = this.OperationNumber;
             string hstr;
             int stepCount;
@@ -190,12 +190,12 @@ protected override void UserSetup()
             base.SetProgressBarTotalSteps(this.mSubTests.Count);
           
 
-            // Outer loop. It reruns every row while checkFlagsAndPause sets bDC, and result is
+            // Outer loop. It reruns every row while checkFlagsAndPause sets testRepeat, and result is
             // reset to NA on each pass.
             do
             {
                 result = (PrimaryOutcome)MeasurementResultCodes.NA_Measurement;
-                bDC = false;
+                testRepeat = false;
                 stepCount = 0;
                 sStationName = System.Windows.Forms.SystemInformation.ComputerName;
 				#region LogFileLogText =================================================================================
@@ -214,9 +214,9 @@ protected override void UserSetup()
                     this.mDrivingData.GetData(mSubTests[stepCount].ToString(), "Value", out strParam2);
                    
                         
-                    // Once bDC is set by a row, the remaining rows are skipped and the outer loop
+                    // Once testRepeat is set by a row, the remaining rows are skipped and the outer loop
                     // starts again.
-                    if ((!bDC) && (!AbortRequested))
+                    if ((!testRepeat) && (!AbortRequested))
                     {
                         do
                         {
@@ -318,9 +318,9 @@ protected override void UserSetup()
                                 myStimulus = mReceiver.Service.GetBoardOptionFlags(0).ToString();
                                 hstr = String.Format("{0,-20}{1,-20}", strParam1, myStimulus);
                             }
-                            // bSave repeats this same row in the inner do loop, and bDC restarts
+                            // condRepeat repeats this same row in the inner do loop, and testRepeat restarts
                             // the whole sequence.
-                            checkFlagsAndPause(stepCount, 1, "", out bSave, out bDC, out bAbort);
+                            checkFlagsAndPause(stepCount, 1, "", out condRepeat, out testRepeat, out abortFlag);
                             if (AbortRequested)
                                 result = PrimaryOutcome.ApplicationError;
                            
@@ -335,11 +335,11 @@ protected override void UserSetup()
                             
 
                             this.IncrementProgress();
-                        } while (bSave);
+                        } while (condRepeat);
                     }
                     stepCount++;
                 }
-            } while (bDC);
+            } while (testRepeat);
             return result;
         }
         #endregion User Run

@@ -423,7 +423,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements {
         /// <returns>PrimaryOutcome</returns>
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool retest = false, enterService = false, enterDebug = false;
+            bool condRepeat = false, testRepeat = false, abortFlag = false;
             int operationNumber = OperationNumber;
             SetProgressBarTotalSteps(mSubTests.Count);
 
@@ -435,7 +435,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements {
             do
             {
                 primaryOutcome = PrimaryOutcome.Pass;
-                retest = false;
+                condRepeat = false;
                 i = 0;
 
                 sStationName = SystemInformation.ComputerName;
@@ -472,7 +472,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements {
                     mDrivingData.GetData(mSubTests[i].ToString(), "LL(dB)", out LL);
                     mDrivingData.GetData(mSubTests[i].ToString(), "UL(dB)", out UL);
 
-                    if (!retest && !AbortRequested)
+                    if (!condRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -488,9 +488,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements {
                             // A positive difference means the spur is lower with dither on; this
                             // value is checked against LL and UL, inclusive at both ends.
                             double difDb = Fail_FiledSpur - Pass_FiledSpur;
-                            // retest, set here, repeats the same row through the inner do-while.
-                            // enterService repeats the whole table.
-                            checkFlagsAndPause(i, difDb, "", out retest, out enterService, out enterDebug);
+                            // condRepeat, set here, repeats the same row through the inner do-while.
+                            // testRepeat repeats the whole table.
+                            checkFlagsAndPause(i, difDb, "", out condRepeat, out testRepeat, out abortFlag);
 
                             #region Evaluate and process outcome
                             // Abort is set first but is overwritten by Fail if the limit check
@@ -534,10 +534,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements {
                             // Progress is advanced on every attempt, including retests, so it can
                             // go past the total set from mSubTests.Count.
                             IncrementProgress();
-                        }while (retest);
+                        }while (condRepeat);
                     }
                 }
-            }while (enterService);
+            }while (testRepeat);
             
             return primaryOutcome;
         }

@@ -282,9 +282,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         #region User Run
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            bool bDC = false;
-            bool bSave = false;
-            bool bAbort = false;
+            bool testRepeat = false;
+            bool condRepeat = false;
+            bool abortFlag = false;
             int bnCnt = this.OperationNumber;
             string hstr;
             double iqRe;
@@ -302,7 +302,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 result = (PrimaryOutcome)MeasurementResultCodes.NA_Measurement;
-                bDC = false;
+                testRepeat = false;
                 stepCount = 0;
                 // The generator is reset and brought to a known 300 MHz, -12 dBm output. The *OPC?
                 // read then blocks until those settings complete.
@@ -356,12 +356,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         mSG.DirectIOCommands.WriteDevice(hstr);
                         mSG.DirectIOCommands.WriteDevice("*OPC?");
                         mSG.DirectIOCommands.ReadDevice(ref revS);
-                        if ((!bDC) && (!AbortRequested))
+                        if ((!testRepeat) && (!AbortRequested))
                         {
                             do
                             {
                                 // The accumulators are cleared before each average so that a
-                                // repeat requested by bSave starts fresh.
+                                // repeat requested by condRepeat starts fresh.
                                 for (int q = 0; q < averageSampleSize; q++)
                                 {
                                     combinIq[q] = 0;
@@ -412,7 +412,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 // reference. The log line keeps the absolute peak first.
                                 iqRe = iqRe - refpower;
 
-                                checkFlagsAndPause(stepCount, iqRe, "", out bSave, out bDC, out bAbort);
+                                checkFlagsAndPause(stepCount, iqRe, "", out condRepeat, out testRepeat, out abortFlag);
                                 if (AbortRequested)
                                     result = PrimaryOutcome.ApplicationError;
                                 if ((iqRe >= llimit) && (iqRe <= ulimit))
@@ -424,7 +424,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 {
                                     hstr = string.Format("{0}{1,-30:F3}{2,-10}{3,-10}  FAIL", hstr, iqRe, llimit, ulimit);
                                     // One point outside the limits fails the whole run, and that
-                                    // failure stays set until a bDC restart resets result.
+                                    // failure stays set until a testRepeat restart resets result.
                                     result = PrimaryOutcome.Failed;
                                 }
 
@@ -436,12 +436,12 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 StatusService.UpdateConditionStatus(this, strParam, iqRe, llimit, ulimit, pass ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed);
                                 
                                 this.IncrementProgress();
-                            } while (bSave);
+                            } while (condRepeat);
                         }
                     }
                     stepCount++;
                 }
-            } while (bDC);
+            } while (testRepeat);
             return result;
         }
         #endregion User Run

@@ -162,11 +162,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
-            // checkFlagsAndPause sets bdotest. While it is true, the whole step repeats from the
+            // checkFlagsAndPause sets testRepeat. While it is true, the whole step repeats from the
             // top.
-            bool bdotest = false;
-            bool bpause;
-            bool bskipwait;
+            bool testRepeat = false;
+            bool abortFlag;
+            bool condRepeat;
             int cal_operation = OperationNumber;
             bool mTestConditionMet = true;
 
@@ -179,7 +179,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // Reset on each pass so a repeat does not inherit an earlier fail.
                 AlgoResult = PrimaryOutcome.Pass;
                 mTestConditionMet = true;
-                bdotest = false;
+                testRepeat = false;
 
                 sStationName = SystemInformation.ComputerName;
                 String tempSTR = String.Format("TestStation: {0}", sStationName);
@@ -200,7 +200,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 {
                     mDrivingData.GetData(mSubTests[i].ToString(), "Modulename", out mymodulename);
 
-                    if (!bdotest && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -210,9 +210,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             tempSTR = String.Format("Host name{0} is {1}", i, mynewmodulename);
                             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, tempSTR);
 
-                            // A fixed 1 is passed as the measured value. bskipwait true repeats
+                            // A fixed 1 is passed as the measured value. condRepeat true repeats
                             // the check for this row.
-                            checkFlagsAndPause(i, 1, "", out bskipwait, out bdotest, out bpause);
+                            checkFlagsAndPause(i, 1, "", out condRepeat, out testRepeat, out abortFlag);
 
                             if (AbortRequested) 
                             {
@@ -221,7 +221,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // One progress step per row, matching the total set from
                             // mSubTests.Count.
                             IncrementProgress();
-                        } while (bskipwait);
+                        } while (condRepeat);
                     }
                 }
                 // Fail only when no row matched. A match on any single row passes the step.
@@ -241,7 +241,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                               CalTestStatusEnum.Pass :
                               CalTestStatusEnum.Fail);
 
-            } while (bdotest);
+            } while (testRepeat);
 
             return AlgoResult;
         }

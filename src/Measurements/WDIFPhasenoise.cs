@@ -421,9 +421,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
             // Declare measurement variables
-            bool bdotest = false;
-            bool bpause;
-            bool bskipwait;
+            bool testRepeat = false;
+            bool abortFlag;
+            bool condRepeat;
             int cal_operation = OperationNumber;
 
             String tempSTR = "";
@@ -450,7 +450,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 AlgoResult = PrimaryOutcome.Pass;
-                bdotest = false;
+                testRepeat = false;
 
                 // Resets the generator and turns RF output on. Reading the *OPC? reply blocks
                 // until the generator has finished.
@@ -500,7 +500,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         mSG.DirectIOCommands.ReadDevice(ref strSourceCtlData);
 
 
-                        if (!bdotest && !AbortRequested)
+                        if (!testRepeat && !AbortRequested)
                         {
                             do
                             {
@@ -522,7 +522,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
 
 
 
-                                checkFlagsAndPause(i, dNoisev2, "", out bskipwait, out bdotest, out bpause);
+                                checkFlagsAndPause(i, dNoisev2, "", out condRepeat, out testRepeat, out abortFlag);
                                 if (AbortRequested) AlgoResult= PrimaryOutcome.Abort;
 
                                 
@@ -545,10 +545,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 StatusService.UpdateConditionStatus(this, infoMagJ, dNoisev2, lowerSpec, upperSpec,
                                 (tempval) ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
                                 IncrementProgress();
-                            } while (bskipwait);
+                            } while (condRepeat);
                         }
                 }
-            } while (bdotest);
+            } while (testRepeat);
             return AlgoResult;
         }
 

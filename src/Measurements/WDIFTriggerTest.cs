@@ -88,9 +88,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
         public override PrimaryOutcome UserRun(object[] passParameters)
         {
             // Declare variables
-            bool bdotest = false;
-            bool bpause;
-            bool bskipwait;
+            bool testRepeat = false;
+            bool abortFlag;
+            bool condRepeat;
             int cal_operation = OperationNumber;
             SetProgressBarTotalSteps(mSubTests.Count);
             
@@ -103,7 +103,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             do
             {
                 AlgoResult = PrimaryOutcome.Pass;
-                bdotest = false;
+                testRepeat = false;
 
                 sStationName = SystemInformation.ComputerName;
                 tempSTR = String.Format("TestStation: {0}", sStationName);
@@ -119,7 +119,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 for(; i<1; i++)
                 {
 
-                    if (!bdotest && !AbortRequested)
+                    if (!testRepeat && !AbortRequested)
                     {
                         do
                         {
@@ -146,7 +146,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             sTempPrintResults[mPADB_str_count] = tempSTR;
                             mPADB_str_count++;
 
-                            checkFlagsAndPause(i, 1, "", out bskipwait, out bdotest, out bpause);
+                            checkFlagsAndPause(i, 1, "", out condRepeat, out testRepeat, out abortFlag);
                             // An abort overrides a fail from the self test.
                             if (AbortRequested) AlgoResult = PrimaryOutcome.Abort;
 
@@ -162,10 +162,10 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                           CalTestStatusEnum.Fail);
 
                             IncrementProgress();
-                        } while (bskipwait);
+                        } while (condRepeat);
                     }
                 }
-            } while (bdotest);
+            } while (testRepeat);
 
             return AlgoResult;
         }
