@@ -75,7 +75,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
             base.UserSetup();
 
             mPSA = (IMXASpectrumAnalyzer)SubmoduleService.GetSubmodule(this, "SA", typeof(IMXASpectrumAnalyzer), true);
-            mPSA.DirectIOCommands.TimeOutmSec = 60000;//Bug38599
+            mPSA.DirectIOCommands.TimeOutmSec = 60000;
             mDCboard = new Register_Analyzer();
 
             mDrivingData = new CSVDrivingData(ConfigurationService.WorkingDirectory + @"\csv\DCExaustiveResidualResponse.csv");
@@ -133,16 +133,14 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 // reference, span, attenuation and trace settings below only hold if they are
                 // written after it.
                 mPSA.DirectIOCommands.WriteDevice(":SYSTem:PRESet");
-                mPSA.DirectIOCommands.WriteDevice("SENS:ROSC:SOUR EXT");//Bug38806
-                //Bug38600 Start
+                mPSA.DirectIOCommands.WriteDevice("SENS:ROSC:SOUR EXT");
                 mPSA.DirectIOCommands.WriteDevice(":SENSe:FREQuency:CENTer 300 MHz");
                 mPSA.DirectIOCommands.WriteDevice(":SENSe:FREQuency:Span 5 MHz");
                 mPSA.DirectIOCommands.WriteDevice(":SENSe:BANDwidth:RESolution 100  kHz");
                 mPSA.DirectIOCommands.WriteDevice(":DISPlay:WINDow:TRACe:Y:RLEVel -40 dBm");
                 mPSA.DirectIOCommands.WriteDevice("POW:ATT 0");
                 mPSA.DirectIOCommands.WriteDevice("POW:GAIN 1");
-                //Bug38600 End
-                mPSA.DirectIOCommands.WriteDevice(":INITiate:CONTinuous OFF");//Bug38578
+                mPSA.DirectIOCommands.WriteDevice(":INITiate:CONTinuous OFF");
                 // The *OPC? query blocks until the analyzer has finished the preceding commands.
                 // The reply is only read to stay in sync and is otherwise ignored.
                 mPSA.DirectIOCommands.WriteDevice("*OPC?");
@@ -169,27 +167,21 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.AppDriverControl, mes_buffer);
 
                 // Make PSA Setting
-                //Bug38419 Start
                 mPSA.DirectIOCommands.WriteDevice(":SENSe:AVERage:COUNt 5");
                 // Max-hold keeps the highest level seen across the sweeps. The marker peak then
                 // reports the worst residual rather than a single snapshot.
                 mPSA.DirectIOCommands.WriteDevice(":TRAC:MODE MAXH");
-                //Bug38419 End
-                //Bug38578 Start
                 str = string.Format(":SENSe:FREQuency:CENTer {0} MHz", 300);
                 mPSA.DirectIOCommands.WriteDevice(str);
                 str = string.Format(":SENSe:FREQuency:Span {0} MHz", 160);
                 mPSA.DirectIOCommands.WriteDevice(str);
                 str = string.Format(":SENSe:BANDwidth:RESolution {0} kHz", 1);
                 mPSA.DirectIOCommands.WriteDevice(str);
-                //Bug38578 End
-                //Bug38380 Start
                 str = string.Format("SWE:TYPE FFT");
                 mPSA.DirectIOCommands.WriteDevice(str);
                 // The FFT width is given in kHz, so 40000 kHz is 40 MHz.
                 str = string.Format("SWE:FFT:WIDT {0} kHz", 40000); //40MHz
                 mPSA.DirectIOCommands.WriteDevice(str);
-                //Bug38380 End
                 double LL, UL, PSARBW_tempData_KHz, StartFreqData, StopFreqData, FreqStepData;
                 string band;
 
@@ -240,14 +232,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         // The input frequency has to be set before the VCO and channel-switch
                         // routines run. Both of them derive their settings from it.
                         mDCboard.inputfreq = (decimal)freq;
-                        //Bug38599 (begin)
                         mDCboard.InputFreq_to_VCOfreq();
                         mDCboard.InputFreq_to_Channelswitch();
                         // Short settle time after retuning the board so the first sweep does not
                         // catch the switching transient.
                         System.Threading.Thread.Sleep(10);
-                        //Bug38599 (end)
-                        //Bug39062 （Begin)
                         if (mDCboard.IsBealge22HW)
                         {
                             // On the flagged hardware, inputs from 600 to 800 MHz inclusive are
@@ -259,16 +248,14 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         }
                         else
                             str = string.Format(":SENSe:FREQuency:CENTer {0} MHz", 300);
-                        //Bug39062 （End)
                         mPSA.DirectIOCommands.WriteDevice(str);
-                        //Bug38578 Start
                         mPSA.DirectIOCommands.WriteDevice("*OPC?");
                         mPSA.DirectIOCommands.ReadDevice(ref strfreq);
                         // Inputs at or below 300 MHz always use a 40 MHz span. Above that, the
                         // flagged hardware uses 40 MHz below 470, 80 MHz from 470 up to but not
                         // including 800, and 160 MHz from 800 up. Other hardware uses 160 MHz. The
                         // resolution bandwidth stays at 1 kHz in every case.
-                        if (freq <= 300)//Bug38806,Bug38806 Additional_K
+                        if (freq <= 300)
                         {
                             str = string.Format(":SENSe:FREQuency:Span {0} MHz", 40);
                             mPSA.DirectIOCommands.WriteDevice(str);
@@ -300,7 +287,6 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             str = string.Format(":SENSe:BANDwidth:RESolution {0} kHz", 1);
                             mPSA.DirectIOCommands.WriteDevice(str);
                         }
-                        //Bug38578 End
                         if (!testRepeat && !AbortRequested)
                         {
                             // This measurement repeats at the same frequency for as long as
@@ -308,11 +294,11 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             // repeat, the remaining frequencies and rows are left unmeasured,
                             // and the outer loop reruns the whole test from the preset.
                             do
-                            {//Bug38806,Bug38806 Additional_K
+                            {
                                 // Continuous sweep is off, so every reading needs an explicit
                                 // trigger. The *OPC? that follows holds off the marker search
                                 // until the sweep has completed.
-                                mPSA.DirectIOCommands.WriteDevice(":INITiate:IMMediate");//Bug38599
+                                mPSA.DirectIOCommands.WriteDevice(":INITiate:IMMediate");
                                 mPSA.DirectIOCommands.WriteDevice("*OPC?");
                                 mPSA.DirectIOCommands.ReadDevice(ref strfreq);
                                 mPSA.DirectIOCommands.WriteDevice(":CALCulate:MARKer1:MAXimum");
@@ -323,14 +309,13 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 Result = Convert.ToDouble(temps);
                                 mPSA.DirectIOCommands.WriteDevice(":CALCulate:MARKer1:X?");
                                 mPSA.DirectIOCommands.ReadDevice(ref temps);
-                                //Bug38380
                                 double strFreqD = Convert.ToDouble(temps);
 
                                 // The marker X reading is in Hz and is divided by 1e6 to log it in
                                 // MHz. For example, 245000000 becomes 245.000.
                                 str = string.Format("{0,-10}{1,-20}{2,-20:F3}{3,-10}| ", band, freq, strFreqD / 1000000, "");
                                 if (Result >= LL && Result <= UL)
-                                {//Bug38419
+                                {
                                 }
                                 else
                                 {
@@ -338,19 +323,18 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                                 }
 
                                 string strCondition = string.Format("Band(string);RFFreq(double);SpurFreq(double)");
-                                //Bug38380
                                 strCondition = string.Format("{0};{1};{2}", band, freq, strFreqD / 1000000);
                                 bool bFlag = Agilent.Apa.MfgTools.MfgUtils.MiscUtils.CheckLimits(Result, LL, UL);
                                 
                                 StatusService.UpdateConditionStatus(this, strCondition, Result, LL, UL, bFlag ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed);
 
                                 //placed here to pause after the measurement.
-                                checkFlagsAndPause(Stage, Result, "", out condRepeat, out testRepeat, out abortFlag);//Bug38806,Bug38806 Additional_K
+                                checkFlagsAndPause(Stage, Result, "", out condRepeat, out testRepeat, out abortFlag);
                                 // Abort is checked after every reading. Once it is set, the guard
                                 // above skips measuring the remaining frequencies, although the
                                 // loops still step through them.
                                 if (AbortRequested) TestResult = PrimaryOutcome.Terminated;
-                            } while (condRepeat);//Bug38806,Bug38806 Additional_K
+                            } while (condRepeat);
                         }
                         freq += FreqStepData;
                     }
@@ -358,7 +342,7 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                     Stage++;
                 }
 
-            } while (testRepeat); //Bug38806,Bug38806 Additional_K
+            } while (testRepeat);
 
             return TestResult;
         }
