@@ -239,40 +239,31 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         // path. Consecutive points in the same path reuse the trace, so
                         // frequencies grouped by path keep the number of 30-second sweeps down.
                         curchannel = Convert.ToInt16(RFIODriver.GetNFPath(freq));
-
-                        // Sweep Again when change NF path
-                        if (curchannel != prevchannel)
-                        {
-                            prevchannel = curchannel;
-                            RFIODriver.NFChannelSel(freq);
-                            mPXA.DirectIOCommands.WriteDevice(":NFIG:AVER ON");//Set Averaging
-                            mPXA.DirectIOCommands.WriteDevice(":INITiate");
-                            System.Threading.Thread.Sleep(30000);
-                            mPXA.DirectIOCommands.WriteDevice("*OPC?");
-                            mPXA.DirectIOCommands.ReadDevice(ref PXAid);
-                            // Averaging is switched on only for the sweep itself. The marker
-                            // readings that follow use the trace already taken.
-                            mPXA.DirectIOCommands.WriteDevice(":NFIG:AVER OFF");//Clear Averaging
-                            mPXA.DirectIOCommands.WriteDevice("CALC:NFIG:MARK1 ON");
-
-                        }
                     }
                     else
                     {
                         // With the thru path, one sweep is run at the first point. Later marker
                         // reads in this subtest reuse that trace.
-                        curchannel = -1;
-                        if (curchannel == prevchannel)
+                        curchannel = (int)RcvNFPath.Thru;
+                    }
+
+                    // Sweep Again when change NF path
+                    if (curchannel != prevchannel)
+                    {
+                        prevchannel = curchannel;
+                        if (NFChannelEn == true)
                         {
-                            prevchannel = -2;
-                            mPXA.DirectIOCommands.WriteDevice(":NFIG:AVER ON");//Set Averaging
-                            mPXA.DirectIOCommands.WriteDevice(":INITiate");
-                            System.Threading.Thread.Sleep(30000);
-                            mPXA.DirectIOCommands.WriteDevice("*OPC?");
-                            mPXA.DirectIOCommands.ReadDevice(ref PXAid);
-                            mPXA.DirectIOCommands.WriteDevice(":NFIG:AVER OFF");//Clear Averaging
-                            mPXA.DirectIOCommands.WriteDevice("CALC:NFIG:MARK1 ON");
+                            RFIODriver.NFChannelSel(freq);
                         }
+                        mPXA.DirectIOCommands.WriteDevice(":NFIG:AVER ON");//Set Averaging
+                        mPXA.DirectIOCommands.WriteDevice(":INITiate");
+                        System.Threading.Thread.Sleep(30000);
+                        mPXA.DirectIOCommands.WriteDevice("*OPC?");
+                        mPXA.DirectIOCommands.ReadDevice(ref PXAid);
+                        // Averaging is switched on only for the sweep itself. The marker
+                        // readings that follow use the trace already taken.
+                        mPXA.DirectIOCommands.WriteDevice(":NFIG:AVER OFF");//Clear Averaging
+                        mPXA.DirectIOCommands.WriteDevice("CALC:NFIG:MARK1 ON");
                     }
                     // For example, 1500 from the file becomes 1500000000, which the marker takes
                     // as Hz.

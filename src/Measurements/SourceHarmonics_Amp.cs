@@ -257,8 +257,6 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                         GetCompensationOfPxaAndCable(1, d, out mCompensationValue);
                         dPSAfund = dPSAfund + mCompensationValue;
 
-                        data = String.Format("{0,-10:F2}{1,-10:F2}", d, dPSAfund);
-
                         #region Retesting
                         // Once a point fails, later points in this pass are tuned and their
                         // fundamental read, but no harmonics are measured or reported until the

@@ -187,16 +187,14 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                             carrierLevel = Convert.ToDouble(reply);
                             base.GetCompensationOfPxaAndCable(1, freq, out base.mCompensationValue);
                             carrierLevel += base.mCompensationValue;
-                            resultLine = string.Format("{0,-10:F2}{1,-10:F2}", freq, carrierLevel);
-                            // Floor for the worst-spur search. If every spur reads below -100 dBc,
-                            // -100 is what gets checked.
-                            worst = -100.0;
                             if (!testRepeat && !base.AbortRequested)
                             {
                                 freq--;
                                 do
                                 {
                                     resultLine = string.Format("{0,-10:F2}{1,-10:F2}", freq + 1.0, carrierLevel);
+                                    // Floor for the worst-spur search. If every spur reads below -100 dBc,
+                                    // -100 is what gets checked.
                                     worst = -100.0;
                                     // Reference level is lowered to -30 dBm so low spurs can be
                                     // seen.
