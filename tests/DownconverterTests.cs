@@ -222,5 +222,15 @@ namespace Tests
             Assert.Equal(CalTestStatusEnum.Fail, op.Status);
             Assert.DoesNotContain("SYSTem:IDN \"\"", dut.Written.Skip(before));
         }
+
+        [Fact]
+        public void ABoardThatDoesNotInitialiseIsReadThreeTimesBeforeItsVersionIsGivenUp()
+        {
+            Bench.Set("DNC.Ininitial_Analyzer", "0");
+            OperationResult op = Run(204);
+            Assert.Equal(CalTestStatusEnum.Error, op.Status);
+            Assert.Equal("Can't read header to judge DNC HW Version", op.Error.Message);
+            Assert.Contains("Read Header Error the 2 time", Log(op));
+        }
     }
 }

@@ -751,8 +751,9 @@ namespace Agilent.CalTest.Modules.M9430xPretest.Measurements
                 
 
                 // A header is accepted only with more than four comma-separated fields. Field 1 is
-                // the version and field 2 must be present too.
-                if (response.Contains(','))
+                // the version and field 2 must be present too. No header (board 0 not initialised)
+                // counts as a failed attempt.
+                if (response != null && response.Contains(','))
                     strTemp = response.Split(',');
                 else
                 {
